@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Dalvodor.Siege.Game
+{
+    /// <summary>
+    /// Debug replay list; it adds nothing beyond VirtualListScroller.
+    /// </summary>
+    public class DebugReplayUI : VirtualListScroller
+    {
+    }
+}

@@ -1,0 +1,36 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+namespace Dalvodor.Siege.Game {
+    /// <summary>
+    /// Sets the main menu's horizontal lock for the duration of a drag on this object, only while
+    /// CanLock is true.
+    /// </summary>
+    public class MainMenuHorizontalScrollLock : MonoBehaviour, IBeginDragHandler, IEndDragHandler {
+
+        public bool CanLock { get; set; }
+
+        public void OnBeginDrag(PointerEventData eventData) {
+            if(GameMaster.instance == null
+            || GameMaster.instance.pmc == null
+            || GameMaster.instance.pmc.mainMenu == null
+            || !CanLock) {
+                return;
+            }
+            GameMaster.instance.pmc.mainMenu.mainMenuHorizontalLocked = true;
+        }
+
+        /// <summary>
+        /// If CanLock turns false mid-drag, the lock set on begin stays on.
+        /// </summary>
+        public void OnEndDrag(PointerEventData eventData) {
+            if(GameMaster.instance == null
+            || GameMaster.instance.pmc == null
+            || GameMaster.instance.pmc.mainMenu == null
+            || !CanLock) {
+                return;
+            }
+            GameMaster.instance.pmc.mainMenu.mainMenuHorizontalLocked = false;
+        }
+    }
+}

@@ -1,0 +1,60 @@
+namespace Dalvodor.Siege.SharedDataDefinitions
+{
+    /// <summary>
+    /// Numbered separately from CardId, so a shared name has different values: Swordsman is 5 here
+    /// but 1 in CardId. Never cast between them.
+    /// </summary>
+    public enum UnitId {
+		None = 0,
+		SiegeGolem,
+		OrcThrasher,
+		Hydra,
+		WindElemental,
+		Swordsman,
+		Dragonling,
+		Boar,
+		Ninja,
+		Werewolf,
+		Sorcerer,
+		Archer,
+		Huntress,
+		Ballista,
+		Bombard,
+		Minotaur,
+		Gorgon,
+		ShieldKnight,
+		AttackTower,
+		ManaTower,
+		KingdomTower,
+		KingdomCastle,
+		Martyr,
+		FireElemental,
+		Gyrocopter,
+		Phantom,
+		PhantomGrave,
+		ManaTroll,
+		SwordsmanTower,
+		Banshee,
+		Armadillo,
+		CorruptedWarrior,
+		CorruptedZombie,
+		OrcBerserker,
+		WallSegment,
+		Bramble,
+		Sniper,
+		Healer,
+		Trebuchet,
+		TitanKiller,
+		CorruptedPool,
+		MonkeyKing,
+		Tentacle,
+		WitchDoctor,
+		BoarTower,
+		Sapper,
+		Mortar,
+		Valkyrie,
+		Landmine,
+		MAX
+	}
+
+}

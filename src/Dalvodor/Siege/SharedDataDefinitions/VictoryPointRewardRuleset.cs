@@ -1,0 +1,14 @@
+namespace Dalvodor.Siege.SharedDataDefinitions
+{
+    /// <summary>
+    /// Holds no data; only the empty constructor exists.
+    /// </summary>
+    public class VictoryPointRewardRuleset
+    {
+        public VictoryPointRewardRuleset()
+        {
+
+        }
+
+    }
+}

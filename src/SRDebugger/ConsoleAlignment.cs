@@ -1,0 +1,13 @@
+using System.Runtime.CompilerServices;
+
+namespace SRDebugger
+{
+	/// <summary>
+	/// Screen edge the docked console attaches to.
+	/// </summary>
+	public enum ConsoleAlignment
+	{
+		Top,
+		Bottom
+	}
+}
