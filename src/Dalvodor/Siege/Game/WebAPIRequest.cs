@@ -9,13 +9,6 @@ using UnityEngine;
 
 namespace Dalvodor.Siege.Game
 {
-    /// <summary>
-    /// Any and ErrorRestart show a dismiss-only alert on timeout; only ErrorRestart and
-    /// TimeoutRetryErrorRestart restart on HTTP errors. ClanChatRetry reconnects the clan after a
-    /// timeout but retries 500 like TimeoutRetry.
-    /// </summary>
-    public enum WebRequestErrorHandling { Any, TimeoutRetry, TimeoutRetryErrorRestart, ErrorRestart, ClanChatRetry };
-
     public class WebAPIRequest
     {
         protected static ServerPaths _serverPaths;
