@@ -156,13 +156,13 @@ public class CardLevelUpUI : MonoBehaviour
 		cardStatCount = InitializeCardStats(cardRule, cardProgress);
 
 		//If the card shows a unit, grab the unit id and display those stat upgrades.
-		if(cardRule.SpawnsUnit != Unit.INVALID)
+		if((UnitId)cardRule.SpawnsUnit != UnitId.None)
         {
 			var unitRule = GameMaster.instance.BattleRuleset.GetUnitRule(cardRule.SpawnsUnit);
 			cardStatCount = InitializeUnitStats(unitRule, cardProgress, cardStatCount);
 
 			//set additional upgrades when found
-			if (cardRule.SpawnsUnit == Unit.Horseman)
+			if (unitRule.SpawnsUnit != 0)
 			{
 				var horseUnitRule = GameMaster.instance.BattleRuleset.GetUnitRule(unitRule.SpawnsUnit);
 				cardStatCount = InitializeUnitStats(horseUnitRule, cardProgress, cardStatCount);

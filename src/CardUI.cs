@@ -241,14 +241,14 @@ public class CardUI : MonoBehaviour, IPointerUpHandler, IBeginDragHandler, IDrag
 
     public bool CardSpawnsUnit()
     {
-        return cardRule.SpawnsUnit != SpawnPointId.NONE;
+        return (UnitId)cardRule.SpawnsUnit != UnitId.None;
     }
 
     public bool CardPlayableZoneRestricted()
     {
         // Unit-spawning cards are zone-restricted except the listed ones; among non-spawning cards
         // only the listed ones are restricted.
-        if (cardRule.SpawnsUnit != SpawnPointId.NONE)
+        if ((UnitId)cardRule.SpawnsUnit != UnitId.None)
         {
             switch(cardRule.CardId)
             {

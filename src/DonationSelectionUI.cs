@@ -115,7 +115,7 @@ public class DonationSelectionUI : MonoBehaviour {
                 continue;
             }
 
-            if (card.CardType != CardType.Warrior) {
+            if (card.CardType != CardType.Troop) {
                 continue;
             }
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using DG.Tweening;
 using I2.Loc;
 using UnityEngine;
-using Lokum;
 
 public class ExpandingMenuUI : MonoBehaviour
 {

@@ -164,12 +164,12 @@ public class GameInputManager : MonoBehaviour
 		getKeyDownP1[(int)InputKey.MoveCameraDown] 					= Input.GetKeyDown(p1InputConfig.moveCameraDownKey);
 		getKeyDownP1[(int)InputKey.MoveCameraLeft] 					= Input.GetKeyDown(p1InputConfig.moveCameraLeftKey);
 		getKeyDownP1[(int)InputKey.MoveCameraRight] 				= Input.GetKeyDown(p1InputConfig.moveCameraRightKey);
-		getKeyDownP1[(int)InputKey.FullMana] 						= Input.GetKeyDown(p1InputConfig.fullManaKey);	
-		getKeyDownP1[(int)InputKey.IncreaseGameSpeed] 				= Input.GetKeyDown(p1InputConfig.increaseGameSpeedKey);	
-		getKeyDownP1[(int)InputKey.EndGame] 						= Input.GetKeyDown(p1InputConfig.endGameKey);	
-		getKeyDownP1[(int)InputKey.IncreaseP1UnitDamage] 			= Input.GetKeyDown(p1InputConfig.increaseP1UnitDamageKey);	
-		getKeyDownP1[(int)InputKey.IncreaseP2UnitDamage] 			= Input.GetKeyDown(p1InputConfig.increaseP2UnitDamageKey);	
-		getKeyDownP1[(int)InputKey.MulliganHand] 					= Input.GetKeyDown(p1InputConfig.mulliganHandKey);
+		getKeyDownP1[(int)InputKey.FullManaCheat] 						= Input.GetKeyDown(p1InputConfig.fullManaKey);	
+		getKeyDownP1[(int)InputKey.IncreaseGameSpeedCheat] 				= Input.GetKeyDown(p1InputConfig.increaseGameSpeedKey);	
+		getKeyDownP1[(int)InputKey.EndGameCheat] 						= Input.GetKeyDown(p1InputConfig.endGameKey);	
+		getKeyDownP1[(int)InputKey.IncreaseP1UnitDamageCheat] 			= Input.GetKeyDown(p1InputConfig.increaseP1UnitDamageKey);	
+		getKeyDownP1[(int)InputKey.IncreaseP2UnitDamageCheat] 			= Input.GetKeyDown(p1InputConfig.increaseP2UnitDamageKey);	
+		getKeyDownP1[(int)InputKey.MulliganHandCheat] 					= Input.GetKeyDown(p1InputConfig.mulliganHandKey);
 
 		getKeyDownP2[(int)InputKey.SpawnUnit1] 						= Input.GetKeyDown(p2InputConfig.spawnUnit1Key);
 		getKeyDownP2[(int)InputKey.SpawnUnit2] 						= Input.GetKeyDown(p2InputConfig.spawnUnit2Key);
@@ -184,12 +184,12 @@ public class GameInputManager : MonoBehaviour
 		getKeyDownP2[(int)InputKey.MoveCameraDown] 					= Input.GetKeyDown(p2InputConfig.moveCameraDownKey);
 		getKeyDownP2[(int)InputKey.MoveCameraLeft] 					= Input.GetKeyDown(p2InputConfig.moveCameraLeftKey);
 		getKeyDownP2[(int)InputKey.MoveCameraRight] 				= Input.GetKeyDown(p2InputConfig.moveCameraRightKey);
-		getKeyDownP2[(int)InputKey.FullMana] 						= Input.GetKeyDown(p2InputConfig.fullManaKey);	
-		getKeyDownP2[(int)InputKey.IncreaseGameSpeed] 				= Input.GetKeyDown(p2InputConfig.increaseGameSpeedKey);	
-		getKeyDownP2[(int)InputKey.EndGame] 						= Input.GetKeyDown(p2InputConfig.endGameKey);	
-		getKeyDownP2[(int)InputKey.IncreaseP1UnitDamage] 			= Input.GetKeyDown(p2InputConfig.increaseP1UnitDamageKey);	
-		getKeyDownP2[(int)InputKey.IncreaseP2UnitDamage] 			= Input.GetKeyDown(p2InputConfig.increaseP2UnitDamageKey);	
-		getKeyDownP2[(int)InputKey.MulliganHand] 					= Input.GetKeyDown(p2InputConfig.mulliganHandKey);
+		getKeyDownP2[(int)InputKey.FullManaCheat] 						= Input.GetKeyDown(p2InputConfig.fullManaKey);	
+		getKeyDownP2[(int)InputKey.IncreaseGameSpeedCheat] 				= Input.GetKeyDown(p2InputConfig.increaseGameSpeedKey);	
+		getKeyDownP2[(int)InputKey.EndGameCheat] 						= Input.GetKeyDown(p2InputConfig.endGameKey);	
+		getKeyDownP2[(int)InputKey.IncreaseP1UnitDamageCheat] 			= Input.GetKeyDown(p2InputConfig.increaseP1UnitDamageKey);	
+		getKeyDownP2[(int)InputKey.IncreaseP2UnitDamageCheat] 			= Input.GetKeyDown(p2InputConfig.increaseP2UnitDamageKey);	
+		getKeyDownP2[(int)InputKey.MulliganHandCheat] 					= Input.GetKeyDown(p2InputConfig.mulliganHandKey);
 	}
 
 	/// <summary>
@@ -199,74 +199,74 @@ public class GameInputManager : MonoBehaviour
 	public void CheckButtonDownState(){
 		// The None test uses the raw config, but the read uses the computed config, whose name
 		// carries the current controller suffix.
-		if(p1InputConfig.spawnUnit1Button != ControllerButton.None){		
+		if(p1InputConfig.spawnUnit1Button != ControllerButtonCode.None){		
 			getButtonDownP1[(int)InputButton.SpawnUnit1] 			= Input.GetButtonDown(p1ComputedInputConfig.spawnUnit1Button);
 		}
-		if(p1InputConfig.spawnUnit2Button != ControllerButton.None){
+		if(p1InputConfig.spawnUnit2Button != ControllerButtonCode.None){
 			getButtonDownP1[(int)InputButton.SpawnUnit2] 			= Input.GetButtonDown(p1ComputedInputConfig.spawnUnit2Button);
 		}
-		if(p1InputConfig.spawnUnit3Button != ControllerButton.None){
+		if(p1InputConfig.spawnUnit3Button != ControllerButtonCode.None){
 			getButtonDownP1[(int)InputButton.SpawnUnit3] 			= Input.GetButtonDown(p1ComputedInputConfig.spawnUnit3Button);
 		}
-		if(p1InputConfig.spawnUnit4Button != ControllerButton.None){
+		if(p1InputConfig.spawnUnit4Button != ControllerButtonCode.None){
 			getButtonDownP1[(int)InputButton.SpawnUnit4] 			= Input.GetButtonDown(p1ComputedInputConfig.spawnUnit4Button);
 		}
-		if(p1InputConfig.playCardButton != ControllerButton.None){
+		if(p1InputConfig.playCardButton != ControllerButtonCode.None){
 			getButtonDownP1[(int)InputButton.PlayCard] 				= Input.GetButtonDown(p1ComputedInputConfig.playCardButton);
 		}
-		if(p1InputConfig.cancelCardActivationButton != ControllerButton.None){
+		if(p1InputConfig.cancelCardActivationButton != ControllerButtonCode.None){
 			getButtonDownP1[(int)InputButton.CancelCardActivation] 	= Input.GetButtonDown(p1ComputedInputConfig.cancelCardActivationButton);
 		}
-		if(p1InputConfig.fullManaButton != ControllerButton.None){
-			getButtonDownP1[(int)InputButton.FullMana] 				= Input.GetButtonDown(p1ComputedInputConfig.fullManaButton);
+		if(p1InputConfig.fullManaButton != ControllerButtonCode.None){
+			getButtonDownP1[(int)InputButton.FullManaCheat] 				= Input.GetButtonDown(p1ComputedInputConfig.fullManaButton);
 		}
-		if(p1InputConfig.increaseGameSpeedButton != ControllerButton.None){
-			getButtonDownP1[(int)InputButton.IncreaseGameSpeed] 	= Input.GetButtonDown(p1ComputedInputConfig.increaseGameSpeedButton);
+		if(p1InputConfig.increaseGameSpeedButton != ControllerButtonCode.None){
+			getButtonDownP1[(int)InputButton.IncreaseGameSpeedCheat] 	= Input.GetButtonDown(p1ComputedInputConfig.increaseGameSpeedButton);
 		}
-		if(p1InputConfig.endGameButton != ControllerButton.None){
-			getButtonDownP1[(int)InputButton.EndGame] 				= Input.GetButtonDown(p1ComputedInputConfig.endGameButton);
+		if(p1InputConfig.endGameButton != ControllerButtonCode.None){
+			getButtonDownP1[(int)InputButton.EndGameCheat] 				= Input.GetButtonDown(p1ComputedInputConfig.endGameButton);
 		}	
-		if(p1InputConfig.increaseP1UnitDamageButton != ControllerButton.None){
-			getButtonDownP1[(int)InputButton.IncreaseP1UnitDamage] 	= Input.GetButtonDown(p1ComputedInputConfig.increaseP1UnitDamageButton);
+		if(p1InputConfig.increaseP1UnitDamageButton != ControllerButtonCode.None){
+			getButtonDownP1[(int)InputButton.IncreaseP1UnitDamageCheat] 	= Input.GetButtonDown(p1ComputedInputConfig.increaseP1UnitDamageButton);
 		}		
-		if(p1InputConfig.increaseP2UnitDamageButton != ControllerButton.None){
-			getButtonDownP1[(int)InputButton.IncreaseP2UnitDamage] 	= Input.GetButtonDown(p1ComputedInputConfig.increaseP2UnitDamageButton);
+		if(p1InputConfig.increaseP2UnitDamageButton != ControllerButtonCode.None){
+			getButtonDownP1[(int)InputButton.IncreaseP2UnitDamageCheat] 	= Input.GetButtonDown(p1ComputedInputConfig.increaseP2UnitDamageButton);
 		}
 
 		// Player 2 follows the same rule: entries set to None are skipped and keep their last
 		// stored value.
-		if(p2InputConfig.spawnUnit1Button != ControllerButton.None){		
+		if(p2InputConfig.spawnUnit1Button != ControllerButtonCode.None){		
 			getButtonDownP2[(int)InputButton.SpawnUnit1] 			= Input.GetButtonDown(p2ComputedInputConfig.spawnUnit1Button);
 		}
-		if(p2InputConfig.spawnUnit2Button != ControllerButton.None){
+		if(p2InputConfig.spawnUnit2Button != ControllerButtonCode.None){
 			getButtonDownP2[(int)InputButton.SpawnUnit2] 			= Input.GetButtonDown(p2ComputedInputConfig.spawnUnit2Button);
 		}
-		if(p2InputConfig.spawnUnit3Button != ControllerButton.None){
+		if(p2InputConfig.spawnUnit3Button != ControllerButtonCode.None){
 			getButtonDownP2[(int)InputButton.SpawnUnit3] 			= Input.GetButtonDown(p2ComputedInputConfig.spawnUnit3Button);
 		}
-		if(p2InputConfig.spawnUnit4Button != ControllerButton.None){
+		if(p2InputConfig.spawnUnit4Button != ControllerButtonCode.None){
 			getButtonDownP2[(int)InputButton.SpawnUnit4] 			= Input.GetButtonDown(p2ComputedInputConfig.spawnUnit4Button);
 		}
-		if(p2InputConfig.playCardButton != ControllerButton.None){
+		if(p2InputConfig.playCardButton != ControllerButtonCode.None){
 			getButtonDownP2[(int)InputButton.PlayCard] 				= Input.GetButtonDown(p2ComputedInputConfig.playCardButton);
 		}
-		if(p2InputConfig.cancelCardActivationButton != ControllerButton.None){
+		if(p2InputConfig.cancelCardActivationButton != ControllerButtonCode.None){
 			getButtonDownP2[(int)InputButton.CancelCardActivation] 	= Input.GetButtonDown(p2ComputedInputConfig.cancelCardActivationButton);
 		}
-		if(p2InputConfig.fullManaButton != ControllerButton.None){
-			getButtonDownP2[(int)InputButton.FullMana] 				= Input.GetButtonDown(p2ComputedInputConfig.fullManaButton);
+		if(p2InputConfig.fullManaButton != ControllerButtonCode.None){
+			getButtonDownP2[(int)InputButton.FullManaCheat] 				= Input.GetButtonDown(p2ComputedInputConfig.fullManaButton);
 		}
-		if(p2InputConfig.increaseGameSpeedButton != ControllerButton.None){
-			getButtonDownP2[(int)InputButton.IncreaseGameSpeed] 	= Input.GetButtonDown(p2ComputedInputConfig.increaseGameSpeedButton);
+		if(p2InputConfig.increaseGameSpeedButton != ControllerButtonCode.None){
+			getButtonDownP2[(int)InputButton.IncreaseGameSpeedCheat] 	= Input.GetButtonDown(p2ComputedInputConfig.increaseGameSpeedButton);
 		}
-		if(p2InputConfig.endGameButton != ControllerButton.None){
-			getButtonDownP2[(int)InputButton.EndGame] 				= Input.GetButtonDown(p2ComputedInputConfig.endGameButton);
+		if(p2InputConfig.endGameButton != ControllerButtonCode.None){
+			getButtonDownP2[(int)InputButton.EndGameCheat] 				= Input.GetButtonDown(p2ComputedInputConfig.endGameButton);
 		}	
-		if(p2InputConfig.increaseP1UnitDamageButton != ControllerButton.None){
-			getButtonDownP2[(int)InputButton.IncreaseP1UnitDamage] 	= Input.GetButtonDown(p2ComputedInputConfig.increaseP1UnitDamageButton);
+		if(p2InputConfig.increaseP1UnitDamageButton != ControllerButtonCode.None){
+			getButtonDownP2[(int)InputButton.IncreaseP1UnitDamageCheat] 	= Input.GetButtonDown(p2ComputedInputConfig.increaseP1UnitDamageButton);
 		}		
-		if(p2InputConfig.increaseP2UnitDamageButton != ControllerButton.None){
-			getButtonDownP2[(int)InputButton.IncreaseP2UnitDamage] 	= Input.GetButtonDown(p2ComputedInputConfig.increaseP2UnitDamageButton);
+		if(p2InputConfig.increaseP2UnitDamageButton != ControllerButtonCode.None){
+			getButtonDownP2[(int)InputButton.IncreaseP2UnitDamageCheat] 	= Input.GetButtonDown(p2ComputedInputConfig.increaseP2UnitDamageButton);
 		}
 	}
 
@@ -288,12 +288,12 @@ public class GameInputManager : MonoBehaviour
 		getKeyUpP1[(int)InputKey.MoveCameraDown] 					= Input.GetKeyUp(p1InputConfig.moveCameraDownKey);
 		getKeyUpP1[(int)InputKey.MoveCameraLeft] 					= Input.GetKeyUp(p1InputConfig.moveCameraLeftKey);
 		getKeyUpP1[(int)InputKey.MoveCameraRight] 					= Input.GetKeyUp(p1InputConfig.moveCameraRightKey);
-		getKeyUpP1[(int)InputKey.FullMana] 							= Input.GetKeyUp(p1InputConfig.fullManaKey);	
-		getKeyUpP1[(int)InputKey.IncreaseGameSpeed] 				= Input.GetKeyUp(p1InputConfig.increaseGameSpeedKey);	
-		getKeyUpP1[(int)InputKey.EndGame] 							= Input.GetKeyUp(p1InputConfig.endGameKey);	
-		getKeyUpP1[(int)InputKey.IncreaseP1UnitDamage] 				= Input.GetKeyUp(p1InputConfig.increaseP1UnitDamageKey);	
-		getKeyUpP1[(int)InputKey.IncreaseP2UnitDamage] 				= Input.GetKeyUp(p1InputConfig.increaseP2UnitDamageKey);	
-		getKeyUpP1[(int)InputKey.MulliganHand] 						= Input.GetKeyUp(p1InputConfig.mulliganHandKey);
+		getKeyUpP1[(int)InputKey.FullManaCheat] 							= Input.GetKeyUp(p1InputConfig.fullManaKey);	
+		getKeyUpP1[(int)InputKey.IncreaseGameSpeedCheat] 				= Input.GetKeyUp(p1InputConfig.increaseGameSpeedKey);	
+		getKeyUpP1[(int)InputKey.EndGameCheat] 							= Input.GetKeyUp(p1InputConfig.endGameKey);	
+		getKeyUpP1[(int)InputKey.IncreaseP1UnitDamageCheat] 				= Input.GetKeyUp(p1InputConfig.increaseP1UnitDamageKey);	
+		getKeyUpP1[(int)InputKey.IncreaseP2UnitDamageCheat] 				= Input.GetKeyUp(p1InputConfig.increaseP2UnitDamageKey);	
+		getKeyUpP1[(int)InputKey.MulliganHandCheat] 						= Input.GetKeyUp(p1InputConfig.mulliganHandKey);
 
 		getKeyUpP2[(int)InputKey.SpawnUnit1] 						= Input.GetKeyUp(p2InputConfig.spawnUnit1Key);
 		getKeyUpP2[(int)InputKey.SpawnUnit2] 						= Input.GetKeyUp(p2InputConfig.spawnUnit2Key);
@@ -308,84 +308,84 @@ public class GameInputManager : MonoBehaviour
 		getKeyUpP2[(int)InputKey.MoveCameraDown] 					= Input.GetKeyUp(p2InputConfig.moveCameraDownKey);
 		getKeyUpP2[(int)InputKey.MoveCameraLeft] 					= Input.GetKeyUp(p2InputConfig.moveCameraLeftKey);
 		getKeyUpP2[(int)InputKey.MoveCameraRight] 					= Input.GetKeyUp(p2InputConfig.moveCameraRightKey);
-		getKeyUpP2[(int)InputKey.FullMana] 							= Input.GetKeyUp(p2InputConfig.fullManaKey);	
-		getKeyUpP2[(int)InputKey.IncreaseGameSpeed] 				= Input.GetKeyUp(p2InputConfig.increaseGameSpeedKey);	
-		getKeyUpP2[(int)InputKey.EndGame] 							= Input.GetKeyUp(p2InputConfig.endGameKey);	
-		getKeyUpP2[(int)InputKey.IncreaseP1UnitDamage] 				= Input.GetKeyUp(p2InputConfig.increaseP1UnitDamageKey);	
-		getKeyUpP2[(int)InputKey.IncreaseP2UnitDamage] 				= Input.GetKeyUp(p2InputConfig.increaseP2UnitDamageKey);
-		getKeyUpP2[(int)InputKey.MulliganHand] 						= Input.GetKeyUp(p2InputConfig.mulliganHandKey);
+		getKeyUpP2[(int)InputKey.FullManaCheat] 							= Input.GetKeyUp(p2InputConfig.fullManaKey);	
+		getKeyUpP2[(int)InputKey.IncreaseGameSpeedCheat] 				= Input.GetKeyUp(p2InputConfig.increaseGameSpeedKey);	
+		getKeyUpP2[(int)InputKey.EndGameCheat] 							= Input.GetKeyUp(p2InputConfig.endGameKey);	
+		getKeyUpP2[(int)InputKey.IncreaseP1UnitDamageCheat] 				= Input.GetKeyUp(p2InputConfig.increaseP1UnitDamageKey);	
+		getKeyUpP2[(int)InputKey.IncreaseP2UnitDamageCheat] 				= Input.GetKeyUp(p2InputConfig.increaseP2UnitDamageKey);
+		getKeyUpP2[(int)InputKey.MulliganHandCheat] 						= Input.GetKeyUp(p2InputConfig.mulliganHandKey);
 	}
 
 	/// <summary>
 	/// Same None rule as CheckButtonDownState: skipped entries keep their stored value.
 	/// </summary>
 	public void CheckButtonUpState(){
-		if(p1InputConfig.spawnUnit1Button != ControllerButton.None){		
+		if(p1InputConfig.spawnUnit1Button != ControllerButtonCode.None){		
 			getButtonUpP1[(int)InputButton.SpawnUnit1] 				= Input.GetButtonUp(p1ComputedInputConfig.spawnUnit1Button);
 		}
-		if(p1InputConfig.spawnUnit2Button != ControllerButton.None){
+		if(p1InputConfig.spawnUnit2Button != ControllerButtonCode.None){
 			getButtonUpP1[(int)InputButton.SpawnUnit2] 				= Input.GetButtonUp(p1ComputedInputConfig.spawnUnit2Button);
 		}
-		if(p1InputConfig.spawnUnit3Button != ControllerButton.None){
+		if(p1InputConfig.spawnUnit3Button != ControllerButtonCode.None){
 			getButtonUpP1[(int)InputButton.SpawnUnit3] 				= Input.GetButtonUp(p1ComputedInputConfig.spawnUnit3Button);
 		}
-		if(p1InputConfig.spawnUnit4Button != ControllerButton.None){
+		if(p1InputConfig.spawnUnit4Button != ControllerButtonCode.None){
 			getButtonUpP1[(int)InputButton.SpawnUnit4] 				= Input.GetButtonUp(p1ComputedInputConfig.spawnUnit4Button);
 		}
-		if(p1InputConfig.playCardButton != ControllerButton.None){
+		if(p1InputConfig.playCardButton != ControllerButtonCode.None){
 			getButtonUpP1[(int)InputButton.PlayCard] 				= Input.GetButtonUp(p1ComputedInputConfig.playCardButton);
 		}
-		if(p1InputConfig.cancelCardActivationButton != ControllerButton.None){
+		if(p1InputConfig.cancelCardActivationButton != ControllerButtonCode.None){
 			getButtonUpP1[(int)InputButton.CancelCardActivation] 	= Input.GetButtonUp(p1ComputedInputConfig.cancelCardActivationButton);
 		}
-		if(p1InputConfig.fullManaButton != ControllerButton.None){
-			getButtonUpP1[(int)InputButton.FullMana] 				= Input.GetButtonUp(p1ComputedInputConfig.fullManaButton);
+		if(p1InputConfig.fullManaButton != ControllerButtonCode.None){
+			getButtonUpP1[(int)InputButton.FullManaCheat] 				= Input.GetButtonUp(p1ComputedInputConfig.fullManaButton);
 		}
-		if(p1InputConfig.increaseGameSpeedButton != ControllerButton.None){
-			getButtonUpP1[(int)InputButton.IncreaseGameSpeed] 		= Input.GetButtonUp(p1ComputedInputConfig.increaseGameSpeedButton);
+		if(p1InputConfig.increaseGameSpeedButton != ControllerButtonCode.None){
+			getButtonUpP1[(int)InputButton.IncreaseGameSpeedCheat] 		= Input.GetButtonUp(p1ComputedInputConfig.increaseGameSpeedButton);
 		}
-		if(p1InputConfig.endGameButton != ControllerButton.None){
-			getButtonUpP1[(int)InputButton.EndGame] 				= Input.GetButtonUp(p1ComputedInputConfig.endGameButton);
+		if(p1InputConfig.endGameButton != ControllerButtonCode.None){
+			getButtonUpP1[(int)InputButton.EndGameCheat] 				= Input.GetButtonUp(p1ComputedInputConfig.endGameButton);
 		}	
-		if(p1InputConfig.increaseP1UnitDamageButton != ControllerButton.None){
-			getButtonUpP1[(int)InputButton.IncreaseP1UnitDamage] 	= Input.GetButtonUp(p1ComputedInputConfig.increaseP1UnitDamageButton);
+		if(p1InputConfig.increaseP1UnitDamageButton != ControllerButtonCode.None){
+			getButtonUpP1[(int)InputButton.IncreaseP1UnitDamageCheat] 	= Input.GetButtonUp(p1ComputedInputConfig.increaseP1UnitDamageButton);
 		}		
-		if(p1InputConfig.increaseP2UnitDamageButton != ControllerButton.None){
-			getButtonUpP1[(int)InputButton.IncreaseP2UnitDamage] 	= Input.GetButtonUp(p1ComputedInputConfig.increaseP2UnitDamageButton);
+		if(p1InputConfig.increaseP2UnitDamageButton != ControllerButtonCode.None){
+			getButtonUpP1[(int)InputButton.IncreaseP2UnitDamageCheat] 	= Input.GetButtonUp(p1ComputedInputConfig.increaseP2UnitDamageButton);
 		}
 
-		if(p2InputConfig.spawnUnit1Button != ControllerButton.None){		
+		if(p2InputConfig.spawnUnit1Button != ControllerButtonCode.None){		
 			getButtonUpP2[(int)InputButton.SpawnUnit1] 				= Input.GetButtonUp(p2ComputedInputConfig.spawnUnit1Button);
 		}
-		if(p2InputConfig.spawnUnit2Button != ControllerButton.None){
+		if(p2InputConfig.spawnUnit2Button != ControllerButtonCode.None){
 			getButtonUpP2[(int)InputButton.SpawnUnit2] 				= Input.GetButtonUp(p2ComputedInputConfig.spawnUnit2Button);
 		}
-		if(p2InputConfig.spawnUnit3Button != ControllerButton.None){
+		if(p2InputConfig.spawnUnit3Button != ControllerButtonCode.None){
 			getButtonUpP2[(int)InputButton.SpawnUnit3] 				= Input.GetButtonUp(p2ComputedInputConfig.spawnUnit3Button);
 		}
-		if(p2InputConfig.spawnUnit4Button != ControllerButton.None){
+		if(p2InputConfig.spawnUnit4Button != ControllerButtonCode.None){
 			getButtonUpP2[(int)InputButton.SpawnUnit4] 				= Input.GetButtonUp(p2ComputedInputConfig.spawnUnit4Button);
 		}
-		if(p2InputConfig.playCardButton != ControllerButton.None){
+		if(p2InputConfig.playCardButton != ControllerButtonCode.None){
 			getButtonUpP2[(int)InputButton.PlayCard] 				= Input.GetButtonUp(p2ComputedInputConfig.playCardButton);
 		}
-		if(p2InputConfig.cancelCardActivationButton != ControllerButton.None){
+		if(p2InputConfig.cancelCardActivationButton != ControllerButtonCode.None){
 			getButtonUpP2[(int)InputButton.CancelCardActivation] 	= Input.GetButtonUp(p2ComputedInputConfig.cancelCardActivationButton);
 		}
-		if(p2InputConfig.fullManaButton != ControllerButton.None){
-			getButtonUpP2[(int)InputButton.FullMana] 				= Input.GetButtonUp(p2ComputedInputConfig.fullManaButton);
+		if(p2InputConfig.fullManaButton != ControllerButtonCode.None){
+			getButtonUpP2[(int)InputButton.FullManaCheat] 				= Input.GetButtonUp(p2ComputedInputConfig.fullManaButton);
 		}
-		if(p2InputConfig.increaseGameSpeedButton != ControllerButton.None){
-			getButtonUpP2[(int)InputButton.IncreaseGameSpeed] 		= Input.GetButtonUp(p2ComputedInputConfig.increaseGameSpeedButton);
+		if(p2InputConfig.increaseGameSpeedButton != ControllerButtonCode.None){
+			getButtonUpP2[(int)InputButton.IncreaseGameSpeedCheat] 		= Input.GetButtonUp(p2ComputedInputConfig.increaseGameSpeedButton);
 		}
-		if(p2InputConfig.endGameButton != ControllerButton.None){
-			getButtonUpP2[(int)InputButton.EndGame] 				= Input.GetButtonUp(p2ComputedInputConfig.endGameButton);
+		if(p2InputConfig.endGameButton != ControllerButtonCode.None){
+			getButtonUpP2[(int)InputButton.EndGameCheat] 				= Input.GetButtonUp(p2ComputedInputConfig.endGameButton);
 		}	
-		if(p2InputConfig.increaseP1UnitDamageButton != ControllerButton.None){
-			getButtonUpP2[(int)InputButton.IncreaseP1UnitDamage] 	= Input.GetButtonUp(p2ComputedInputConfig.increaseP1UnitDamageButton);
+		if(p2InputConfig.increaseP1UnitDamageButton != ControllerButtonCode.None){
+			getButtonUpP2[(int)InputButton.IncreaseP1UnitDamageCheat] 	= Input.GetButtonUp(p2ComputedInputConfig.increaseP1UnitDamageButton);
 		}		
-		if(p2InputConfig.increaseP2UnitDamageButton != ControllerButton.None){
-			getButtonUpP2[(int)InputButton.IncreaseP2UnitDamage] 	= Input.GetButtonUp(p2ComputedInputConfig.increaseP2UnitDamageButton);
+		if(p2InputConfig.increaseP2UnitDamageButton != ControllerButtonCode.None){
+			getButtonUpP2[(int)InputButton.IncreaseP2UnitDamageCheat] 	= Input.GetButtonUp(p2ComputedInputConfig.increaseP2UnitDamageButton);
 		}
 	}
 
@@ -414,12 +414,12 @@ public class GameInputManager : MonoBehaviour
 		getKeyP1[(int)InputKey.MoveCameraDown] 						= Input.GetKey(p1InputConfig.moveCameraDownKey);
 		getKeyP1[(int)InputKey.MoveCameraLeft] 						= Input.GetKey(p1InputConfig.moveCameraLeftKey);
 		getKeyP1[(int)InputKey.MoveCameraRight] 					= Input.GetKey(p1InputConfig.moveCameraRightKey);
-		getKeyP1[(int)InputKey.FullMana] 							= Input.GetKey(p1InputConfig.fullManaKey);	
-		getKeyP1[(int)InputKey.IncreaseGameSpeed] 					= Input.GetKey(p1InputConfig.increaseGameSpeedKey);	
-		getKeyP1[(int)InputKey.EndGame] 							= Input.GetKey(p1InputConfig.endGameKey);	
-		getKeyP1[(int)InputKey.IncreaseP1UnitDamage] 				= Input.GetKey(p1InputConfig.increaseP1UnitDamageKey);
-		getKeyP1[(int)InputKey.IncreaseP2UnitDamage] 				= Input.GetKey(p1InputConfig.increaseP2UnitDamageKey);
-		getKeyP1[(int)InputKey.MulliganHand] 						= Input.GetKey(p1InputConfig.mulliganHandKey);
+		getKeyP1[(int)InputKey.FullManaCheat] 							= Input.GetKey(p1InputConfig.fullManaKey);	
+		getKeyP1[(int)InputKey.IncreaseGameSpeedCheat] 					= Input.GetKey(p1InputConfig.increaseGameSpeedKey);	
+		getKeyP1[(int)InputKey.EndGameCheat] 							= Input.GetKey(p1InputConfig.endGameKey);	
+		getKeyP1[(int)InputKey.IncreaseP1UnitDamageCheat] 				= Input.GetKey(p1InputConfig.increaseP1UnitDamageKey);
+		getKeyP1[(int)InputKey.IncreaseP2UnitDamageCheat] 				= Input.GetKey(p1InputConfig.increaseP2UnitDamageKey);
+		getKeyP1[(int)InputKey.MulliganHandCheat] 						= Input.GetKey(p1InputConfig.mulliganHandKey);
 
 		getKeyP2[(int)InputKey.SpawnUnit1] 							= Input.GetKey(p2InputConfig.spawnUnit1Key);
 		getKeyP2[(int)InputKey.SpawnUnit2] 							= Input.GetKey(p2InputConfig.spawnUnit2Key);
@@ -430,12 +430,12 @@ public class GameInputManager : MonoBehaviour
 		getKeyP2[(int)InputKey.SelectCard3] 						= Input.GetKey(p2InputConfig.selectCard3Key);
 		getKeyP2[(int)InputKey.PlayCard] 							= Input.GetKey(p2InputConfig.playCardKey);
 		getKeyP2[(int)InputKey.CancelCardActivation] 				= Input.GetKey(p2InputConfig.cancelCardActivationKey);
-		getKeyP2[(int)InputKey.FullMana] 							= Input.GetKey(p2InputConfig.fullManaKey);
-		getKeyP2[(int)InputKey.IncreaseGameSpeed] 					= Input.GetKey(p2InputConfig.increaseGameSpeedKey);
-		getKeyP2[(int)InputKey.EndGame] 							= Input.GetKey(p2InputConfig.endGameKey);
-		getKeyP2[(int)InputKey.IncreaseP1UnitDamage] 				= Input.GetKey(p2InputConfig.increaseP1UnitDamageKey);	
-		getKeyP2[(int)InputKey.IncreaseP2UnitDamage] 				= Input.GetKey(p2InputConfig.increaseP2UnitDamageKey);	
-		getKeyP2[(int)InputKey.MulliganHand] 						= Input.GetKey(p2InputConfig.mulliganHandKey);
+		getKeyP2[(int)InputKey.FullManaCheat] 							= Input.GetKey(p2InputConfig.fullManaKey);
+		getKeyP2[(int)InputKey.IncreaseGameSpeedCheat] 					= Input.GetKey(p2InputConfig.increaseGameSpeedKey);
+		getKeyP2[(int)InputKey.EndGameCheat] 							= Input.GetKey(p2InputConfig.endGameKey);
+		getKeyP2[(int)InputKey.IncreaseP1UnitDamageCheat] 				= Input.GetKey(p2InputConfig.increaseP1UnitDamageKey);	
+		getKeyP2[(int)InputKey.IncreaseP2UnitDamageCheat] 				= Input.GetKey(p2InputConfig.increaseP2UnitDamageKey);	
+		getKeyP2[(int)InputKey.MulliganHandCheat] 						= Input.GetKey(p2InputConfig.mulliganHandKey);
 
 		// player1 can control the camera as well but with different keys
 		getKeyP1[(int)InputKey.RotateCamera1]						= Input.GetKey(freeCameraConfig.rotateCamera1Key);
@@ -469,72 +469,72 @@ public class GameInputManager : MonoBehaviour
 	/// their last value.
 	/// </summary>
 	public void CheckButtonState(){
-		if(p1InputConfig.spawnUnit1Button != ControllerButton.None){		
+		if(p1InputConfig.spawnUnit1Button != ControllerButtonCode.None){		
 			getButtonP1[(int)InputButton.SpawnUnit1] 				= Input.GetButton(p1ComputedInputConfig.spawnUnit1Button);
 		}
-		if(p1InputConfig.spawnUnit2Button != ControllerButton.None){
+		if(p1InputConfig.spawnUnit2Button != ControllerButtonCode.None){
 			getButtonP1[(int)InputButton.SpawnUnit2] 				= Input.GetButton(p1ComputedInputConfig.spawnUnit2Button);
 		}
-		if(p1InputConfig.spawnUnit3Button != ControllerButton.None){
+		if(p1InputConfig.spawnUnit3Button != ControllerButtonCode.None){
 			getButtonP1[(int)InputButton.SpawnUnit3] 				= Input.GetButton(p1ComputedInputConfig.spawnUnit3Button);
 		}
-		if(p1InputConfig.spawnUnit4Button != ControllerButton.None){
+		if(p1InputConfig.spawnUnit4Button != ControllerButtonCode.None){
 			getButtonP1[(int)InputButton.SpawnUnit4] 				= Input.GetButton(p1ComputedInputConfig.spawnUnit4Button);
 		}	
-		if(p1InputConfig.playCardButton != ControllerButton.None){
+		if(p1InputConfig.playCardButton != ControllerButtonCode.None){
 			getButtonP1[(int)InputButton.PlayCard] 					= Input.GetButton(p1ComputedInputConfig.playCardButton);
 		}
-		if(p1InputConfig.cancelCardActivationButton != ControllerButton.None){
+		if(p1InputConfig.cancelCardActivationButton != ControllerButtonCode.None){
 			getButtonP1[(int)InputButton.CancelCardActivation] 		= Input.GetButton(p1ComputedInputConfig.cancelCardActivationButton);
 		}
-		if(p1InputConfig.fullManaButton != ControllerButton.None){
-			getButtonP1[(int)InputButton.FullMana] 					= Input.GetButton(p1ComputedInputConfig.fullManaButton);
+		if(p1InputConfig.fullManaButton != ControllerButtonCode.None){
+			getButtonP1[(int)InputButton.FullManaCheat] 					= Input.GetButton(p1ComputedInputConfig.fullManaButton);
 		}
-		if(p1InputConfig.increaseGameSpeedButton != ControllerButton.None){
-			getButtonP1[(int)InputButton.IncreaseGameSpeed] 		= Input.GetButton(p1ComputedInputConfig.increaseGameSpeedButton);
+		if(p1InputConfig.increaseGameSpeedButton != ControllerButtonCode.None){
+			getButtonP1[(int)InputButton.IncreaseGameSpeedCheat] 		= Input.GetButton(p1ComputedInputConfig.increaseGameSpeedButton);
 		}		
-		if(p1InputConfig.endGameButton != ControllerButton.None){
-			getButtonP1[(int)InputButton.EndGame] 					= Input.GetButton(p1ComputedInputConfig.endGameButton);
+		if(p1InputConfig.endGameButton != ControllerButtonCode.None){
+			getButtonP1[(int)InputButton.EndGameCheat] 					= Input.GetButton(p1ComputedInputConfig.endGameButton);
 		}		
-		if(p1InputConfig.increaseP1UnitDamageButton != ControllerButton.None){
-			getButtonP1[(int)InputButton.IncreaseP1UnitDamage] 		= Input.GetButton(p1ComputedInputConfig.increaseP1UnitDamageButton);
+		if(p1InputConfig.increaseP1UnitDamageButton != ControllerButtonCode.None){
+			getButtonP1[(int)InputButton.IncreaseP1UnitDamageCheat] 		= Input.GetButton(p1ComputedInputConfig.increaseP1UnitDamageButton);
 		}		
-		if(p1InputConfig.increaseP2UnitDamageButton != ControllerButton.None){
-			getButtonP1[(int)InputButton.IncreaseP2UnitDamage] 		= Input.GetButton(p1ComputedInputConfig.increaseP2UnitDamageButton);
+		if(p1InputConfig.increaseP2UnitDamageButton != ControllerButtonCode.None){
+			getButtonP1[(int)InputButton.IncreaseP2UnitDamageCheat] 		= Input.GetButton(p1ComputedInputConfig.increaseP2UnitDamageButton);
 		}
 
-		if(p2InputConfig.spawnUnit1Button != ControllerButton.None){		
+		if(p2InputConfig.spawnUnit1Button != ControllerButtonCode.None){		
 			getButtonP2[(int)InputButton.SpawnUnit1] 				= Input.GetButton(p2ComputedInputConfig.spawnUnit1Button);
 		}
-		if(p2InputConfig.spawnUnit2Button != ControllerButton.None){
+		if(p2InputConfig.spawnUnit2Button != ControllerButtonCode.None){
 			getButtonP2[(int)InputButton.SpawnUnit2] 				= Input.GetButton(p2ComputedInputConfig.spawnUnit2Button);
 		}
-		if(p2InputConfig.spawnUnit3Button != ControllerButton.None){
+		if(p2InputConfig.spawnUnit3Button != ControllerButtonCode.None){
 			getButtonP2[(int)InputButton.SpawnUnit3] 				= Input.GetButton(p2ComputedInputConfig.spawnUnit3Button);
 		}
-		if(p2InputConfig.spawnUnit4Button != ControllerButton.None){
+		if(p2InputConfig.spawnUnit4Button != ControllerButtonCode.None){
 			getButtonP2[(int)InputButton.SpawnUnit4] 				= Input.GetButton(p2ComputedInputConfig.spawnUnit4Button);
 		}	
-		if(p2InputConfig.playCardButton != ControllerButton.None){
+		if(p2InputConfig.playCardButton != ControllerButtonCode.None){
 			getButtonP2[(int)InputButton.PlayCard] 					= Input.GetButton(p2ComputedInputConfig.playCardButton);
 		}
-		if(p2InputConfig.cancelCardActivationButton != ControllerButton.None){
+		if(p2InputConfig.cancelCardActivationButton != ControllerButtonCode.None){
 			getButtonP2[(int)InputButton.CancelCardActivation] 		= Input.GetButton(p2ComputedInputConfig.cancelCardActivationButton);
 		}
-		if(p2InputConfig.fullManaButton != ControllerButton.None){
-			getButtonP2[(int)InputButton.FullMana] 					= Input.GetButton(p2ComputedInputConfig.fullManaButton);
+		if(p2InputConfig.fullManaButton != ControllerButtonCode.None){
+			getButtonP2[(int)InputButton.FullManaCheat] 					= Input.GetButton(p2ComputedInputConfig.fullManaButton);
 		}
-		if(p2InputConfig.increaseGameSpeedButton != ControllerButton.None){
-			getButtonP2[(int)InputButton.IncreaseGameSpeed] 		= Input.GetButton(p2ComputedInputConfig.increaseGameSpeedButton);
+		if(p2InputConfig.increaseGameSpeedButton != ControllerButtonCode.None){
+			getButtonP2[(int)InputButton.IncreaseGameSpeedCheat] 		= Input.GetButton(p2ComputedInputConfig.increaseGameSpeedButton);
 		}		
-		if(p2InputConfig.endGameButton != ControllerButton.None){
-			getButtonP2[(int)InputButton.EndGame] 					= Input.GetButton(p2ComputedInputConfig.endGameButton);
+		if(p2InputConfig.endGameButton != ControllerButtonCode.None){
+			getButtonP2[(int)InputButton.EndGameCheat] 					= Input.GetButton(p2ComputedInputConfig.endGameButton);
 		}		
-		if(p2InputConfig.increaseP1UnitDamageButton != ControllerButton.None){
-			getButtonP2[(int)InputButton.IncreaseP1UnitDamage] 		= Input.GetButton(p2ComputedInputConfig.increaseP1UnitDamageButton);
+		if(p2InputConfig.increaseP1UnitDamageButton != ControllerButtonCode.None){
+			getButtonP2[(int)InputButton.IncreaseP1UnitDamageCheat] 		= Input.GetButton(p2ComputedInputConfig.increaseP1UnitDamageButton);
 		}		
-		if(p2InputConfig.increaseP2UnitDamageButton != ControllerButton.None){
-			getButtonP2[(int)InputButton.IncreaseP2UnitDamage] 		= Input.GetButton(p2ComputedInputConfig.increaseP2UnitDamageButton);
+		if(p2InputConfig.increaseP2UnitDamageButton != ControllerButtonCode.None){
+			getButtonP2[(int)InputButton.IncreaseP2UnitDamageCheat] 		= Input.GetButton(p2ComputedInputConfig.increaseP2UnitDamageButton);
 		}	
 	}
 

@@ -91,7 +91,7 @@ public class InfoPanelUI : MonoBehaviour
     /// Rebuilds the whole panel for a card; returns early, leaving the previous contents, if either
     /// ruleset has no rule for the card.
     /// </summary>
-    public void InitializeCardUI(PublicCard card, bool showProg)
+    public void InitializeCardUI(PublicCard card, bool showProg = false)
     {
         rightOpen = false;
         leftOpen = false;
@@ -172,7 +172,7 @@ public class InfoPanelUI : MonoBehaviour
 
         // Three layouts: a card whose own stats hold spawnedUnitLevel, a unit that spawns a
         // levelled unit, or plain unit stats.
-        if (cardRule.SpawnsUnit != UnitId.None)
+        if ((UnitId)cardRule.SpawnsUnit != UnitId.None)
         {
             var unitRule = GameMaster.instance.BattleRuleset.GetUnitRule(cardRule.SpawnsUnit);
 
@@ -202,7 +202,7 @@ public class InfoPanelUI : MonoBehaviour
             }
 
             // Stomper additionally lists the stats of the unit it spawns, appended after its own.
-            if(cardRule.SpawnsUnit == UnitId.Stomper)
+            if((UnitId)cardRule.SpawnsUnit == UnitId.Stomper)
             {
                 var berserkerRule = GameMaster.instance.BattleRuleset.GetUnitRule(unitRule.SpawnsUnit);
                 InitializeUnitStatValues(cardRule, berserkerRule, progressData, theCard.Level);
@@ -341,7 +341,7 @@ public class InfoPanelUI : MonoBehaviour
                 if (config.key == "spawnedUnitLevel")
                 {
                     statUI.warriorStatsButton.gameObject.SetActive(true);
-                    statUI.title.text = GetWarriorLevelStatTitle(unitRule.SpawnsUnit);
+                    statUI.title.text = GetWarriorLevelStatTitle((UnitId)unitRule.SpawnsUnit);
                 }
 
                 // For Zombie, Snek and Ghost this stat is shown under the resurrect-time label.
@@ -388,7 +388,7 @@ public class InfoPanelUI : MonoBehaviour
                 if (config.key == "spawnedUnitLevel")
                 {
                     statUI.warriorStatsButton.gameObject.SetActive(true);
-                    statUI.title.text = GetWarriorLevelStatTitle(cardRule.SpawnsUnit);
+                    statUI.title.text = GetWarriorLevelStatTitle((UnitId)cardRule.SpawnsUnit);
                 }
             }
         }

@@ -59,7 +59,7 @@ public class LeaderboardEntryUI : MonoBehaviour
 			return;
 		}
 
-		if (myData.lbViewType == LeaderboardView.Global ||
+		if (myData.lbViewType == LeaderboardView.Player ||
 		    myData.lbViewType == LeaderboardView.Friends ||
 		    myData.lbViewType == LeaderboardView.LastSeason)
 		{

@@ -3,11 +3,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
 using DG.Tweening.Core;
-using Dalvodor.ResourceLoadHelpers;
 using Dalvodor.Siege.Game;
 using Dalvodor.Siege.SharedDataDefinitions;
-using Dalvodor.Game;
-using Dalvodor.DataHandling;
 using UnityEngine.Analytics;
 using System;
 

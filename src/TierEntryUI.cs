@@ -2,12 +2,10 @@ using UnityEngine;
 using UnityEngine.UI;
 using Dalvodor.Siege.SharedDataDefinitions;
 using Dalvodor.Siege.Game;
-using Dalvodor.Siege.Tools;
 using Dalvodor.Siege;
 using I2.Loc;
 using System.Collections.Generic;
 using TMPro;
-using Company.Extensions;
 using DG.Tweening;
 
 /// <summary>

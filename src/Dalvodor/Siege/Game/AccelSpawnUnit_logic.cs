@@ -1,4 +1,3 @@
-using Dalvodor.Siege.Visualization;
 using Dalvodor.Lockstep;
 using Dalvodor.Siege.SharedDataDefinitions;
 using Dalvodor.Lockstep.Math;

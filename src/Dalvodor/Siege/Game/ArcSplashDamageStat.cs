@@ -2,7 +2,6 @@ using Dalvodor.Lockstep;
 using Dalvodor.Lockstep.Math;
 using Dalvodor.Lockstep.Unit;
 using Dalvodor.Siege.SharedDataDefinitions;
-using Dalvodor.Siege.Visualization;
 
 namespace Dalvodor.Siege.Game
 {

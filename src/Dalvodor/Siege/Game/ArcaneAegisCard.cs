@@ -1,4 +1,3 @@
-using Dalvodor.Lockstep.Geometry;
 using Dalvodor.Lockstep;
 using Dalvodor.Lockstep.Math;
 using Dalvodor.Siege.SharedDataDefinitions;

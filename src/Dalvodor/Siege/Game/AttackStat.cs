@@ -3,7 +3,6 @@ using Dalvodor.Lockstep.Math;
 using Dalvodor.Lockstep.Unit;
 
 using Dalvodor.Siege.SharedDataDefinitions;
-using Dalvodor.Siege.Visualization;
 
 namespace Dalvodor.Siege.Game
 {

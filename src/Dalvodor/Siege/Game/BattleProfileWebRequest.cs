@@ -1,4 +1,3 @@
-using Dalvodor.Siege.State;
 using Dalvodor.Siege.SharedDataDefinitions;
 using Newtonsoft.Json;
 using BestHTTP;

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Text;
 
-using Dalvodor.Siege.DataDefinitions;
 using Dalvodor.Siege.SharedDataDefinitions;
 
 namespace Dalvodor.Siege.Game

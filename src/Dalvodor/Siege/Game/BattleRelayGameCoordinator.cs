@@ -2,10 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Dalvodor.Siege.SharedDataDefinitions;
-using Dalvodor.Siege.Game.Directives;
-using Dalvodor.Lockstep.ComboCommands;
 using Dalvodor.Lockstep.Simulation;
-using Dalvodor.Siege.Cards;
 using UnityEngine.SceneManagement;
 using System;
 using TiltingPoint;
@@ -918,7 +915,7 @@ namespace Dalvodor.Siege.Game
 			return (this.gameSimulationContext.networkMessenger.localPlayerIndex == 0 && this.gameSimulationContext.winner == WinningPlayer.Player0) || (this.gameSimulationContext.networkMessenger.localPlayerIndex == 1 && this.gameSimulationContext.winner == WinningPlayer.Player1);
 		}
 		
-		public void CommandReceived( Dalvodor.Lockstep.ComboCommands.ComboCommand command, int playerIndex, int lockStepTurnID, bool udp )
+		public void CommandReceived( ComboCommand command, int playerIndex, int lockStepTurnID, bool udp )
 		{
 			if( udp )
 			{	
@@ -1187,7 +1184,7 @@ namespace Dalvodor.Siege.Game
 			Dictionary<string, string> fields = new Dictionary<string, string>()
 			{
 				{ "match_id", battleRelayConnector.matchGUID },
-				{ "action", gameSimulationContext.winner == WinningPlayer.Undecided ? "draw" : weWon ? "win" : "lose" },
+				{ "action", gameSimulationContext.winner == WinningPlayer.Draw ? "draw" : weWon ? "win" : "lose" },
 				{ "type", "normal" },
 				{ "match_length", Mathf.RoundToInt((float)gameSimulationContext.GameTimeSpan.TotalSeconds).ToString() },
 

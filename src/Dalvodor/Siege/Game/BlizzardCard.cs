@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Dalvodor.Lockstep.Math;
-using Dalvodor.Lockstep.Random;
 using Dalvodor.Lockstep.Simulation;
 using Dalvodor.Lockstep.SpatialSystem;
-using Dalvodor.Siege.SharedCode;
 
 namespace Dalvodor.Siege.Game
 {

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Dalvodor.Lockstep.Math;
-using Dalvodor.NetworkPorts;
-using Dalvodor.Ruleset;
 using Dalvodor.Siege.SharedDataDefinitions;
 using UnityEngine;
 

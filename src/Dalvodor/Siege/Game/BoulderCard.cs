@@ -1,7 +1,6 @@
 using Dalvodor.Lockstep.Math;
 using Dalvodor.Lockstep.Simulation;
 using Dalvodor.Lockstep.SpatialSystem;
-using Dalvodor.Siege.SharedCode;
 using System;
 using System.Collections.Generic;
 

@@ -72,7 +72,7 @@ namespace Dalvodor.Siege.Game
         void AddCardStat( CardRule cardRule, int playerIndex, int cardLevel)
         {
             // Add units involved with this card
-            if( cardRule.SpawnsUnit != UnitId.None)
+            if( (UnitId)cardRule.SpawnsUnit != UnitId.None)
                 gameSimulationContext.unitFactory.MarkUnitRequired( cardRule.SpawnsUnit);
 
             // Each id must appear in at most one of these groups. Anything not listed as a castle

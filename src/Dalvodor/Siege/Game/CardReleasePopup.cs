@@ -1,5 +1,4 @@
 using DG.Tweening;
-using Dalvodor.Siege.Managers;
 using Dalvodor.Siege.SharedDataDefinitions;
 using System.Collections.Generic;
 using UnityEngine;
@@ -68,7 +67,7 @@ namespace Dalvodor.Siege.Game
         /// </summary>
         public void Show(CardId theNewCard)
         {
-            if(TutorialUI.activeTutorial != TutorialUI.Tutorial.None)
+            if(TutorialUI.activeTutorial != Tutorial.None)
             {
                 return;
             }

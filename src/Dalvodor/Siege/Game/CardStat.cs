@@ -1,9 +1,7 @@
 using Dalvodor.Siege.SharedDataDefinitions;
 using Dalvodor.Lockstep.SpatialSystem;
-using Dalvodor.Lockstep.Collisions;
 using Dalvodor.Lockstep.Math;
 using Dalvodor.Lockstep.Simulation;
-using Dalvodor.Siege.Spell;
 using DG.Tweening;
 
 

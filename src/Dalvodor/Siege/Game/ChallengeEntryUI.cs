@@ -5,7 +5,6 @@ using DG.Tweening;
 using I2.Loc;
 using Dalvodor.Siege.SharedDataDefinitions;
 using TMPro;
-using Unity.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -107,7 +107,7 @@ namespace Dalvodor.Siege.Game
                 clanNameText.text = clanInfo.clan.Name;
                 descriptionText.text = clanInfo.clan.Description;
                 clanCodeText.text = clanInfo.clan.ClanTag;
-                if (clanInfo.clan.LocationType == LocationType.INTL)
+                if (clanInfo.clan.LocationType == ClanLocationType.International)
                 { 
                     locationText.text = ScriptLocalization.Get("_International");
                 }
@@ -134,8 +134,8 @@ namespace Dalvodor.Siege.Game
 
                         // Throws if the player's profile ID is missing from the clan's member map.
                         ClanRank playerRank = clanInfo.clan.Members[pmc.player.PublicProfileID];
-                        settingsButton.SetActive(playerRank == ClanRank.Owner || playerRank == ClanRank.Moderator);
-                        messageButton.SetActive(playerRank == ClanRank.Owner || playerRank == ClanRank.Moderator);
+                        settingsButton.SetActive(playerRank == ClanRank.Leader || playerRank == ClanRank.Moderator);
+                        messageButton.SetActive(playerRank == ClanRank.Leader || playerRank == ClanRank.Moderator);
                     }
                     // Show the clan hub UI for the specific player
                     pmc.mainMenu.clanScreen.clanHub.RefreshUI(clanInfoPayload);
@@ -148,7 +148,7 @@ namespace Dalvodor.Siege.Game
                         leaveButton.gameObject.SetActive(false);
                         // Allow players to join the clan if there's space and their progress means they can join the clan.
                         if ((clanInfo.members.Count < 50) 
-                            && ((clanInfo.clan.Recruitment == ClanRecruitmentType.Open 
+                            && ((clanInfo.clan.Recruitment == ClanRecruitmentType.Public 
                             || clanInfo.clan.Recruitment == ClanRecruitmentType.Private) && pmc.player.PlayerProgress.Tier >= clanInfo.clan.MinimumTier)
                             && pmc.player.PlayerProgress.Level >= 2)
                         {
@@ -266,7 +266,7 @@ namespace Dalvodor.Siege.Game
                 {
                     JoinClan();
                 }
-                else if (clanInfo.clan.Recruitment == ClanRecruitmentType.Open)
+                else if (clanInfo.clan.Recruitment == ClanRecruitmentType.Public)
                 {
                     JoinClan();
                 }
@@ -298,7 +298,7 @@ namespace Dalvodor.Siege.Game
 
         public void JoinClan()
         {
-            new JoinClanWebRequest().Send(clanInfo.clan.id);
+            new JoinClanWebRequest().Send(clanInfo.clan.id, null);
         }
 
         public void LeaveClan()

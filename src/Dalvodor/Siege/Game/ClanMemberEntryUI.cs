@@ -67,7 +67,7 @@ namespace Dalvodor.Siege.Game
             if (pmc.playerClan != null && this.clanInfo.clan.id == pmc.playerClan.id)
             {
                 ClanRank clanRank = clanInfo.clan.Members[pmc.player.PublicProfileID];
-                if (clanRank == ClanRank.Owner || clanRank == ClanRank.Moderator)
+                if (clanRank == ClanRank.Leader || clanRank == ClanRank.Moderator)
                 {
                     pmc.mainMenu.playerProfileUI.ShowClanButtons(pmc);
                 }

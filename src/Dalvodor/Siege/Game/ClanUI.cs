@@ -3,8 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
 using Dalvodor.Siege.SharedDataDefinitions;
-using ArabicSupport;
-using Dalvodor.Siege.Extensions;
 
 namespace Dalvodor.Siege.Game
 {

@@ -1,9 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
-using Dalvodor.Lockstep.Collisions;
 using Dalvodor.Lockstep.Math;
 using Dalvodor.Lockstep.Simulation;
-using Dalvodor.Siege.Spell;
 
 namespace Dalvodor.Siege.Game
 {

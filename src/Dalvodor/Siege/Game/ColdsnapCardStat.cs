@@ -1,5 +1,3 @@
-using Dalvodor.Lockstep.Collisions;
-using Dalvodor.Dalvodor.Siege.Lockstep;
 using Dalvodor.Lockstep.Simulation;
 using Dalvodor.Siege.Game;
 using Dalvodor.Siege.SharedDataDefinitions;

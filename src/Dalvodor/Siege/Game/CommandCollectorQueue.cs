@@ -1,6 +1,5 @@
 using Dalvodor.Lockstep.Simulation;
 using Dalvodor.Siege.SharedDataDefinitions;
-using Dalvodor.Lockstep.Unity;
 using Dalvodor.Lockstep.Math;
 
 namespace Dalvodor.Siege.Game

@@ -1,5 +1,4 @@
 using Dalvodor.Lockstep.SpatialSystem;
-using Dalvodor.Lockstep.Serialization;
 using Dalvodor.Lockstep.Math;
 
 namespace Dalvodor.Siege.Game

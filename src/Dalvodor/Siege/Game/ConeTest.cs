@@ -1,6 +1,3 @@
-using Dalvodor.Lockstep.Common;
-using Dalvodor.Lockstep.Debug;
-using Dalvodor.Lockstep.Game;
 using System;
 using UnityEngine;
 using Dalvodor.Lockstep;

@@ -3,9 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Dalvodor.Lockstep.Simulation;
 using Dalvodor.Lockstep.SpatialSystem;
-using Dalvodor.Lockstep.Collisions;
 using Dalvodor.Lockstep.Math;
-using Dalvodor.Siege.Spell;
 
 namespace Dalvodor.Siege.Game
 {

@@ -1,4 +1,3 @@
-using Dalvodor.Lockstep.Consensus;
 
 namespace Dalvodor.Siege.Game
 {

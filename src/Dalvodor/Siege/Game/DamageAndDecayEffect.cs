@@ -1,5 +1,4 @@
 using Dalvodor.Lockstep.Math;
-using Dalvodor.Lockstep.MapObject;
 using Dalvodor.Lockstep.SpatialSystem;
 
 namespace Dalvodor.Siege.Game

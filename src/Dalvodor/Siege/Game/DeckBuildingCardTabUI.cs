@@ -197,8 +197,8 @@ namespace Dalvodor.Siege.Game
                 case CardSorting.Cost: drPairList.Sort((a, b) => a.rule.ManaCost.CompareTo(b.rule.ManaCost)); break;
                 case CardSorting.Tier: drPairList.Sort((a, b) => a.metaRule.AvailableTier.CompareTo(b.metaRule.AvailableTier)); break;
                 default:
-                    // Titan is ordered by hand: it goes after any rarity whose value is Legendary
-                    // or lower and before any rarity whose value is Standard or higher. Every
+                    // Titan is ordered by hand: it goes after any rarity whose value is Heroic
+                    // or lower and before any rarity whose value is MAX or higher. Every
                     // other pair is ordered by its enum value, and equal rarities return 0.
                     drPairList.Sort(delegate (CardRulePair a, CardRulePair b)
                     {
@@ -208,13 +208,13 @@ namespace Dalvodor.Siege.Game
                         }
                         if (a.metaRule.Rarity == Rarity.Titan)
                         {
-                            if ((int)b.metaRule.Rarity <= (int)Rarity.Legendary) { return 1; }
-                            if ((int)b.metaRule.Rarity >= (int)Rarity.Standard) { return -1; }
+                            if ((int)b.metaRule.Rarity <= (int)Rarity.Heroic) { return 1; }
+                            if ((int)b.metaRule.Rarity >= (int)Rarity.MAX) { return -1; }
                         }
                         if (b.metaRule.Rarity == Rarity.Titan)
                         {
-                            if ((int)a.metaRule.Rarity <= (int)Rarity.Legendary) { return -1; }
-                            if ((int)a.metaRule.Rarity >= (int)Rarity.Standard) { return 1; }
+                            if ((int)a.metaRule.Rarity <= (int)Rarity.Heroic) { return -1; }
+                            if ((int)a.metaRule.Rarity >= (int)Rarity.MAX) { return 1; }
                         }
                         if ((int)a.metaRule.Rarity > (int)b.metaRule.Rarity) { return 1; }
                         if ((int)a.metaRule.Rarity < (int)b.metaRule.Rarity) { return -1; }
@@ -593,7 +593,7 @@ namespace Dalvodor.Siege.Game
             localDisplayCard.CardId = cardId;
             localDisplayCard.Level = card.Level;
 
-            pmc.mainMenu.infoPanel.InitializeCardUI(localDisplayCard, isMetaCardRule: true);
+            pmc.mainMenu.infoPanel.InitializeCardUI(localDisplayCard, showProg: true);
         }
 
         public void ActivateSelectionUI(Vector2 position, DeckBuildingCardUI cardUI)

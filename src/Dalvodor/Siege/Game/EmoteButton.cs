@@ -1,6 +1,5 @@
 using Dalvodor.Siege.SharedDataDefinitions;
 using UnityEngine;
-using visby.NettyWebSocketsTest.Messages;
 using UnityEngine.UI;
 
 namespace Dalvodor.Siege.Game {

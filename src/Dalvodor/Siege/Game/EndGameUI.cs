@@ -6,7 +6,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.SocialPlatforms;
 using UnityEngine.UI;
-using Dalvodor.Siege.Matchmaking;
 using I2.Loc;
 using Dalvodor.Siege.Game;
 using Random = System.Random;

@@ -1,9 +1,6 @@
 using UnityEngine;
 using Dalvodor.Lockstep;
 using System;
-using Dalvodor.Lockstep.Common;
-using Dalvodor.Lockstep.Debug;
-using Dalvodor.Lockstep.Game;
 using Dalvodor.Lockstep.Math;
 
 namespace Dalvodor.Siege.Game

@@ -1,7 +1,6 @@
 using System;
 
 using Dalvodor.Lockstep.SpatialSystem;
-using Dalvodor.Lockstep.Logging;
 
 namespace Dalvodor.Siege.Game
 {

@@ -1,5 +1,4 @@
 using System;
-using Lokum;
 using Dalvodor.Siege.SharedDataDefinitions;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO.Compression;
-using Dalvodor.Player;
 using Dalvodor.Lockstep.Simulation;
-using Dalvodor.Lockstep.Commands;
 using Dalvodor.Lockstep.Math;
 using Dalvodor.Siege.SharedDataDefinitions;
-using Dalvodor.Siege.SharedDataDefinitions.Tournament;
 
 namespace Dalvodor.Siege.Game
 {

@@ -34,6 +34,11 @@ namespace Dalvodor.Siege.Game
         /// Stat multipliers are in thousandths: 1000 leaves a stat unchanged, 1100 is +10 percent.
         /// </summary>
         public const long statMultiplierScale = 1000;
+        /// <summary>
+        /// The same thousandths scale as an int, for int arithmetic: 1000 is 100 percent.
+        /// </summary>
+        public const int PER_MIL = 1000;
+        public const int base1000 = 1000;
 
         public const Int32 targetSearchesPerFrame = 40;
         public const Int32 optionalTargetSearchesPerFrame = 10;
@@ -103,6 +108,34 @@ namespace Dalvodor.Siege.Game
             InAir = 0x08,
             WispPhase = 0x10,
             LayerMask = 0x1C
+        }
+
+        /// <summary>
+        /// Layer bits as ints, for search and avoidance flags.
+        /// </summary>
+        public const int FLAG_GROUND = (int)ObjectFlags.OnGround;
+        public const int FLAG_FLYING = (int)ObjectFlags.InAir;
+
+        /// <summary>
+        /// Damage indices for IUnitDamage.SetDamageEffect: an effect set on a slot is applied by
+        /// the ApplyDamage calls that use the same index. Index 0 is a unit's plain hit, 1 its
+        /// second hit (e.g. a heavy swing or the Hydra's freeze head) and 2 its third (e.g. the
+        /// Hydra's burn head or the Phantom's extra splash).
+        /// </summary>
+        public static class DamageEffectSlot
+        {
+            public const int EffectOnFear = 0;
+            public const int EffectOnSplash = 1;
+            public const int EffectOnAttack = 2;
+        }
+
+        /// <summary>
+        /// Modes for IUnitVisualizer.SetAnimationMode. Mode 1 is a corrupted zombie lying down
+        /// while it enters, and Running is the mode it acts in once it rises.
+        /// </summary>
+        public static class AnimationMode
+        {
+            public const int Running = 2;
         }
 
         public enum UnitEffectId

@@ -37,6 +37,11 @@ namespace Dalvodor.Siege.Game
 
         public bool useLocalWebServer;
 
+		/// <summary>
+		/// Port of the web server on this machine that useLocalWebServer points the game at.
+		/// </summary>
+		public static int localWebServerPort = 5080;
+
 		public event Action<Dictionary<string, string>> iapInitializedCallbacks = a => {};
 
 		public event Action<Scene, Scene> sceneWasLoaded = (a, b) => { };
@@ -138,6 +143,11 @@ namespace Dalvodor.Siege.Game
 
 			instance = this;
 			DontDestroyOnLoad(this);
+			if (useLocalWebServer)
+			{
+				string localUrl = "http://127.0.0.1:" + localWebServerPort + "/";
+				WebAPIRequest.serverPaths = new ServerPaths { APIUrl = localUrl + "api/", statusUrl = localUrl + "status.json", newsUrl = localUrl + "news.json" };
+			}
 			SceneManager.activeSceneChanged += SceneManager_activeSceneChanged;
 			isRestarting = false;
             
@@ -166,12 +176,12 @@ namespace Dalvodor.Siege.Game
 
                     if (megaOfferRule.PurchaseType == Dalvodor.Siege.SharedDataDefinitions.OfferPurchaseType.SKU)
                     {
-                        ButtonLimiter.DisableServerButtons();
-                        iapManager.BeginPurchase(megaOfferRule.StoreId, type: "MEGAOFFER", offerId: megaOfferID);
+                        ButtonLimiter.DisableServerButtons(string.Empty);
+                        iapManager.BeginPurchase(megaOfferRule.StoreId, type: "MEGAOFFER", uniqueId: megaOfferID);
                     }
                     else
                     {
-                        new PurchaseMegaOfferWebRequest().Send(megaOfferID);
+                        new PurchaseMegaOfferWebRequest().Send(megaOfferID, string.Empty);
                     }
                 }
 

@@ -6,7 +6,6 @@ using System.Diagnostics;
 using System.Text;
 using Dalvodor.Lockstep.Math;
 using Dalvodor.Lockstep.Simulation;
-using Dalvodor.Player;
 using Dalvodor.Siege.SharedDataDefinitions;
 
 namespace Dalvodor.Siege.Game

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Dalvodor.Lockstep.Avoidance;
-using Dalvodor.Lockstep.DataDefinitions;
 using Dalvodor.Lockstep.Math;
 using Dalvodor.Lockstep.Simulation;
 using Dalvodor.Lockstep.SpatialSystem;

@@ -1,4 +1,3 @@
-using Dalvodor.Lockstep.AgendaSystem;
 using Dalvodor.Lockstep.Simulation;
 using Dalvodor.Siege.SharedDataDefinitions;
 

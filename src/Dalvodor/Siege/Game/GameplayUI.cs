@@ -2,8 +2,6 @@ using System.Linq;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Dalvodor.Lockstep.LockstepSimulationManagers;
-using Dalvodor.Siege.Model;
 using Dalvodor.Siege.SharedDataDefinitions;
 using TMPro;
 using I2.Loc;
@@ -691,9 +689,9 @@ namespace Dalvodor.Siege.Game
             AudioManager.instance.PlayVictoryCheer();
 
             EndGameUI.WinState state = EndGameUI.WinState.Draw;
-            // A SpectateOnlyTeam winner means there is no winning side, and that is shown as a
+            // A Draw winner means there is no winning side, and that is shown as a
             // draw.
-            if (gameSimulationContext.winner != Dalvodor.Lockstep.DataModel.LockstepTeam.SpectateOnlyTeam) {
+            if (gameSimulationContext.winner != WinningPlayer.Draw) {
                 state = won ? EndGameUI.WinState.Win : EndGameUI.WinState.Loss;
             }
             

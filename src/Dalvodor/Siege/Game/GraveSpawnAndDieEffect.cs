@@ -1,4 +1,3 @@
-using Dalvodor.Lockstep.MapObject;
 using Dalvodor.Lockstep.Math;
 using Dalvodor.Lockstep.SpatialSystem;
 

@@ -1,6 +1,5 @@
 namespace Dalvodor.Siege.Game {
 
-    using Dalvodor.Lockstep.Random;
     using Dalvodor.Lockstep.Math;
 
     using Dalvodor.Lockstep.SpatialSystem;
@@ -134,7 +133,7 @@ namespace Dalvodor.Siege.Game {
 
         public override void TargetFound(Unit unit, int targetIndex, Unit targetUnit) {
             // Late results are ignored once a slot has started attacking.
-            if (attackerStatuses[targetIndex].currentAttackPhase == AttackPhase.Nothing ||
+            if (attackerStatuses[targetIndex].currentAttackPhase == AttackPhase.StartTargetSearch ||
                     attackerStatuses[targetIndex].currentAttackPhase == AttackPhase.WaitingForTarget ||
                     attackerStatuses[targetIndex].currentAttackPhase == AttackPhase.ApproachingTarget) {
                 attackerStatuses[targetIndex].currentAttackTarget = targetUnit;

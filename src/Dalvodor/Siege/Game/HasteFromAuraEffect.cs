@@ -1,4 +1,3 @@
-using Dalvodor.Lockstep.MapObject;
 
 namespace Dalvodor.Siege.Game
 {

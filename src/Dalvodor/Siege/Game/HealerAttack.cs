@@ -2,7 +2,6 @@ namespace Dalvodor.Siege.Game {
 
     using Dalvodor.Lockstep.Math;
     using Dalvodor.Lockstep.SpatialSystem;
-    using Dalvodor.Lockstep.Random;
 
     /// <summary>
     /// Slot 0 either melees an enemy or heals an ally. In heal mode every slot heals its own ally
@@ -195,7 +194,7 @@ namespace Dalvodor.Siege.Game {
         }
 
         public override void TargetFound(Unit unit, int targetIndex, Unit targetUnit) {
-            if (attackerStatuses[targetIndex].currentAttackPhase == AttackPhase.Nothing || attackerStatuses[targetIndex].currentAttackPhase == AttackPhase.WaitingForTarget || attackerStatuses[targetIndex].currentAttackPhase == AttackPhase.ApproachingTarget) {
+            if (attackerStatuses[targetIndex].currentAttackPhase == AttackPhase.StartTargetSearch || attackerStatuses[targetIndex].currentAttackPhase == AttackPhase.WaitingForTarget || attackerStatuses[targetIndex].currentAttackPhase == AttackPhase.ApproachingTarget) {
                 // In melee mode, results for the secondary slots are thrown away.
                 if (targetIndex > 0 && activeAttackType == ActiveAttackType.Melee) {
                     return;

@@ -169,7 +169,7 @@ namespace Dalvodor.Siege.Game
 				this.ChooseRandomTargetInSpinRange(unit);
 				unit.MoveToWispLayer();
 				Vector2Fixed direction = (this.currentTarget.Position - unit.Position).Normalized;
-				this.spinAttackStartPoint = new Vector2Fixed(unit.Position.x, unit.Position.y);
+				this.spinAttackStartPoint = new Vector2Fixed(unit.Position.X, unit.Position.Y);
 				this.spinAttackEndPoint = unit.Position + direction * (unit.unitStatsModifier.attackStat as MultipleAttackStatModifier).attackRanges[1];
 					
 				// The forced movement lasts for the dash duration minus the time already counted

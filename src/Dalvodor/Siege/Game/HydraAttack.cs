@@ -1,5 +1,4 @@
 using Dalvodor.Lockstep;
-using Dalvodor.Lockstep.Entities;
 using Dalvodor.Lockstep.SpatialSystem;
 using Dalvodor.Lockstep.Math;
 

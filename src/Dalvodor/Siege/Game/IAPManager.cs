@@ -7,7 +7,6 @@ using DG.Tweening;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Dalvodor.Siege.SharedDataDefinitions;
-using UnityEngine.Purchasing.Security;
 using Facebook.Unity;
 using I2.Loc;
 

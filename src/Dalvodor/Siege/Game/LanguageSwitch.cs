@@ -1,7 +1,7 @@
 using System.Collections;
 using I2.Loc;
 using TiltingPoint;
-using TiltingPoint.PlayerProperties;
+using static TiltingPoint.PlayerProperties;
 using UnityEngine;
 using Toggle = UnityEngine.UI.Toggle;
 
@@ -42,7 +42,7 @@ namespace Dalvodor.Siege.Game
             // restart then reloads the game in that language.
             if (on && !initialize && Language != LocalizationManager.CurrentLanguageCode)
             {
-                SplashLoadingUI.instance.ShowInitialLoad();
+                SplashLoadingUI.instance.ShowInitialLoad(0);
                 LocalizationManager.CurrentLanguageCode = Language;
                 TiltingPointSDK.SetPlayerKnownProperty(KnownProperties.LanguageCode, Language);
                 GameMaster.instance.TryARestart();

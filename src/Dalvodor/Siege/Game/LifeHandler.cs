@@ -2,7 +2,6 @@ using Dalvodor.Lockstep.Math;
 using System.Collections.Generic;
 using System.Linq;
 
-using Dalvodor.Siege.Visualization;
 
 namespace Dalvodor.Siege.Game
 {

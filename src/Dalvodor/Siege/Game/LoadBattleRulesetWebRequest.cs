@@ -1,6 +1,4 @@
 using System;
-using Dalvodor.Siege.State;
-using Dalvodor.Siege.Utility;
 using Dalvodor.Siege.SharedDataDefinitions;
 using BestHTTP;
 using Newtonsoft.Json;

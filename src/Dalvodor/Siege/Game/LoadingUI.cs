@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using TMPro;
 using Dalvodor.Siege.SharedDataDefinitions;
-using Dalvodor.Siege.Tools;
 using Dalvodor.Siege.Game;
 using DG.Tweening;
 

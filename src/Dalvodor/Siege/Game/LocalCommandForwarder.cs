@@ -1,5 +1,4 @@
 using Dalvodor.Lockstep.Math;
-using Dalvodor.Lockstep.Unity;
 using Dalvodor.Siege.Game;
 using Dalvodor.Siege.SharedDataDefinitions;
 

@@ -120,7 +120,7 @@ namespace Dalvodor.Siege.Game
             base.OnBattleCompleted();
 
             var chest = new ChestSlot();
-            chest.Rarity = ChestRarity.Silver;
+            chest.Rarity = (int)ChestRarity.Silver;
 
             var p0pbr = new PlayerBattleRewardPayload
             {

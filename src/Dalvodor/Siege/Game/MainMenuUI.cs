@@ -9,7 +9,6 @@ using TMPro;
 using DG.Tweening;
 using Dalvodor.Siege.SharedDataDefinitions;
 using Newtonsoft.Json;
-using Dalvodor.Siege.Services;
 
 namespace Dalvodor.Siege.Game
 {
@@ -103,6 +102,8 @@ namespace Dalvodor.Siege.Game
 		public VictoryRewardUI victoryRewardUI { get; private set; }
 
 		public int currentTierPage { get; set; }
+		// Page index of the clan page, where the clan browser lives (pages: 0 shop, 1 deck builder, 2 battle, 3 clan, 4 challenges)
+		public enum TierPage { Browse = 3 }
 
 		public bool SwrveOfferVisible { get; private set; }
 
@@ -423,7 +424,7 @@ namespace Dalvodor.Siege.Game
 				(CardReleasePopup.instance.pendingNewCardReleasePopup))
 				yield return null;
 
-			if (TutorialUI.activeTutorial == TutorialType.NONE)
+			if (TutorialUI.activeTutorial == Tutorial.None)
 				SocialManager.instance.OnMainMenuLoaded();
 		}
 
@@ -484,7 +485,7 @@ namespace Dalvodor.Siege.Game
 
 			if (Shop != null)
 			{
-				Shop.RefreshShopContents(pmc.player.StoreContents, pmc.player.StoreDealState);
+				Shop.RefreshShopContents(pmc.player.StoreContents, pmc.player.StoreDealState, false);
 			}
 
 			if (clanScreen != null)
@@ -543,14 +544,14 @@ namespace Dalvodor.Siege.Game
 				startTime = Time.unscaledTime;
 
 			// Swipe
-			if (!lockTouchScroll && pmc.player != null && pmc.player.currentActiveTutorial == TutorialType.NONE)
+			if (!lockTouchScroll && pmc.player != null && pmc.player.currentActiveTutorial == Tutorial.None)
 				ScrollInputProcessor();
 
 			// Android Back-Button handling
 			if (Input.GetKeyDown(KeyCode.Escape) && !SwrveOfferVisible)
 			{
 				// Bug #27941 - Main Menu: Hitting the Back button on launching Tutorial popup closes the game
-				if (TutorialUI.instance != null && TutorialUI.activeTutorial != TutorialType.NONE)
+				if (TutorialUI.instance != null && TutorialUI.activeTutorial != Tutorial.None)
 					return;
 
 				// This handles priority of where the back button should go
@@ -1090,7 +1091,7 @@ namespace Dalvodor.Siege.Game
         /// removing an absent ID changes nothing.
         /// </summary>
         private List<int> scrollLocks = new List<int>(); //IDs for callers that want to lock the scrolling
-        public void SetScrollLock(bool isLocked, int handlerID)
+        public void SetScrollLock(bool isLocked, int handlerID = -50)
         {
             if (isLocked && !scrollLocks.Contains(handlerID))
             {

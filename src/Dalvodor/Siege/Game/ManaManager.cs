@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Dalvodor.Lockstep.DataDefinitions;
 using Dalvodor.Lockstep.Math;
 using Dalvodor.Lockstep.Simulation;
 using Dalvodor.Siege.SharedDataDefinitions;

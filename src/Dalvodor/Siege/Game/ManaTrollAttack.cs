@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Dalvodor.Lockstep.SpatialSystem;
-using Dalvodor.Collections;
 
 namespace Dalvodor.Siege.Game
 {
@@ -203,7 +202,7 @@ namespace Dalvodor.Siege.Game
 				overlapCircle.centerPoint = unit.Position;
 				overlapCircle.shapeRadius = (unit.unitStatsModifier.damageStat as MultiDamageStatModifier).secondarySplashRadius;
 
-				IPartitionListEnumerable<Unit> enumerable = unit.gameSimulationContext.spatialPartition.ListOverlappedObjects(overlapCircle, allyTargetVerificationPredicate);
+				var enumerable = unit.gameSimulationContext.spatialPartition.ListOverlappedObjects(overlapCircle, allyTargetVerificationPredicate);
 				foreach (Unit overlappedUnit in enumerable)
 				{
 					if (unit == overlappedUnit || overlappedUnit.unitStatsModifier.lifeStat.isBuilding || overlappedUnit.unitStatsModifier.lifeStat.isTitan)
@@ -273,7 +272,7 @@ namespace Dalvodor.Siege.Game
 				overlapCircle.shapeRadius = (unit.unitStatsModifier.damageStat as MultiDamageStatModifier).secondarySplashRadius;
 
 				var overlappedUnits = new List<Unit>();
-				IPartitionListEnumerable<Unit> enumerable = unit.gameSimulationContext.spatialPartition.ListOverlappedObjects(overlapCircle, unit.unitStatsModifier.targetSearchStat.targetVerificationPredicate);
+				var enumerable = unit.gameSimulationContext.spatialPartition.ListOverlappedObjects(overlapCircle, unit.unitStatsModifier.targetSearchStat.targetVerificationPredicate);
 				foreach (Unit overlappedUnit in enumerable)
 				{
 					if (!overlappedUnit.unitStatsModifier.lifeStat.isBuilding)
@@ -366,7 +365,7 @@ namespace Dalvodor.Siege.Game
 
 			Predicate<int> verificationPredicate = hitAir ? airTargetVerificationPredicate : unit.unitStatsModifier.targetSearchStat.targetVerificationPredicate;
 
-			IPartitionListEnumerable<Unit> enumerable = unit.gameSimulationContext.spatialPartition.ListOverlappedObjects(overlapCircle, verificationPredicate);
+			var enumerable = unit.gameSimulationContext.spatialPartition.ListOverlappedObjects(overlapCircle, verificationPredicate);
 			foreach (Unit overlappedUnit in enumerable)
 			{
 				if (doKnockback == true)
@@ -394,7 +393,7 @@ namespace Dalvodor.Siege.Game
 			overlapCircle.centerPoint = unit.Position;
 			overlapCircle.shapeRadius = radius;
 
-			IPartitionListEnumerable<Unit> enumerable = unit.gameSimulationContext.spatialPartition.ListOverlappedObjects(overlapCircle, unit.unitStatsModifier.targetSearchStat.targetVerificationPredicate);
+			var enumerable = unit.gameSimulationContext.spatialPartition.ListOverlappedObjects(overlapCircle, unit.unitStatsModifier.targetSearchStat.targetVerificationPredicate);
 			foreach (Unit overlappedUnit in enumerable)
 			{
 				var distanceFromCenter = (overlappedUnit.Position - unit.Position).Length;
@@ -420,7 +419,7 @@ namespace Dalvodor.Siege.Game
 			overlapCircle.centerPoint = unit.Position;
 			overlapCircle.shapeRadius = (unit.unitStatsModifier.damageStat as MultiDamageStatModifier).secondarySplashRadius;
 
-			IPartitionListEnumerable<Unit> enumerable = unit.gameSimulationContext.spatialPartition.ListOverlappedObjects(overlapCircle, allyTargetVerificationPredicate);
+			var enumerable = unit.gameSimulationContext.spatialPartition.ListOverlappedObjects(overlapCircle, allyTargetVerificationPredicate);
 			foreach (Unit overlappedUnit in enumerable)
 			{
 				if (unit == overlappedUnit || overlappedUnit.unitStatsModifier.lifeStat.isBuilding || overlappedUnit.unitStatsModifier.lifeStat.isTitan)

@@ -254,7 +254,7 @@ namespace Dalvodor.Siege.Game
 			overlapCirle.centerPoint = unit.Position;
 			overlapCirle.shapeRadius = martyrStat.healRadius;
 
-			IPartitionListEnumerable<Unit> enumerable = unit.gameSimulationContext.spatialPartition.ListOverlappedObjects(overlapCirle, healTargetVerificationPredicate);
+			var enumerable = unit.gameSimulationContext.spatialPartition.ListOverlappedObjects(overlapCirle, healTargetVerificationPredicate);
 			foreach (Unit overlappedUnit in enumerable)
 			{
 				if (overlappedUnit.unitStatsModifier.lifeStat.isBuilding)
@@ -292,7 +292,7 @@ namespace Dalvodor.Siege.Game
 			overlapCirle.centerPoint = unit.Position;
 			overlapCirle.shapeRadius = martyrStat.healRadius;
 
-			IPartitionListEnumerable<Unit> enumerable = unit.gameSimulationContext.spatialPartition.ListOverlappedObjects(overlapCirle, unit.unitStatsModifier.targetSearchStat.targetVerificationPredicate);
+			var enumerable = unit.gameSimulationContext.spatialPartition.ListOverlappedObjects(overlapCirle, unit.unitStatsModifier.targetSearchStat.targetVerificationPredicate);
 			foreach (Unit overlappedUnit in enumerable)
 			{
 				SimpleDamage.ApplyDamageBasedOnTargetType(unit, overlappedUnit);

@@ -1,5 +1,3 @@
-using Dalvodor.Siege.State;
-using Dalvodor.Siege.Utility;
 using Dalvodor.Siege.SharedDataDefinitions;
 using Newtonsoft.Json;
 using BestHTTP;

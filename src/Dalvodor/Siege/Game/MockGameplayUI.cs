@@ -1,6 +1,5 @@
 using Dalvodor.Lockstep.Math;
 using Dalvodor.Siege.SharedDataDefinitions;
-using Dalvodor.Siege.Vfx;
 using System.Linq;
 using TMPro;
 using UnityEngine;

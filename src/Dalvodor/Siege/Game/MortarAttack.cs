@@ -111,7 +111,7 @@ namespace Dalvodor.Siege.Game
                     // states.
                     overlapCircle.shapeRadius = retreating ? mortarStat.retreatStopRadius : mortarStat.retreatStartRadius;
                     enemiesInRetreatRadius = false;
-                    IList<Unit> buildingList = unit.gameSimulationContext.spatialPartition.ListOverlappedObjects(overlapCircle, unit.unitStatsModifier.targetSearchStat.targetVerificationPredicate);
+                    var buildingList = unit.gameSimulationContext.spatialPartition.ListOverlappedObjects(overlapCircle, unit.unitStatsModifier.targetSearchStat.targetVerificationPredicate);
                     foreach (Unit overlappedUnit in buildingList)
                     {
                         // Buildings in range never cause a retreat; only the first non-building

@@ -1,6 +1,5 @@
 using Dalvodor.Lockstep.Math;
 
-using Dalvodor.Siege.Visualization;
 
 namespace Dalvodor.Siege.Game
 {

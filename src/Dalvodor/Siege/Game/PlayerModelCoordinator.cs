@@ -4,14 +4,11 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using UnityEngine;
 using Dalvodor.Siege.SharedDataDefinitions;
-using Dalvodor.Siege.NativeDataDefinitions;
-using Dalvodor.Siege.SessionRequestUtilities;
 using UnityEngine.UI;
 using DG.Tweening;
 using Facebook.Unity;
 using I2.Loc;
 using TiltingPoint;
-using TiltingPoint.Purchasing;
 using UnityEngine.Purchasing;
 namespace Dalvodor.Siege.Game
 {
@@ -182,11 +179,11 @@ namespace Dalvodor.Siege.Game
             // A player with no tutorial and the default name "NewPlayer" has not picked a name
             // yet. The login UI asks for one, and the loop below waits until PlayerNameUpdated
             // changes DisplayName.
-            if (player.currentActiveTutorial == PlayerTutorials.TutorialType.None && player.DisplayName == "NewPlayer" && LoginUI.instance != null)
+            if (player.currentActiveTutorial == Tutorial.None && player.DisplayName == "NewPlayer" && LoginUI.instance != null)
             {
                 LoginUI.instance.Initialize(this);
             }
-            while (player.currentActiveTutorial == PlayerTutorials.TutorialType.None && player.DisplayName == "NewPlayer")
+            while (player.currentActiveTutorial == Tutorial.None && player.DisplayName == "NewPlayer")
             {
                 yield return null;
             }
@@ -269,7 +266,7 @@ namespace Dalvodor.Siege.Game
             tutorialUI.CheckForTutorialFight();
             // The main menu is activated only when no tutorial is running and no battle is being
             // rejoined. Otherwise the tutorial fight or the battle scene takes over.
-            if(player.currentActiveTutorial == PlayerTutorials.TutorialType.None && string.IsNullOrEmpty(activeBattleToken))
+            if(player.currentActiveTutorial == Tutorial.None && string.IsNullOrEmpty(activeBattleToken))
             {
                 Debug.Log("MM Scene activated " + Time.realtimeSinceStartup);
                 mainMenu.OnMenuSceneActivated();
@@ -552,7 +549,7 @@ namespace Dalvodor.Siege.Game
             {
                 clanChat = new ClanChatConnector();
             }
-            if (clanChat.state == ClanChatConnector.ConnectionState.Uninitialized || 
+            if (clanChat.state == ClanChatConnector.ConnectionState.StartingUp || 
                 clanChat.state == ClanChatConnector.ConnectionState.Disconnected)
             {
 
@@ -569,7 +566,7 @@ namespace Dalvodor.Siege.Game
             {
                 clanChat = new ClanChatConnector();
             }
-            if (clanChat.state == ClanChatConnector.ConnectionState.Uninitialized ||
+            if (clanChat.state == ClanChatConnector.ConnectionState.StartingUp ||
                 clanChat.state == ClanChatConnector.ConnectionState.Disconnected)
             {
                 new JoinClanChatWebRequest().Send();

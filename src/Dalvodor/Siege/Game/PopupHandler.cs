@@ -26,7 +26,7 @@ namespace Dalvodor.Siege.Game
 		{
 			get
 			{
-				if ( disableType == UIDisableType.CanvasEnableDisable && canvasDisabler != null )
+				if ( disableType == UIDisableType.CanvasDisable && canvasDisabler != null )
 					return canvasDisabler.enabled;
 				
 				if ( disableType == UIDisableType.GameObjectDeactivate )
@@ -38,7 +38,7 @@ namespace Dalvodor.Siege.Game
 
 			set
 			{
-				if ( disableType == UIDisableType.CanvasEnableDisable && canvasDisabler != null )
+				if ( disableType == UIDisableType.CanvasDisable && canvasDisabler != null )
 					canvasDisabler.enabled = value;
 				
 				if ( disableType == UIDisableType.GameObjectDeactivate )

@@ -65,7 +65,7 @@ namespace Dalvodor.Siege.Game
             GameSimulationContext gameSim = GameCoordinator.instance.gameSimulationContext;
             BattleRuleset ruleset = GameMaster.instance.BattleRuleset;
 
-            int count = gameSim.playerProfiles[0].ActiveDeck.TroopCards.Count;
+            int count = gameSim.playerProfiles[0].ActiveDeck.TroopCards.Length;
             for (int i = 0; i < count; i++)
             {
                 PublicCard card = gameSim.playerProfiles[0].ActiveDeck.TroopCards[i];
@@ -79,7 +79,7 @@ namespace Dalvodor.Siege.Game
                 CreatePool(unitId, 0);
             }
 
-            count = gameSim.playerProfiles[0].ActiveDeck.SpellCards.Count;
+            count = gameSim.playerProfiles[0].ActiveDeck.SpellCards.Length;
             for (int i = 0; i < count; i++)
             {
                 PublicCard card = gameSim.playerProfiles[0].ActiveDeck.SpellCards[i];
@@ -91,7 +91,7 @@ namespace Dalvodor.Siege.Game
             }
 
 
-            count = gameSim.playerProfiles[1].ActiveDeck.TroopCards.Count;
+            count = gameSim.playerProfiles[1].ActiveDeck.TroopCards.Length;
             for (int i = 0; i < count; i++)
             {
                 PublicCard card = gameSim.playerProfiles[1].ActiveDeck.TroopCards[i];
@@ -102,7 +102,7 @@ namespace Dalvodor.Siege.Game
                 CreatePool(unitId, 1);
             }
 
-            count = gameSim.playerProfiles[1].ActiveDeck.SpellCards.Count;
+            count = gameSim.playerProfiles[1].ActiveDeck.SpellCards.Length;
             for (int i = 0; i < count; i++)
             {
                 PublicCard card = gameSim.playerProfiles[1].ActiveDeck.SpellCards[i];

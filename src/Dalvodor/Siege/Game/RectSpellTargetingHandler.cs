@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Dalvodor.Lockstep.Math;
-using Dalvodor.Lockstep.Physics;
 using Dalvodor.Lockstep.SpatialSystem;
 using Dalvodor.Lockstep.Simulation;
 using Dalvodor.Siege.SharedDataDefinitions;

@@ -1,5 +1,4 @@
 using Dalvodor.Lockstep;
-using Dalvodor.Lockstep.Common.AI;
 using Dalvodor.Lockstep.Math;
 using Dalvodor.Lockstep.SpatialSystem;
 

@@ -1,7 +1,5 @@
 using UnityEngine;
 
-using Mystery_Squiggle;
-using GameConstants = Dalvodor.Siege.SharedDataDefinitions.GameConstants;
 using Dalvodor.Siege.SharedDataDefinitions;
 
 using Dalvodor.Siege.Game;

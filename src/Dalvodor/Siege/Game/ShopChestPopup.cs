@@ -5,7 +5,6 @@ using TMPro;
 using DG.Tweening;
 using Dalvodor.Siege.SharedDataDefinitions;
 using I2.Loc;
-using Dalvodor.Siege.Enums;
 
 namespace Dalvodor.Siege.Game {
 	[Serializable()]

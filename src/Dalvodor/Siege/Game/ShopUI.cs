@@ -992,7 +992,7 @@ namespace Dalvodor.Siege.Game
         {
             foreach (GemUIItem item in gemUIItems)
             {
-                if (item.gemID == GemId.Its4SigilsOrLess)
+                if (item.gemID == GemId.Package1)
                 {
                     item.realMoneyCostText.text = I2.Loc.ScriptLocalization.Get("Free");
                 }

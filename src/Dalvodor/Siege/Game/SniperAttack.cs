@@ -5,7 +5,6 @@ using Dalvodor.Lockstep;
 using Dalvodor.Lockstep.Math;
 using Dalvodor.Lockstep.SpatialSystem;
 
-using Dalvodor.Siege.Game.SpatialSystem;
 
 namespace Dalvodor.Siege.Game
 {
@@ -64,7 +63,7 @@ namespace Dalvodor.Siege.Game
         {
             // Target results are ignored once an attack is under way, so a late search result
             // cannot cut a shot short.
-            if ((currentAttackPhase == AttackPhase.NoAttack) ||
+            if ((currentAttackPhase == AttackPhase.StartTargetSearch) ||
                 (currentAttackPhase == AttackPhase.WaitingForTarget) ||
                 (currentAttackPhase == AttackPhase.ApproachingTarget))
             {

@@ -110,7 +110,7 @@ namespace Dalvodor.Siege.Game
             // finishes or is skipped.
             GameMaster.instance.pmc.mainMenu.socialAuthDone = false;
 
-            if (GameMaster.instance.pmc.player.currentActiveTutorial != TutorialControl.TutorialType.None) { return;}
+            if (GameMaster.instance.pmc.player.currentActiveTutorial != Tutorial.None) { return;}
 
             // socialActivated stays true after the first pass, so later calls only reset
             // socialAuthDone.

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Dalvodor.Lockstep;
 using Dalvodor.Lockstep.Math;
-using Dalvodor.Lockstep.Physics;
 using Dalvodor.Lockstep.SpatialSystem;
 using Dalvodor.Lockstep.Simulation;
 using Dalvodor.Siege.SharedDataDefinitions;
@@ -55,7 +54,7 @@ namespace Dalvodor.Siege.Game
                 case SpellState.Running:
                     if (accumulatedMilliseconds >= stats.spawnInMilliseconds)
                     {
-                        if (stats.spawnPattern == (int)SpawnPattern.Bramble)
+                        if (stats.spawnPattern == (int)WavePattern.Bramble)
                         {
                             SpawnBrambles(stats);
                         }

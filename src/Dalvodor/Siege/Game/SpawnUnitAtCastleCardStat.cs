@@ -1,5 +1,4 @@
 using Dalvodor.Lockstep.Math;
-using Dalvodor.Lockstep.Physics;
 using Dalvodor.Lockstep.SpatialSystem;
 using Dalvodor.Lockstep.Simulation;
 using Dalvodor.Siege.SharedDataDefinitions;

@@ -1,7 +1,6 @@
 using Dalvodor.Lockstep.Math;
 using Dalvodor.Lockstep.Unit;
 using Dalvodor.Lockstep.SpatialSystem;
-using Dalvodor.Lockstep.Data;
 
 namespace Dalvodor.Siege.Game
 {

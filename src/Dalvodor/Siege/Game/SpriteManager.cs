@@ -213,7 +213,7 @@ namespace Dalvodor.Siege.Game
 			
 			// Set the titan border appropriately.
 			bool isTitanCard = false;
-			if(rule.SpawnsUnit != UnitId.None)
+			if((UnitId)rule.SpawnsUnit != UnitId.None)
 			{
 				UnitRule unitRule = GameMaster.instance.BattleRuleset.GetUnitRule(rule.SpawnsUnit);
 				if(unitRule.Stats.ContainsKey("isTitan"))

@@ -194,7 +194,7 @@ namespace Dalvodor.Siege.Game
             overlapCircle.centerPoint = unit.Position;
             overlapCircle.shapeRadius = radius;
 
-            List<Unit> targetList = unit.gameSimulationContext.spatialPartition.ListOverlappedObjects(overlapCircle, unit.unitStatsModifier.targetSearchStat.targetVerificationPredicate);
+            var targetList = unit.gameSimulationContext.spatialPartition.ListOverlappedObjects(overlapCircle, unit.unitStatsModifier.targetSearchStat.targetVerificationPredicate);
 
             foreach (Unit targetUnit in targetList)
             {
@@ -228,7 +228,7 @@ namespace Dalvodor.Siege.Game
 
             rectangleSearch.SetParameters(center, lineLength, lineWidth, unit.Rotation);
 
-            List<Unit> targetList = unit.gameSimulationContext.spatialPartition.ListOverlappedObjects(rectangleSearch, unit.unitStatsModifier.targetSearchStat.targetVerificationPredicate);
+            var targetList = unit.gameSimulationContext.spatialPartition.ListOverlappedObjects(rectangleSearch, unit.unitStatsModifier.targetSearchStat.targetVerificationPredicate);
 
             foreach (Unit targetUnit in targetList)
             {
@@ -288,7 +288,7 @@ namespace Dalvodor.Siege.Game
             int targetCount = 0;
 
             // count candidates
-            List<Unit> targetList = unit.gameSimulationContext.spatialPartition.ListOverlappedObjects(overlapCircle, unit.unitStatsModifier.targetSearchStat.targetVerificationPredicate);
+            var targetList = unit.gameSimulationContext.spatialPartition.ListOverlappedObjects(overlapCircle, unit.unitStatsModifier.targetSearchStat.targetVerificationPredicate);
 
             foreach (Unit targetUnit in targetList)
             {

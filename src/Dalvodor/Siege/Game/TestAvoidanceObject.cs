@@ -71,7 +71,7 @@ namespace Dalvodor.Siege.Game {
                     list,
                     rangeSq,
                     (int)Constants.SpatialHashQuery.Objects,
-                    false));
+                    false, (int)Constants.SpatialHashQuery.Objects));
 
             this.Velocity = spAvoidanceAgent.newVelocity_;
             // Caps speed at MaxVelocityFixed and keeps the direction. Slower vectors pass through

@@ -1,16 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Dalvodor.Lockstep.Interpolation;
 using Dalvodor.Lockstep.Math;
 using Dalvodor.Lockstep.Simulation;
-using Dalvodor.Lockstep.Unity;
 using UnityEngine;
-using Dalvodor.Lockstep.Unity.SpatialStructure;
 using System.Collections.Concurrent;
 using Dalvodor.Siege.Game;
-using Dalvodor.Siege.Scripts.Audio;
-using Dalvodor.Siege.Game.Effect;
 
 namespace Dalvodor.Siege.Game
 {

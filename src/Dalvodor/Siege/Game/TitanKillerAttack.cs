@@ -7,7 +7,6 @@ using Dalvodor.Lockstep;
 using Dalvodor.Lockstep.Math;
 using Dalvodor.Lockstep.SpatialSystem;
 
-using Dalvodor.Siege.Game.SpatialSystem;
 
 namespace Dalvodor.Siege.Game
 {
@@ -316,7 +315,7 @@ namespace Dalvodor.Siege.Game
             bool foundTitan = false;
 
             // count candidates
-            List<Unit> targetList = unit.gameSimulationContext.spatialPartition.ListOverlappedObjects(overlapCircle, unit.unitStatsModifier.targetSearchStat.targetVerificationPredicate);
+            var targetList = unit.gameSimulationContext.spatialPartition.ListOverlappedObjects(overlapCircle, unit.unitStatsModifier.targetSearchStat.targetVerificationPredicate);
 
             foreach (Unit targetUnit in targetList)
             {

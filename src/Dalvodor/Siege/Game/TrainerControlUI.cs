@@ -53,7 +53,7 @@ namespace Dalvodor.Siege.Game
                 {
                     ExitTrainer();
                 }
-                else if (exitMenuExpander.retractState == ExpandingMenuUI.AnimState.Ready)
+                else if (exitMenuExpander.retractState == ExpandingMenuUI.AnimState.Begin)
                 {
                     exitMenuExpander.ToggleDisplay();
                 }

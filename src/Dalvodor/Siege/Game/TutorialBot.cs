@@ -116,11 +116,11 @@ namespace Dalvodor.Siege.Game
             var deck = context.playerProfiles[0].ActiveDeck;
             //handle handling into correct slot
             var troopCards = new CardId[4];
-            // A troop card that is missing from the deck leaves its slot Unspecified, and the loop
+            // A troop card that is missing from the deck leaves its slot None, and the loop
             // below fills that slot.
             foreach (var card in deck.TroopCards)
             {
-                if (card != null && card.CardId != CardId.Unspecified)
+                if (card != null && card.CardId != CardId.None)
                 {
                     //try putting the troops first in the correct slots for the tutorial
                     if (card.CardId == CardId.Swordsman)
@@ -136,15 +136,15 @@ namespace Dalvodor.Siege.Game
             //handle rest of troops so we have no nulls in the deck
             int startingIndex = 0;
             // Each empty slot takes the next deck troop that is not one of the four fixed cards.
-            // startingIndex keeps one card from filling two slots, and a slot stays Unspecified if
+            // startingIndex keeps one card from filling two slots, and a slot stays None if
             // the deck runs out of such cards.
             for (int i = 0; i < troopCards.Length; i++)
             {
-                if (troopCards[i] == CardId.Unspecified)
+                if (troopCards[i] == CardId.None)
                 {
                     for (int j = startingIndex; j < deck.TroopCards.Length; j++)
                     {
-                        if (deck.TroopCards[j] != null && deck.TroopCards[j].CardId != CardId.Unspecified
+                        if (deck.TroopCards[j] != null && deck.TroopCards[j].CardId != CardId.None
                             && deck.TroopCards[j].CardId!= CardId.Swordsman && deck.TroopCards[j].CardId != CardId.Archer
                             && deck.TroopCards[j].CardId != CardId.Werewolf && deck.TroopCards[j].CardId != CardId.Ballista)
                         {
@@ -174,7 +174,7 @@ namespace Dalvodor.Siege.Game
                     int playerspellCount = 1;
                     foreach (var card in deck.SpellCards)
                     {
-                        if (card != null && card.CardId != CardId.Unspecified && card.CardId != CardId.Fireball && playerspellCount <= 8)
+                        if (card != null && card.CardId != CardId.None && card.CardId != CardId.Fireball && playerspellCount <= 8)
                         {
                             spellCards.Add(card.CardId);
                             playerspellCount++;
@@ -204,7 +204,7 @@ namespace Dalvodor.Siege.Game
                             spells.Add(CardId.OrcThrasher);
                             count++;
                         }
-                        if (card != null && card.CardId != CardId.Unspecified && card.CardId != CardId.OrcThrasher && count <= 8)
+                        if (card != null && card.CardId != CardId.None && card.CardId != CardId.OrcThrasher && count <= 8)
                         {
                             spells.Add(card.CardId);
                             count++;
@@ -273,13 +273,13 @@ namespace Dalvodor.Siege.Game
                         }
                     }
                     //deal with the unit stats for spawning
-                    UnitStats stats = context.unitFactory.GetUnitStatForTutorial(SharedDataDefinitions.CardId.TutorialTower, SharedDataDefinitions.PlayerIndexConsts.BluePlayerIndex);
+                    UnitStats stats = context.unitFactory.GetUnitStatForTutorial((int)SharedDataDefinitions.UnitId.SwordsmanTower, SharedDataDefinitions.PlayerIndexConsts.BluePlayerIndex);
                     stats.lifeStat.maxHealth = stats.lifeStat.maxHealth/2;
                     var childStats = stats.spawnStat.spawnedUnitStats;
                     // The child's max health becomes half of the parent's already halved value, so
                     // a parent with 2000 gives 1000 and a child with 500.
                     childStats.lifeStat.maxHealth = stats.lifeStat.maxHealth / 2;
-                    UnitStats stats2 = context.unitFactory.GetUnitStatForTutorial(SharedDataDefinitions.CardId.Swordsman, SharedDataDefinitions.PlayerIndexConsts.BluePlayerIndex);
+                    UnitStats stats2 = context.unitFactory.GetUnitStatForTutorial((int)SharedDataDefinitions.UnitId.Swordsman, SharedDataDefinitions.PlayerIndexConsts.BluePlayerIndex);
                     stats2.lifeStat.maxHealth = stats2.lifeStat.maxHealth / 2;
                     break;
             }

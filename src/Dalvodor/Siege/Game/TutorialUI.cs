@@ -1300,20 +1300,20 @@ namespace Dalvodor.Siege.Game
                 (ILockstepSimulant simulant) => {
                     var unit = simulant as Unit;
 
-                    // Counts only living, non-building, non-titan units that belong to Player1.
+                    // Counts only living, non-building, non-titan units that belong to player 0.
                     if (unit != null && unit.Alive
-                        && unit.unitStatsModifier.unitStats.playerIndex == PlayerIndex.Player1
+                        && unit.unitStatsModifier.unitStats.playerIndex == GameConstants.player0Index
                         && !unit.unitStatsModifier.lifeStat.isBuilding
                         && !unit.unitStatsModifier.lifeStat.isTitan) {
-                        // Armoribus is the only unit counted as a siege unit. Any other qualifying
+                        // Ballista is the only unit counted as a siege unit. Any other qualifying
                         // unit counts as protection.
-                        if (unit.unitStatsModifier.unitStats.unitId == CardId.Armoribus) {
+                        if (unit.unitStatsModifier.unitStats.unitId == (int)UnitId.Ballista) {
                             hasSiegeUnits = true;
                         } else {
                             hasSiegeProtection = true;
                         }
 
-                        if (unit.playerIndex == PlayerIndex.Player1 && SiegeCameraControl.siegeCameras[0] != null) {
+                        if (unit.playerIndex == GameConstants.player0Index && SiegeCameraControl.siegeCameras[0] != null) {
                             Camera camera = SiegeCameraControl.siegeCameras[0].theCamera;
                             Vector3 screenPoint = camera.WorldToScreenPoint(GameCoordinator.instance.GetInterpolatedUnitPosition(unit));
                             // Converts to 0..1 viewport space and adds half a pixel. For example,

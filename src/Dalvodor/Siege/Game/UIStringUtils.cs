@@ -17,7 +17,7 @@ namespace Dalvodor.Siege.Game
         /// and with displayDualValues a 1 day 0 hour span still shows "0 hours" only if
         /// displayZeroValues is set.
         /// </summary>
-        public static string TimeStringForSeconds(TimeSpan timeSpan, bool displayZeroValues, bool displayDualValues)
+        public static string TimeStringForSeconds(TimeSpan timeSpan, bool displayZeroValues = false, bool displayDualValues = true)
         {
             int days = timeSpan.Days;
             int hours = timeSpan.Hours;

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using Dalvodor.Lockstep.Avoidance;
-using Dalvodor.Lockstep.Common.AI;
-using Dalvodor.Lockstep.Common.Player;
 
 using Dalvodor.Lockstep.Unit;
 

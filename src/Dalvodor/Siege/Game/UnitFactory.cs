@@ -6,7 +6,6 @@ using Dalvodor.Lockstep.SpatialSystem;
 using Dalvodor.Lockstep.Simulation;
 using Dalvodor.Siege;
 using Dalvodor.Siege.SharedDataDefinitions;
-using Dalvodor.Siege.Game.AvoidanceSystem;
 
 namespace Dalvodor.Siege.Game
 {

@@ -1,5 +1,3 @@
-using LockstepDefinitions = Dalvodor.Lockstep.Definitions.Definitions;
-using Dalvodor.DataDefinitions.File.Unit;
 
 
 namespace Dalvodor.Siege.Game

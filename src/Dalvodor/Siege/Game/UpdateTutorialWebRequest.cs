@@ -41,9 +41,9 @@ namespace Dalvodor.Siege.Game
             TutorialUpdatePayload p = JsonConvert.DeserializeObject<TutorialUpdatePayload>(resp.DataAsText);
             GameMaster.instance.pmc.RefreshRemotePlayer(p.Player, false);
 
-            // Only the pair TutorialNone with zero actions calls TutorialFinished. Any other
+            // Only the pair None with zero actions calls TutorialFinished. Any other
             // update just refreshes the player.
-            if (current == Tutorial.TutorialNone && completed == 0)
+            if (current == Tutorial.None && completed == 0)
             {
                 SocialManager.instance.TutorialFinished();
             }

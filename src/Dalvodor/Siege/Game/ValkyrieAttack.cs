@@ -253,7 +253,7 @@ namespace Dalvodor.Siege.Game
 
                     // Melee uses attackDuration from the attack stat; take-off and landing replace
                     // it with their own total durations measured from the attack start.
-                    var maxEllapsedMilliseconds = (unit.unitStatsModifier.attackStat as SingleAttackStatModifier).attackDuration;
+                    long maxEllapsedMilliseconds = (unit.unitStatsModifier.attackStat as SingleAttackStatModifier).attackDuration;
                     if (activeAttackType == ActiveAttackType.FlightTakeOff)
                     {
                         maxEllapsedMilliseconds = valkyrieStat.flightTakeOffDuration;

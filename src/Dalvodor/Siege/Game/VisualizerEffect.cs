@@ -1,4 +1,3 @@
-using Dalvodor.Lockstep.Data;
 using Dalvodor.Lockstep.Unit;
 
 namespace Dalvodor.Siege.Game

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Dalvodor.Lockstep;
 using Dalvodor.Lockstep.Math;
 using Dalvodor.Lockstep.Unit;
-using Dalvodor.Siege.Visualization;
 
 namespace Dalvodor.Siege.Game
 {
@@ -222,7 +221,7 @@ namespace Dalvodor.Siege.Game
 				{
 					// On overshoot, speed is kept at least minSpeed rather than snapped back to
 					// the target.
-					this.currentSpeed = (int)minSpeed.Max(this.currentSpeed);
+					this.currentSpeed = (int)IntExtensions.Max(minSpeed, this.currentSpeed);
 				}
 			}
 			else if (this.currentSpeed > this.targetSpeed)

@@ -1,15 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Dalvodor.Lockstep.Interpolation;
 using Dalvodor.Lockstep.Math;
 using Dalvodor.Lockstep.Simulation;
-using Dalvodor.Lockstep.Unity;
 using UnityEngine;
-using Dalvodor.Lockstep.Unity.SpatialStructure;
-using Dalvodor.Siege.Player;
 using System.Collections.Concurrent;
-using Dalvodor.Lockstep.Random;
 using System.Runtime.CompilerServices;
 
 namespace Dalvodor.Siege.Game

@@ -1,4 +1,3 @@
-using Dalvodor.Siege.DataReach;
 using Dalvodor.Siege.SharedDataDefinitions;
 
 namespace Dalvodor.Siege.Game

@@ -1,5 +1,4 @@
 using Newtonsoft.Json.Linq;
-using Dalvodor.Game.Clans;
 using Dalvodor.Siege.SharedDataDefinitions;
 using System;
 using System.Linq;
@@ -584,7 +583,7 @@ namespace Dalvodor.Siege.Game
         private CurrentChallengesPayload cachedChallenges;
         private bool isLoadingSequence;
 
-        public CurrentChallengeRulesWebRequest(LoginPayload payload)
+        public CurrentChallengeRulesWebRequest(LoginPayload payload = null)
         {
             pendingLoginPayload = payload;
 
@@ -600,7 +599,7 @@ namespace Dalvodor.Siege.Game
             }
         }
 
-        public void Send(bool isLoading)
+        public void Send(bool isLoading = false)
         {
             isLoadingSequence = isLoading;
             errorBehavior = WebRequestErrorHandling.TimeoutRetryErrorRestart;

@@ -1,5 +1,4 @@
 using Dalvodor.Lockstep.Math;
-using Dalvodor.Siege.DataReach;
 using Dalvodor.Siege.SharedDataDefinitions;
 
 namespace Dalvodor.Siege.Game

@@ -1,5 +1,4 @@
 using Dalvodor.Lockstep.Unit;
-using Dalvodor.Lockstep.Data;
 using Dalvodor.Lockstep.Math;
 
 namespace Dalvodor.Siege.Game

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Dalvodor.Siege.Game;
 using System;
 using Newtonsoft.Json;
-using Dalvodor.Siege.Schema;
 
 namespace Dalvodor.Siege.SharedDataDefinitions
 {
@@ -44,7 +43,7 @@ namespace Dalvodor.Siege.SharedDataDefinitions
 		public UnitRule GetUnitRule(int unitId)
 		{
 			for(int i=0; i<this.Units.Count; i++) {
-				if(this.Units[i].UnitId == unitId) {
+				if((int)this.Units[i].UnitId == unitId) {
 					return this.Units[i];
 				}
 			}
@@ -55,7 +54,7 @@ namespace Dalvodor.Siege.SharedDataDefinitions
 		public UnitRule CreateUnitRule(int unitId)
 		{
 			var newUnit = new UnitRule();
-			newUnit.UnitId = unitId;
+			newUnit.UnitId = (UnitId)unitId;
 			newUnit.Stats = new Dictionary<string, List<int>>();
 			this.Units.Add(newUnit);
 
@@ -312,7 +311,7 @@ namespace Dalvodor.Siege.SharedDataDefinitions
 	}
 	public class UnitRule
 	{
-		public int UnitId { get; set; }
+		public UnitId UnitId { get; set; }
 		public int SpawnsUnit {get; set; }
 		public UnitComponents Components {get; set; }
 		public Dictionary<string, List<int>> Stats {get; set;}

@@ -125,7 +125,7 @@ namespace Dalvodor.Siege.SharedDataDefinitions
 				return string.Empty;
 
 			CardRule cardRule = battleRules.GetCardRule(CardId);
-			if (cardRule.SpawnsUnit == UnitId.None)
+			if ((UnitId)cardRule.SpawnsUnit == UnitId.None)
 				return string.Empty;
 
 			UnitRule unitRule = battleRules.GetUnitRule(cardRule.SpawnsUnit);
@@ -1374,7 +1374,7 @@ namespace Dalvodor.Siege.SharedDataDefinitions
 		/// <summary>
 		/// Returns a list of cards released after the given time, ordered chronologically
 		/// </summary>
-		public static List<CardId> GetUpcomingCards(MetaRuleset ruleset, DateTime utcTime, CardType cardType)
+		public static List<CardId> GetUpcomingCards(MetaRuleset ruleset, DateTime utcTime, CardType cardType = CardType.Any)
 		{
 			List<CardId> cards = new List<CardId>();
 

@@ -25,7 +25,7 @@ namespace Dalvodor.Siege.SharedDataDefinitions
                     }
                 }
             }
-            if(type == CardType.Unit)
+            if(type == CardType.Troop)
             {
                 for (int i = 0; i < TroopCards.Length; i++)
                 {

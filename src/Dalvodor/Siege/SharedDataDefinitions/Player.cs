@@ -451,11 +451,11 @@ namespace Dalvodor.Siege.SharedDataDefinitions
             this.PlayerProgress.CurrentChests[chestSlot].StartOpentime = DateTime.UtcNow;
             // Starting the scripted tutorial chests moves the tutorial to step 5, which
             // TutorialStateIsValid then expects as an unlocked chest.
-            if(newSlot.Rarity == (int)ChestId.TutorialFirstMetagame)
+            if(newSlot.Rarity == (int)ChestRarity.TutorialOne)
             {
                 UpdateTutorial(Tutorial.TutorialFirstMetagame, 5);
             }
-            else if(newSlot.Rarity == (int)ChestId.TutorialSecondMetagame)
+            else if(newSlot.Rarity == (int)ChestRarity.TutorialTwo)
             {
                 UpdateTutorial(Tutorial.TutorialSecondMetagame, 5);
             }
@@ -467,7 +467,7 @@ namespace Dalvodor.Siege.SharedDataDefinitions
             return JsonConvert.SerializeObject(this);
         }
 
-        public Card GetCardById(CardId cardId, bool createNewProgress)
+        public Card GetCardById(CardId cardId, bool createNewProgress = false)
         {
             return this.PlayerProgress.GetCardById(cardId, createNewProgress);
         }
@@ -874,14 +874,14 @@ namespace Dalvodor.Siege.SharedDataDefinitions
                 GemsAmount = 0
             };
             // Pays out only at step 5 of the second metagame tutorial. It moves the step to 8 so
-            // the payout cannot repeat; with no BlueGemsPack rule, it adds 0 gems and does not
+            // the payout cannot repeat; with no Package1 rule, it adds 0 gems and does not
             // advance.
             if (this.currentActiveTutorial == Tutorial.TutorialSecondMetagame && this.completedTutorialActions == 5)
             {
                 int gemsToReward = 0;
                 foreach (IapRule iapRule in rules.StoreRules.GemItems)
                 {
-                    if (iapRule.GemId == IapId.BlueGemsPack)
+                    if (iapRule.GemId == GemId.Package1)
                     {
                         gemsToReward = iapRule.GemAwardAmount;
                         response.Succeeded = true;
@@ -967,7 +967,7 @@ namespace Dalvodor.Siege.SharedDataDefinitions
                     if (this.PlayerProgress.CurrentChests == null ||
                         this.PlayerProgress.CurrentChests.Length != 4 ||
                         this.PlayerProgress.CurrentChests[0] == null ||
-                        this.PlayerProgress.CurrentChests[0].Rarity != (int)ChestId.TutorialFirstMetagame ||
+                        this.PlayerProgress.CurrentChests[0].Rarity != (int)ChestRarity.TutorialOne ||
                         this.PlayerProgress.CurrentChests[0].IsUnlocking ||
                         this.PlayerProgress.CurrentChests[0].IsUnlocked(rules, this, currentTime))
                     {
@@ -979,7 +979,7 @@ namespace Dalvodor.Siege.SharedDataDefinitions
                     if (this.PlayerProgress.CurrentChests == null ||
                         this.PlayerProgress.CurrentChests.Length != 4 ||
                         this.PlayerProgress.CurrentChests[0] == null ||
-                        this.PlayerProgress.CurrentChests[0].Rarity != (int)ChestId.TutorialFirstMetagame ||
+                        this.PlayerProgress.CurrentChests[0].Rarity != (int)ChestRarity.TutorialOne ||
                         !this.PlayerProgress.CurrentChests[0].IsUnlocking ||
                         this.PlayerProgress.CurrentChests[0].IsUnlocked(rules, this, currentTime))
                     {
@@ -991,7 +991,7 @@ namespace Dalvodor.Siege.SharedDataDefinitions
                     if (this.PlayerProgress.CurrentChests == null ||
                         this.PlayerProgress.CurrentChests.Length != 4 ||
                         this.PlayerProgress.CurrentChests[0] == null ||
-                        this.PlayerProgress.CurrentChests[0].Rarity != (int)ChestId.TutorialFirstMetagame ||
+                        this.PlayerProgress.CurrentChests[0].Rarity != (int)ChestRarity.TutorialOne ||
                         !this.PlayerProgress.CurrentChests[0].IsUnlocked(rules, this, currentTime))
                     {
                         return false;
@@ -1074,7 +1074,7 @@ namespace Dalvodor.Siege.SharedDataDefinitions
                     if (this.PlayerProgress.CurrentChests == null ||
                         this.PlayerProgress.CurrentChests.Length != 4 ||
                         this.PlayerProgress.CurrentChests[0] == null ||
-                        this.PlayerProgress.CurrentChests[0].Rarity != (int)ChestId.TutorialSecondMetagame ||
+                        this.PlayerProgress.CurrentChests[0].Rarity != (int)ChestRarity.TutorialTwo ||
                         this.PlayerProgress.CurrentChests[0].IsUnlocking ||
                         this.PlayerProgress.CurrentChests[0].IsUnlocked(rules, this, currentTime))
                     {
@@ -1086,7 +1086,7 @@ namespace Dalvodor.Siege.SharedDataDefinitions
                     if (this.PlayerProgress.CurrentChests == null ||
                         this.PlayerProgress.CurrentChests.Length != 4 ||
                         this.PlayerProgress.CurrentChests[0] == null ||
-                        this.PlayerProgress.CurrentChests[0].Rarity != (int)ChestId.TutorialSecondMetagame ||
+                        this.PlayerProgress.CurrentChests[0].Rarity != (int)ChestRarity.TutorialTwo ||
                         !this.PlayerProgress.CurrentChests[0].IsUnlocking ||
                         this.PlayerProgress.CurrentChests[0].IsUnlocked(rules, this, currentTime))
                     {
@@ -1098,7 +1098,7 @@ namespace Dalvodor.Siege.SharedDataDefinitions
                     if (this.PlayerProgress.CurrentChests == null ||
                         this.PlayerProgress.CurrentChests.Length != 4 ||
                         this.PlayerProgress.CurrentChests[0] == null ||
-                        this.PlayerProgress.CurrentChests[0].Rarity != (int)ChestId.TutorialSecondMetagame ||
+                        this.PlayerProgress.CurrentChests[0].Rarity != (int)ChestRarity.TutorialTwo ||
                         !this.PlayerProgress.CurrentChests[0].IsUnlocking ||
                         this.PlayerProgress.CurrentChests[0].IsUnlocked(rules, this, currentTime) ||
                         this.PlayerProgress.CurrentChests[0].GemsToOpen(rules, this, currentTime) > this.PlayerProgress.Gems)
