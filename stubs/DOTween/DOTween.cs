@@ -1,6 +1,6 @@
 // Stand-in for DG.Tweening (DOTween, with its UI/Audio modules and the Pro text shortcuts): tweens move
 // their target's value from its start to the end value over their duration as EngineLoop ticks, with
-// delays, loops, eases, sequences and callbacks in order.
+// delays, loops, sequences and callbacks in order (eases are linear; an AnimationCurve ease is evaluated).
 using System;
 using System.Collections.Generic;
 using DG.Tweening.Core;
@@ -78,9 +78,8 @@ namespace DG.Tweening
         internal float duration, delay, delayLeft, position;
         internal int loops = 1, completedLoops, renderedLoop;
         internal LoopType loopType;
-        internal Ease ease = Ease.OutQuad;
         internal AnimationCurve easeCurve;
-        internal bool isRelative, autoKill = true, independentUpdate, playing = true, killed, started, complete, backwards;
+        internal bool isRelative, autoKill = true, independentUpdate, playing = true, killed, started, playedOnce, complete, backwards, gotoMode, failed;
         internal Sequence parent;
         internal object target;
         internal TweenCallback onStart, onPlay, onUpdate, onComplete, onKill, onStepComplete, onRewind;
@@ -116,24 +115,38 @@ namespace DG.Tweening
                 dt = -delayLeft;
                 delayLeft = 0f;
             }
-            SetPosition(position + (backwards ? -dt : dt), false);
+            SetPosition(position + (backwards ? -dt : dt), false, false);
         }
 
-        /// <summary>Moves to the position (delay excluded), firing the callbacks passed on the way.</summary>
-        internal void SetPosition(float p, bool nested)
+        /// <summary>
+        /// Moves to the position (delay excluded), firing the callbacks passed on the way; a Goto fires
+        /// OnUpdate and OnComplete but not OnStart/OnPlay or a sequence's own callbacks, as DOTween does.
+        /// </summary>
+        internal void SetPosition(float p, bool nested, bool isGoto)
         {
+            if (failed) return;
             float full = Full;
+            gotoMode = isGoto;
             position = p = Mathf.Clamp(p, 0f, full);
             if (p < full) complete = false;
             if (!started)
             {
                 started = true;
                 try { Startup(); }
-                catch (Exception e) { Debug.LogException(e); }
+                catch (Exception e) { Fail(e); }
+            }
+            if (!isGoto && !playedOnce)
+            {
+                playedOnce = true;
                 Fire(onStart);
                 Fire(onPlay);
             }
             Render(p);
+            if (failed)
+            {
+                if (!nested) Kill(false);
+                return;
+            }
             Fire(onUpdate);
             int done = duration > 0f ? (int)(p / duration) : (loops < 0 ? 0 : Math.Max(loops, 1));
             if (loops > 0) done = Math.Min(done, loops);
@@ -176,14 +189,22 @@ namespace DG.Tweening
         {
             float fraction = duration > 0f ? Mathf.Clamp01(local / duration) : 1f;
             if (loopType == LoopType.Yoyo && loop % 2 == 1) fraction = 1f - fraction;
+            if (failed) return;
             try { ApplyFraction(fraction); }
-            catch (Exception e) { Debug.LogException(e); }
+            catch (Exception e) { Fail(e); }
+        }
+
+        /// <summary>As DOTween's safe mode: a tween whose target is missing stops (a sequence goes on without it).</summary>
+        void Fail(Exception e)
+        {
+            failed = true;
+            Debug.LogWarning("DOTween: a tween's target is missing or destroyed, the tween stops (" + e.GetType().Name + ": " + e.Message + ")");
         }
 
         internal void Kill(bool complete)
         {
             if (killed) return;
-            if (complete && !this.complete && loops >= 0) SetPosition(Full, parent != null);
+            if (complete && !this.complete && loops >= 0) SetPosition(Full, parent != null, false);
             if (killed) return;
             killed = true;
             playing = false;
@@ -242,7 +263,7 @@ namespace DG.Tweening
                 if (i.callback != null)
                 {
                     if (t < i.at) i.fired = false;
-                    else if (!i.fired && !backwards)
+                    else if (!i.fired && !backwards && !gotoMode)
                     {
                         i.fired = true;
                         Fire(i.callback);
@@ -250,8 +271,8 @@ namespace DG.Tweening
                     continue;
                 }
                 float start = i.at + i.tween.delay;
-                if (t >= start) i.tween.SetPosition(t - start, true);
-                else if (i.tween.started) i.tween.SetPosition(0f, true);
+                if (t >= start) i.tween.SetPosition(t - start, true, gotoMode);
+                else if (i.tween.started) i.tween.SetPosition(0f, true, gotoMode);
             }
         }
 
@@ -265,7 +286,7 @@ namespace DG.Tweening
                 {
                     i.tween.completedLoops = 0;
                     i.tween.renderedLoop = 0;
-                    i.tween.SetPosition(0f, true);
+                    i.tween.SetPosition(0f, true, gotoMode);
                 }
             }
         }
@@ -332,7 +353,7 @@ namespace DG.Tweening
 
     public static class TweenSettingsExtensions
     {
-        public static T SetEase<T>(this T t, Ease ease) where T : Tween { t.ease = ease; t.easeCurve = null; return t; }
+        public static T SetEase<T>(this T t, Ease ease) where T : Tween { t.easeCurve = null; return t; }
         public static T SetEase<T>(this T t, AnimationCurve animCurve) where T : Tween { t.easeCurve = animCurve; return t; }
         public static T SetDelay<T>(this T t, float delay) where T : Tween { t.delay = delay; t.delayLeft = delay; return t; }
         public static T SetLoops<T>(this T t, int loops) where T : Tween { t.loops = loops == 0 ? 1 : loops; return t; }
@@ -361,10 +382,10 @@ namespace DG.Tweening
     {
         public static T Play<T>(this T t) where T : Tween
         {
-            if (!t.killed && !t.playing)
+            if (!t.killed && !t.playing && !(t.complete && !t.backwards))
             {
                 t.playing = true;
-                if (t.started) Tween.Fire(t.onPlay);
+                if (t.playedOnce) Tween.Fire(t.onPlay);
             }
             return t;
         }
@@ -373,7 +394,7 @@ namespace DG.Tweening
         public static void PlayForward(this Tween t) { t.backwards = false; t.Play(); }
         public static void PlayBackwards(this Tween t) { t.backwards = true; t.Play(); }
         public static void Kill(this Tween t, bool complete = false) { t.Kill(complete); }
-        public static void Complete(this Tween t) { if (!t.killed && t.loops >= 0) t.SetPosition(t.Full, false); }
+        public static void Complete(this Tween t) { if (!t.killed && t.loops >= 0) t.SetPosition(t.Full, false, false); }
         public static bool IsPlaying(this Tween t) { return t.playing && !t.killed; }
         public static int CompletedLoops(this Tween t) { return t.completedLoops; }
         public static float Duration(this Tween t, bool includeLoops = true) { return includeLoops ? t.Full : t.duration; }
@@ -384,7 +405,7 @@ namespace DG.Tweening
             if (t.killed) return;
             t.delayLeft = 0f;
             if (to < t.position) { t.renderedLoop = 0; t.completedLoops = 0; }
-            t.SetPosition(to, t.parent != null);
+            t.SetPosition(to, t.parent != null, true);
             if (!t.killed) t.playing = andPlay;
         }
     }

@@ -51,10 +51,9 @@ namespace UnityEngine
     /// <summary>Holds the properties set on it by id (a name is turned into its id).</summary>
     public class Material : Object
     {
-        Dictionary<int, object> props = new Dictionary<int, object>();
+        readonly Dictionary<int, object> props = new Dictionary<int, object>();
         internal Material() { }
         public Material(Shader shader) { this.shader = shader; }
-        public Material(Material source) { shader = source.shader; props = new Dictionary<int, object>(source.props); }
         public Shader shader { get; set; }
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         T Get<T>(int id) { object v; return props.TryGetValue(id, out v) && v is T ? (T)v : default(T); }
@@ -204,9 +203,17 @@ namespace UnityEngine
 
     public class Canvas : Behaviour
     {
+        static Camera blankCamera;
+        Camera cam;
         public static void ForceUpdateCanvases() { }
         public float scaleFactor { get; set; } = 1f;
-        public Camera worldCamera { get; set; }
+
+        /// <summary>The scenes that set each canvas' camera are missing: unset, it is a blank placeholder camera.</summary>
+        public Camera worldCamera
+        {
+            get { return cam ?? blankCamera ?? (blankCamera = (Camera)Cloning.Placeholder(typeof(Camera), "Canvas Camera")); }
+            set { cam = value; }
+        }
         public bool overrideSorting { get; set; }
         public string sortingLayerName { get; set; }
     }

@@ -87,7 +87,6 @@ namespace UnityEngine
             var go = new GameObject(src.objectName, false);
             go.SetActiveQuiet(src.activeSelf);
             go.layer = src.layer;
-            go.tag = src.tag;
             map[src] = go;
             var st = (RectTransform)src.transform;
             var dt = (RectTransform)go.transform;

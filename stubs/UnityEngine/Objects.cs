@@ -136,7 +136,6 @@ namespace UnityEngine
         public Transform transform { get { return (Transform)components[0]; } }
         public GameObject gameObject { get { return this; } }
         public int layer { get; set; }
-        public string tag { get; set; }
         public bool activeSelf { get { return active; } }
         public bool activeInHierarchy
         {
@@ -250,7 +249,6 @@ namespace UnityEngine
         internal GameObject go;
         public GameObject gameObject { get { return go; } }
         public Transform transform { get { return go.transform; } }
-        public string tag { get { return go.tag; } set { go.tag = value; } }
         public T GetComponent<T>() { return go.GetComponent<T>(); }
         public Component GetComponent(Type type) { return go.GetComponent(type); }
         public T GetComponentInChildren<T>(bool includeInactive = false) { return go.GetComponentInChildren<T>(includeInactive); }

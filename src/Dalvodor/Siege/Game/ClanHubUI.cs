@@ -311,7 +311,7 @@ namespace Dalvodor.Siege.Game
             if (snapToTopFlag)
             {
                 snapToTopFlag = false;
-                scrollRect.content.anchoredPosition = new Vector2(scrollRect.content.anchoredPosition.x, 0f);
+                content.anchoredPosition = new Vector2(content.anchoredPosition.x, 0f);
             }
 
             base.LateUpdate();

@@ -104,7 +104,10 @@ namespace Dalvodor.Siege.Game
             // Ending the battle pauses the manager, which stops the loop.
             while (this.state == SimulationState.Running && !this.paused)
             {
-                bool catchingUp = this.LockStepTurnID < this.catchUpLockstepTurn;
+                // Catching up lasts until the turn before the catch-up turn has run all its
+                // frames.
+                bool catchingUp = this.LockStepTurnID < this.catchUpLockstepTurn ||
+                    (this.LockStepTurnID == this.catchUpLockstepTurn && this.turnFramesRemaining > 0);
                 if (!catchingUp && this.accumulatedMilliseconds < this.parameters.GameFrameTurnLength)
                 {
                     return;
@@ -181,7 +184,7 @@ namespace Dalvodor.Siege.Game
         }
 
         /// <summary>
-        /// Replays every turn up to lockstepTurn as fast as the commands arrive, e.g. when
+        /// Runs every turn before lockstepTurn as fast as their commands arrive, e.g. when
         /// rejoining a battle in progress.
         /// </summary>
         public void CatchUpToLockstepTurn(int lockstepTurn)

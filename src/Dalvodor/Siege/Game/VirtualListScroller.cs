@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.UI;
 
 namespace Dalvodor.Siege.Game
 {
@@ -8,11 +7,13 @@ namespace Dalvodor.Siege.Game
     /// Virtualised scrolling list: it keeps the data of every row, but only rows inside the
     /// viewport get a view. Views come from a pool per prefab, picked by the row's UiPrefabIndex,
     /// and are rebound with SetupItemData as the list scrolls. Rows are stacked down from the top
-    /// of the content, each EntryHeight tall; rows whose data is not enabled take no space.
+    /// of the content, each EntryHeight tall; rows whose data is not enabled take no space. The
+    /// content is the scroll rect's content and moves up as the list scrolls down.
     /// </summary>
     public class VirtualListScroller : MonoBehaviour
     {
-        public ScrollRect scrollRect;
+        public RectTransform viewport;
+        public RectTransform content;
         public VirtualListEntry[] entryPrefabs;
         public float defaultEntryHeight = 100f;
 
@@ -67,10 +68,9 @@ namespace Dalvodor.Siege.Game
             this.boundViews.Clear();
             this.freeViews.Clear();
 
-            Transform content = this.scrollRect.content;
-            for (int i = content.childCount - 1; i >= 0; i--)
+            for (int i = this.content.childCount - 1; i >= 0; i--)
             {
-                Transform child = content.GetChild(i);
+                Transform child = this.content.GetChild(i);
                 if (!childNamesToKeep.Contains(child.name))
                 {
                     Destroy(child.gameObject);
@@ -94,7 +94,7 @@ namespace Dalvodor.Siege.Game
         /// </summary>
         protected virtual void LateUpdate()
         {
-            float scrollPosition = this.scrollRect.content.anchoredPosition.y;
+            float scrollPosition = this.content.anchoredPosition.y;
             if (!this.rebindAll && scrollPosition == this.lastScrollPosition)
             {
                 return;
@@ -108,7 +108,7 @@ namespace Dalvodor.Siege.Game
 
         private void LayoutRows(float scrollPosition, bool rebind)
         {
-            float viewportHeight = this.scrollRect.viewport.rect.height;
+            float viewportHeight = this.viewport.rect.height;
             HashSet<VirtualEntryData> visibleRows = new HashSet<VirtualEntryData>();
             float rowTop = 0f;
 
@@ -153,7 +153,7 @@ namespace Dalvodor.Siege.Game
             }
 
             // The content is as tall as all rows, so the scroll rect can reach every one of them.
-            this.scrollRect.content.sizeDelta = new Vector2(this.scrollRect.content.sizeDelta.x, rowTop);
+            this.content.sizeDelta = new Vector2(this.content.sizeDelta.x, rowTop);
         }
 
         private VirtualListEntry TakeView(int prefabIndex)
@@ -167,7 +167,7 @@ namespace Dalvodor.Siege.Game
                 return pooledView;
             }
 
-            VirtualListEntry view = Instantiate(this.entryPrefabs[prefabIndex], this.scrollRect.content);
+            VirtualListEntry view = Instantiate(this.entryPrefabs[prefabIndex], this.content);
             view.transform.localScale = Vector3.one;
             return view;
         }
