@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Dalvodor.Lockstep.Math;
 using Dalvodor.Lockstep.SpatialSystem;
 
 namespace Dalvodor.Siege.Game
