@@ -378,10 +378,12 @@ namespace DG.Tweening
         public static Sequence InsertCallback(this Sequence s, float atPosition, TweenCallback callback) { return s.Add(atPosition, null, callback); }
     }
 
+    /// <summary>Called on a null tween (one never made) they do nothing, as DOTween's own extensions do.</summary>
     public static class TweenExtensions
     {
         public static T Play<T>(this T t) where T : Tween
         {
+            if (t == null) return null;
             if (!t.killed && !t.playing && !(t.complete && !t.backwards))
             {
                 t.playing = true;
@@ -390,19 +392,19 @@ namespace DG.Tweening
             return t;
         }
 
-        public static T Pause<T>(this T t) where T : Tween { t.playing = false; return t; }
-        public static void PlayForward(this Tween t) { t.backwards = false; t.Play(); }
-        public static void PlayBackwards(this Tween t) { t.backwards = true; t.Play(); }
-        public static void Kill(this Tween t, bool complete = false) { t.Kill(complete); }
-        public static void Complete(this Tween t) { if (!t.killed && t.loops >= 0) t.SetPosition(t.Full, false, false); }
-        public static bool IsPlaying(this Tween t) { return t.playing && !t.killed; }
-        public static int CompletedLoops(this Tween t) { return t.completedLoops; }
-        public static float Duration(this Tween t, bool includeLoops = true) { return includeLoops ? t.Full : t.duration; }
+        public static T Pause<T>(this T t) where T : Tween { if (t != null) t.playing = false; return t; }
+        public static void PlayForward(this Tween t) { if (t == null) return; t.backwards = false; t.Play(); }
+        public static void PlayBackwards(this Tween t) { if (t == null) return; t.backwards = true; t.Play(); }
+        public static void Kill(this Tween t, bool complete = false) { if (t != null) t.Kill(complete); }
+        public static void Complete(this Tween t) { if (t != null && !t.killed && t.loops >= 0) t.SetPosition(t.Full, false, false); }
+        public static bool IsPlaying(this Tween t) { return t != null && t.playing && !t.killed; }
+        public static int CompletedLoops(this Tween t) { return t != null ? t.completedLoops : 0; }
+        public static float Duration(this Tween t, bool includeLoops = true) { return t == null ? 0f : includeLoops ? t.Full : t.duration; }
 
         /// <summary>Jumps to the position (delay skipped); plays from there if andPlay, else pauses.</summary>
         public static void Goto(this Tween t, float to, bool andPlay = false)
         {
-            if (t.killed) return;
+            if (t == null || t.killed) return;
             t.delayLeft = 0f;
             if (to < t.position) { t.renderedLoop = 0; t.completedLoops = 0; }
             t.SetPosition(to, t.parent != null, true);

@@ -85,6 +85,7 @@ namespace UnityEngine
         static GameObject CopyTree(GameObject src, Dictionary<object, object> map, List<KeyValuePair<Component, Component>> pairs)
         {
             var go = new GameObject(src.objectName, false);
+            go.placeholder = src.placeholder;
             go.SetActiveQuiet(src.activeSelf);
             go.layer = src.layer;
             map[src] = go;
@@ -168,6 +169,7 @@ namespace UnityEngine
             var obj = value as Object;
             if (obj != null)
             {
+                if (IsSharedBlank(obj)) return null;
                 object mapped;
                 return map.TryGetValue(obj, out mapped) ? mapped : obj;
             }
@@ -202,7 +204,7 @@ namespace UnityEngine
         /// or list, "" for a string, a new object for a [Serializable] class (filled the same way); a missing
         /// AnimationCurve becomes Linear(0, 0, 1, 1), the default the game's own fields use.
         /// </summary>
-        internal static void FillPlaceholders(object target, int depth = 0)
+        internal static void FillPlaceholders(object target, int depth = 0, bool shared = false)
         {
             if (depth > MaxDepth) return;
             for (Type t = target.GetType(); t != null && t != typeof(object) && !IsEngineType(t); t = t.BaseType)
@@ -214,11 +216,11 @@ namespace UnityEngine
                     object value = f.GetValue(target);
                     if (typeof(Object).IsAssignableFrom(ft))
                     {
-                        if (ReferenceEquals(value, null)) f.SetValue(target, Placeholder(ft, f.Name));
+                        if (ReferenceEquals(value, null)) f.SetValue(target, shared ? SharedBlank(ft) : Placeholder(ft, f.Name));
                     }
                     else if (value != null)
                     {
-                        if (IsSerializableClass(ft)) FillPlaceholders(value, depth + 1);
+                        if (IsSerializableClass(ft)) FillPlaceholders(value, depth + 1, shared);
                     }
                     else if (ft == typeof(AnimationCurve)) f.SetValue(target, AnimationCurve.Linear(0f, 0f, 1f, 1f));
                     else if (ft.IsArray) f.SetValue(target, Array.CreateInstance(ft.GetElementType(), 0));
@@ -227,7 +229,7 @@ namespace UnityEngine
                     else if (IsSerializableClass(ft) && ft.GetConstructor(Type.EmptyTypes) != null)
                     {
                         object made = Activator.CreateInstance(ft);
-                        FillPlaceholders(made, depth + 1);
+                        FillPlaceholders(made, depth + 1, shared);
                         f.SetValue(target, made);
                     }
                 }
@@ -236,9 +238,49 @@ namespace UnityEngine
 
         /// <summary>
         /// A blank, inert asset of the type: a GameObject, or a new GameObject carrying a blank component of
-        /// that type, or a blank asset object. Null when the type is abstract.
+        /// that type (asked for another component, it gains a blank one), or a blank asset object. Null
+        /// when the type is abstract. A blank component's own references hold the shared blanks, so
+        /// the game's calls through it find blank parts rather than nulls.
         /// </summary>
         internal static Object Placeholder(Type type, string name)
+        {
+            Object made = Blank(type, name);
+            var component = made as Component;
+            if (component != null) FillPlaceholders(component, 0, true);
+            return made;
+        }
+
+        static readonly Dictionary<Type, Object> sharedBlanks = new Dictionary<Type, Object>();
+        static readonly HashSet<object> sharedSet = new HashSet<object>(new ByReference());
+
+        /// <summary>The one blank of the type that every reference inside a blank holds (made once per type).</summary>
+        static Object SharedBlank(Type type)
+        {
+            Object blank;
+            if (sharedBlanks.TryGetValue(type, out blank)) return blank;
+            blank = Blank(type, "Blank " + type.Name);
+            sharedBlanks[type] = blank;
+            if (ReferenceEquals(blank, null)) return null;
+            sharedSet.Add(blank);
+            var component = blank as Component;
+            if (component != null)
+            {
+                sharedSet.Add(component.gameObject);
+                FillPlaceholders(component, 0, true);
+            }
+            return blank;
+        }
+
+        /// <summary>A shared blank is not copied into an instance; the copy gets a placeholder of its own.</summary>
+        static bool IsSharedBlank(Object obj) { return sharedSet.Contains(obj); }
+
+        internal static void ClearSharedBlanks()
+        {
+            sharedBlanks.Clear();
+            sharedSet.Clear();
+        }
+
+        static Object Blank(Type type, string name)
         {
             if (type.IsAbstract) return null;
             if (type == typeof(Object)) type = typeof(GameObject);
@@ -248,7 +290,11 @@ namespace UnityEngine
                 EngineLoop.creatingInert = true;
                 try
                 {
-                    var go = new GameObject(name, true);
+                    var go = new GameObject(name, true) { placeholder = true };
+                    // Blank art sits in a blank parent, as a prefab's parts sit in its hierarchy.
+                    var holder = new GameObject(name + " parent", true) { placeholder = true };
+                    go.transform.parentTransform = holder.transform;
+                    holder.transform.children.Add(go.transform);
                     if (type == typeof(GameObject)) return go;
                     return go.AddComponent(type);
                 }

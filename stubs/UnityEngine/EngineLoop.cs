@@ -38,6 +38,19 @@ namespace UnityEngine
         /// <summary>Runs the action on the loop's thread during the next Tick. Safe from any thread.</summary>
         public static void Post(Action action) { posted.Enqueue(action); }
 
+        /// <summary>
+        /// A prefab asset for the host, standing in for the project's missing one: an inert GameObject
+        /// carrying the given components; it gets no messages, Instantiate gives a live copy. Like any
+        /// blank placeholder (and its copies), asked for a component it lacks it gains a blank one.
+        /// Children are other prefabs parented under it.
+        /// </summary>
+        public static GameObject CreatePrefab(string name, params Type[] components)
+        {
+            var go = new GameObject(name, true) { placeholder = true };
+            foreach (Type t in components) go.AddComponent(t);
+            return go;
+        }
+
         /// <summary>Advances one frame of the given length in seconds.</summary>
         public static void Tick(float deltaSeconds)
         {
@@ -47,9 +60,11 @@ namespace UnityEngine
             Action action;
             while (n-- > 0 && posted.TryDequeue(out action)) Run(action);
 
+            // A scene loaded now starts next frame (an object it destroys in Awake never starts).
+            MonoBehaviour[] starting = behaviours.ToArray();
             SceneManager.ProcessOperations();
 
-            foreach (MonoBehaviour mb in behaviours.ToArray())
+            foreach (MonoBehaviour mb in starting)
             {
                 if (mb.destroyed || !mb.enabledSent || mb.started) continue;
                 mb.started = true;
@@ -85,6 +100,7 @@ namespace UnityEngine
             deferred = null;
             buildingScene = null;
             SceneManager.Clear();
+            Cloning.ClearSharedBlanks();
             PlayerPrefs.DeleteAll();
             Time.Clear();
             Input.Clear();

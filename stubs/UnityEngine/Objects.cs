@@ -112,6 +112,8 @@ namespace UnityEngine
         internal readonly List<Component> components = new List<Component>();
         internal SceneData sceneData;
         internal bool inert;
+        /// <summary>Blank art (a placeholder, a host prefab or a copy of one): asked for a component it lacks, it gains a blank one.</summary>
+        internal bool placeholder;
         bool active = true;
 
         public GameObject() : this("New Game Object") { }
@@ -208,6 +210,12 @@ namespace UnityEngine
         {
             foreach (Component c in components)
                 if (type.IsInstanceOfType(c)) return c;
+            if (placeholder && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
+            {
+                Component blank = AddComponent(type);
+                Cloning.FillPlaceholders(blank, 0, true);
+                return blank;
+            }
             return null;
         }
 
@@ -280,7 +288,17 @@ namespace UnityEngine
         }
 
         public int childCount { get { return children.Count; } }
-        public Transform GetChild(int index) { return children[index]; }
+        public Transform GetChild(int index)
+        {
+            // Blank art has the children the code asks for, themselves blank.
+            while (go.placeholder && index >= children.Count)
+            {
+                var blank = new GameObject("Blank child", true) { placeholder = true };
+                blank.transform.parentTransform = this;
+                children.Add(blank.transform);
+            }
+            return children[index];
+        }
 
         public void SetParent(Transform p) { SetParent(p, true); }
 
@@ -293,7 +311,8 @@ namespace UnityEngine
             if (parentTransform != null) parentTransform.children.Remove(this);
             parentTransform = p;
             if (p != null) p.children.Add(this);
-            go.sceneData = p == null ? scene : null;
+            // Under blank art (an inert placeholder) the object stays one of its scene's roots.
+            go.sceneData = p == null || p.root.go.inert ? scene : null;
             if (worldPositionStays)
             {
                 position = pos;

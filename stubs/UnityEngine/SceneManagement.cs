@@ -32,7 +32,7 @@ namespace UnityEngine.SceneManagement
         {
             var roots = new List<GameObject>();
             foreach (GameObject go in EngineLoop.objects)
-                if (!go.destroyed && go.transform.parent == null && go.sceneData == data && data != null) roots.Add(go);
+                if (!go.destroyed && (go.transform.parent == null || go.transform.root.gameObject.inert) && go.sceneData == data && data != null) roots.Add(go);
             return roots.ToArray();
         }
 

@@ -1,0 +1,119 @@
+// The start: the battle scenes' objects, as their scene files would hold them: the coordinator scenes
+// (2-4) with their log, visualizer factories, kingdom loader and camera controls; the middle ground (5);
+// the kingdom scenes (6 + KingdomId) with their castle and towers.
+using System;
+using Dalvodor.Siege.Game;
+using Dalvodor.Siege.SharedDataDefinitions;
+using UnityEngine;
+
+namespace Siege.Host
+{
+    public partial class SiegeHost
+    {
+        /// <summary>The kingdom scene of each kingdom follows the middle ground (KingdomLoader's 6 + CurrentKingdom).</summary>
+        public const int NoMansLandScene = 5;
+
+        void AddBattleScenes()
+        {
+            AddScene((int)SceneIndex.BattleRelayGameCoordinator, "BattleRelayGameCoordinator", () => BuildCoordinatorScene<BattleRelayGameCoordinator>());
+            AddScene((int)SceneIndex.TrainerGameCoordinator, "TrainerGameCoordinator", () =>
+            {
+                BuildCoordinatorScene<TrainerGameCoordinator>();
+                new GameObject("TrainerControlUI").AddComponent<TrainerControlUI>();
+            });
+            AddScene((int)SceneIndex.ReplayGameCoordinator, "ReplayGameCoordinator", () =>
+            {
+                BuildCoordinatorScene<ReplayGameCoordinator>();
+                new GameObject("ReplayControlUI").AddComponent<ReplayControlUI>();
+            });
+            AddScene(NoMansLandScene, "NoMansLand", () => new GameObject("NoMansLand").AddComponent<NoMansLandVisualizer>());
+            for (KingdomId kingdom = KingdomId.AncientRuins; kingdom < KingdomId.MAX; kingdom++)
+            {
+                KingdomId k = kingdom;
+                AddScene(NoMansLandScene + 1 + (int)k, k.ToString(), () => BuildKingdomScene(k));
+            }
+        }
+
+        /// <summary>
+        /// A coordinator scene: the coordinator with its log object, the unit, projectile and spell
+        /// visualizer factories, the kingdom loader and the two players' camera controls.
+        /// </summary>
+        static T BuildCoordinatorScene<T>() where T : GameCoordinator
+        {
+            GameObject log = new GameObject("Log", typeof(SiegeLog));
+            GameObject units = new GameObject("UnitVisualizerFactory", typeof(UnitVisualizerFactory));
+            FillUnitVisualizers(units.GetComponent<UnitVisualizerFactory>());
+            GameObject projectiles = new GameObject("ProjectileVisualizerFactory", typeof(ProjectileVisualizerFactory));
+            GameObject spells = new GameObject("SpellVisualizerFactory", typeof(SpellVisualizerFactory));
+            KingdomLoader loader = new GameObject("KingdomLoader").AddComponent<KingdomLoader>();
+            SiegeCameraControl[] cameras = { CameraControl("Camera Player 0", true), CameraControl("Camera Player 1", false) };
+
+            T coordinator = new GameObject(typeof(T).Name).AddComponent<T>();
+            coordinator.logObject = log;
+            coordinator.unitVisualizerFactory = units;
+            coordinator.projectileVisualizerFactory = projectiles;
+            coordinator.spellVisualizerFactory = spells;
+            coordinator.kingdomLoader = loader;
+            typeof(T).GetField("sceneCameraControls").SetValue(coordinator, cameras);
+            return coordinator;
+        }
+
+        /// <summary>A player's camera rig: the control with its camera on a child.</summary>
+        static SiegeCameraControl CameraControl(string name, bool isMain)
+        {
+            SiegeCameraControl control = new GameObject(name).AddComponent<SiegeCameraControl>();
+            control.isMain = isMain;
+            control.theCamera = Child(control.gameObject, "Camera", typeof(Camera)).GetComponent<Camera>();
+            control.cameraTransform = control.theCamera.transform;
+            return control;
+        }
+
+        /// <summary>
+        /// One blank prefab per unit id carrying its visualizer (the kingdom castle and tower units
+        /// theirs), one per unit effect id, and the two team colours.
+        /// </summary>
+        static void FillUnitVisualizers(UnitVisualizerFactory factory)
+        {
+            int unitCount = Enum.GetValues(typeof(UnitId)).Length;
+            factory.unitVisualizers = new GameObject[unitCount];
+            for (int i = 0; i < unitCount; i++)
+            {
+                UnitId unit = (UnitId)i;
+                Type visualizer = unit == UnitId.KingdomCastle ? typeof(KingdomCastleUnitVisualizer)
+                    : unit == UnitId.KingdomTower ? typeof(KingdomTowerUnitVisualizer) : typeof(UnitVisualizer);
+                factory.unitVisualizers[i] = EngineLoop.CreatePrefab(unit.ToString(), visualizer);
+            }
+            int effectCount = Enum.GetValues(typeof(GameConstants.UnitEffectId)).Length;
+            factory.unitEffectVisualizers = new GameObject[effectCount];
+            for (int i = 0; i < effectCount; i++)
+            {
+                GameConstants.UnitEffectId effect = (GameConstants.UnitEffectId)i;
+                Type visualizer = effect == GameConstants.UnitEffectId.NinjaBlink ? typeof(NinjaBlinkEffectVisualizer) : typeof(UnitEffectVisualizer);
+                factory.unitEffectVisualizers[i] = EngineLoop.CreatePrefab(effect.ToString(), visualizer);
+            }
+            factory.damageColor = new[] { Color.red, Color.blue };
+            factory.towerFlashColor = new[] { Color.red, Color.blue };
+        }
+
+        /// <summary>
+        /// A kingdom scene: its asset tracker with the castle, the two towers and the static meshes
+        /// (the castle's archers and launch points: one per castle attack).
+        /// </summary>
+        static void BuildKingdomScene(KingdomId kingdom)
+        {
+            KingdomAssetTracker tracker = new GameObject(kingdom.ToString()).AddComponent<KingdomAssetTracker>();
+            tracker.castle = Child(tracker.gameObject, "Castle", typeof(KingdomCastleVisualizer)).GetComponent<KingdomCastleVisualizer>();
+            tracker.castle.projectileLaunchTransforms = new Transform[3];
+            tracker.castle.archerAnimations = new Animation[3];
+            for (int i = 0; i < 3; i++)
+            {
+                GameObject archer = Child(tracker.castle.gameObject, "Archer" + i, typeof(Animation));
+                tracker.castle.archerAnimations[i] = archer.GetComponent<Animation>();
+                tracker.castle.projectileLaunchTransforms[i] = archer.transform;
+            }
+            tracker.frontTower = Child(tracker.gameObject, "FrontTower", typeof(KingdomTowerVisualizer)).GetComponent<KingdomTowerVisualizer>();
+            tracker.backTower = Child(tracker.gameObject, "BackTower", typeof(KingdomTowerVisualizer)).GetComponent<KingdomTowerVisualizer>();
+            tracker.staticMeshes = Child(tracker.gameObject, "StaticMeshes").transform;
+        }
+    }
+}
