@@ -1,6 +1,6 @@
 // The start: runs one game instance in real time and feeds it the commands typed (or piped) on
 // standard input. What the game logs goes to standard output.
-//   dotnet run --project host -- [PORT] [--device ID] [--offline] [--data DIR] [--trace]
+//   dotnet run --project host -- [PORT] [--device ID] [--offline] [--data DIR] [--speed N] [--trace]
 using System;
 using System.Diagnostics;
 using System.Globalization;
@@ -12,15 +12,17 @@ namespace Siege.Host
 {
     public static class Program
     {
-        const string Usage = "usage: SiegeHost [PORT] [--device ID] [--offline] [--data DIR] [--trace]   (PORT: the server's web API port, default 5080; --trace prints exceptions' stack traces)";
+        const string Usage = "usage: SiegeHost [PORT] [--device ID] [--offline] [--data DIR] [--speed N] [--trace]   (PORT: the server's web API port, default 5080; --speed: N loop frames per real frame, the game N times faster than real time; --trace prints exceptions' stack traces)";
 
         public static int Main(string[] args)
         {
             HostOptions options = new HostOptions();
+            int speed = 1;
             for (int i = 0; i < args.Length; i++)
             {
                 int port;
                 if (args[i] == "--device" && i + 1 < args.Length) options.DeviceId = args[++i];
+                else if (args[i] == "--speed" && i + 1 < args.Length && int.TryParse(args[i + 1], NumberStyles.Integer, CultureInfo.InvariantCulture, out speed) && speed > 0) i++;
                 else if (args[i] == "--data" && i + 1 < args.Length) options.DataDir = args[++i];
                 else if (args[i] == "--offline") options.Offline = true;
                 else if (args[i] == "--trace") Application.logMessageReceived += (message, stackTrace, type) => { if (type == LogType.Exception) Console.WriteLine(stackTrace); };
@@ -45,8 +47,9 @@ namespace Siege.Host
                 EngineLoop.Post(() => commands.Run("quit"));
             };
 
-            // The player loop in real time; after the game asks to quit, half a second more lets the
-            // requests it sent on the way out finish.
+            // The player loop in real time (or speed times faster: that many frames per real frame);
+            // after the game asks to quit, half a second more lets the requests it sent on the way
+            // out finish.
             Stopwatch clock = Stopwatch.StartNew();
             double frame = 0, quitAt = -1;
             while (true)
@@ -54,7 +57,7 @@ namespace Siege.Host
                 frame += SiegeHost.Step;
                 double ahead = frame - clock.Elapsed.TotalSeconds;
                 if (ahead > 0) Thread.Sleep(TimeSpan.FromSeconds(ahead));
-                host.Tick(SiegeHost.Step);
+                for (int n = 0; n < speed && !EngineLoop.QuitRequested; n++) host.Tick(SiegeHost.Step);
                 if (EngineLoop.QuitRequested)
                 {
                     if (quitAt < 0) quitAt = clock.Elapsed.TotalSeconds + 0.5;

@@ -40,6 +40,7 @@ namespace Siege.Host
             mainMenu.battleScreenPrefab = BattleScreenPrefab();
             mainMenu.challengesScreenPrefab = ChallengesPrefab();
             mainMenu.deckBuilderPrefab = DeckBuildingPrefab();
+            MenuScreenPrefabs(mainMenu);
             return menu;
         }
 

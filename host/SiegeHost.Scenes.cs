@@ -63,6 +63,9 @@ namespace Siege.Host
         {
             SiegeCameraControl control = new GameObject(name).AddComponent<SiegeCameraControl>();
             control.isMain = isMain;
+            // The camera travels along the field between the two castles (z -70 and 70).
+            control.boundsZMin = -40f;
+            control.boundsZMax = 40f;
             control.theCamera = Child(control.gameObject, "Camera", typeof(Camera)).GetComponent<Camera>();
             control.cameraTransform = control.theCamera.transform;
             return control;
@@ -70,7 +73,8 @@ namespace Siege.Host
 
         /// <summary>
         /// One blank prefab per unit id carrying its visualizer (the kingdom castle and tower units
-        /// theirs), one per unit effect id, and the two team colours.
+        /// theirs) and its team colouring with a material per side, one per unit effect id, and
+        /// the two team colours.
         /// </summary>
         static void FillUnitVisualizers(UnitVisualizerFactory factory)
         {
@@ -81,7 +85,8 @@ namespace Siege.Host
                 UnitId unit = (UnitId)i;
                 Type visualizer = unit == UnitId.KingdomCastle ? typeof(KingdomCastleUnitVisualizer)
                     : unit == UnitId.KingdomTower ? typeof(KingdomTowerUnitVisualizer) : typeof(UnitVisualizer);
-                factory.unitVisualizers[i] = EngineLoop.CreatePrefab(unit.ToString(), visualizer);
+                factory.unitVisualizers[i] = EngineLoop.CreatePrefab(unit.ToString(), visualizer, typeof(UnitTeamColor));
+                Fill(factory.unitVisualizers[i].GetComponent<UnitTeamColor>(), "teamMaterial", 2);
             }
             int effectCount = Enum.GetValues(typeof(GameConstants.UnitEffectId)).Length;
             factory.unitEffectVisualizers = new GameObject[effectCount];

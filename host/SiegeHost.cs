@@ -122,26 +122,26 @@ namespace Siege.Host
             EngineLoop.Tick(seconds);
         }
 
-        /// <summary>Ticks frames of Step until done() holds; false when timeoutSeconds of real time pass first.</summary>
-        public bool TickUntil(Func<bool> done, float timeoutSeconds = 20f)
+        /// <summary>Ticks frames of the given length (Step by default) until done() holds; false when timeoutSeconds of real time pass first.</summary>
+        public bool TickUntil(Func<bool> done, float timeoutSeconds = 20f, float step = Step)
         {
             Stopwatch clock = Stopwatch.StartNew();
             while (true)
             {
                 if (done()) return true;
                 if (clock.Elapsed.TotalSeconds > timeoutSeconds) return false;
-                Tick();
+                Tick(step);
                 // Lets the web and socket threads run between frames.
                 Thread.Sleep(1);
             }
         }
 
-        /// <summary>Ticks frames of Step for the given game seconds.</summary>
-        public void TickFor(float seconds)
+        /// <summary>Ticks frames of the given length (Step by default) for the given game seconds.</summary>
+        public void TickFor(float seconds, float step = Step)
         {
-            for (float t = 0f; t < seconds; t += Step)
+            for (float t = 0f; t < seconds; t += step)
             {
-                Tick();
+                Tick(step);
                 Thread.Sleep(1);
             }
         }
@@ -216,7 +216,7 @@ namespace Siege.Host
             UIFactory factory = new GameObject("UIFactory", typeof(Canvas)).AddComponent<UIFactory>();
             factory.gameCamera = camera;
             factory.mainMenuUI = MainMenuPrefab();
-            factory.gameplayUI = EngineLoop.CreatePrefab("GameplayUI", typeof(GameplayUI));
+            factory.gameplayUI = GameplayPrefab();
             factory.tutorialUI = EngineLoop.CreatePrefab("TutorialUI", typeof(TutorialUI));
             // The scene leaves the factory's slots for the screens it makes empty; the engine gives
             // every empty reference a placeholder, so they are emptied again once it has.
@@ -235,14 +235,14 @@ namespace Siege.Host
             login.disabler.SetActive(false);
 
             new GameObject("LoadingUI").AddComponent<LoadingUI>();
-            new GameObject("AudioManager").AddComponent<AudioManager>();
+            MenuSounds(new GameObject("AudioManager").AddComponent<AudioManager>());
             FillArt(new GameObject("SpriteManager").AddComponent<SpriteManager>(), 72);
             new GameObject("NotificationManager").AddComponent<NotificationManager>();
             new GameObject("BattleTransitionUI").AddComponent<BattleTransitionUI>();
-            new GameObject("InfoPopupUI").AddComponent<InfoPopupUI>();
+            OwnPopups(new GameObject("InfoPopupUI").AddComponent<InfoPopupUI>(), false);
             new GameObject("CardReleasePopup").AddComponent<CardReleasePopup>();
-            new GameObject("NotEnoughGemsPopup").AddComponent<NotEnoughGemsPopup>();
-            new GameObject("PurchaseCoinsForGemsPopup").AddComponent<PurchaseCoinsForGemsPopup>();
+            OwnPopups(new GameObject("NotEnoughGemsPopup").AddComponent<NotEnoughGemsPopup>(), false);
+            OwnPopups(new GameObject("PurchaseCoinsForGemsPopup").AddComponent<PurchaseCoinsForGemsPopup>(), false);
             new GameObject("GPGSUI").AddComponent<GPGSUI>();
             new GameObject("PlayerConnectNotificationUI").AddComponent<PlayerConnectNotificationUI>();
         }

@@ -1,6 +1,6 @@
 // Stand-in for BestHTTP (Best HTTP/2 Pro): HTTPRequest, a small working replacement over
 // System.Net.Http. Send() runs the request on a pool thread and delivers the callback on the
-// engine loop's thread (UnityEngine.EngineLoop.Post); a timeout, refused connection or other
+// engine loop's thread (HTTPManager, in the frame's update); a timeout, refused connection or other
 // transport failure calls back with a null response.
 using System;
 using System.Collections.Generic;
@@ -33,7 +33,8 @@ namespace BestHTTP
         }
 
         /// <summary>
-        /// Fields are sent as an application/x-www-form-urlencoded body; a GET sends no body.
+        /// Fields are sent as an application/x-www-form-urlencoded body, with any method (the game
+        /// adds fields to some GETs).
         /// </summary>
         public void AddField(string fieldName, string value)
         {
@@ -59,7 +60,7 @@ namespace BestHTTP
                 using (var message = new HttpRequestMessage(new HttpMethod(MethodType.ToString().ToUpperInvariant()), Uri))
                 using (var cts = new CancellationTokenSource(Timeout))
                 {
-                    if (fields.Count > 0 && MethodType != HTTPMethods.Get && MethodType != HTTPMethods.Head)
+                    if (fields.Count > 0 && MethodType != HTTPMethods.Head)
                         message.Content = new FormUrlEncodedContent(fields);
                     foreach (var h in headers)
                     {
@@ -78,7 +79,7 @@ namespace BestHTTP
                 response = null;
             }
             if (callback != null)
-                UnityEngine.EngineLoop.Post(() => callback(this, response));
+                HTTPManager.Finished(() => callback(this, response));
         }
 
         static HttpClient Client(TimeSpan connectTimeout)

@@ -1,7 +1,8 @@
 // Stand-in for the game's battle relay: TCP on 127.0.0.1:PORT plus a UDP side channel on the same
 // port number, speaking the game's own BattleRelayBinarySerializer format. It pairs the two
 // players of a match by the match id of their battle tokens, starts the game, then sends one turn
-// of 400 ms every 400 ms carrying every action of that turn, and keeps the battle log for replays.
+// of 400 ms every 400 ms (or faster, see TurnMilliseconds) carrying every action of that turn, and
+// keeps the battle log for replays.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,9 +18,9 @@ namespace Siege.Server
     public class BattleRelay
     {
         /// <summary>One lockstep turn: 8 simulation frames of 50 ms.</summary>
-        public const int TurnMilliseconds = 400;
-        /// <summary>Between StartGates and StartBattle, the time the gates take to open.</summary>
-        const int GateMilliseconds = 4800;
+        public const int DefaultTurnMilliseconds = 400;
+        /// <summary>Between StartGates and StartBattle, the turns the gates take to open (4.8 s).</summary>
+        const int GateTurns = 12;
         /// <summary>Wait for the second player's EndBattle once the first has arrived.</summary>
         const int EndWaitMilliseconds = 5000;
         /// <summary>A started battle with nobody connected for this long ends as a draw.</summary>
@@ -55,6 +56,7 @@ namespace Siege.Server
         readonly Timer ticker;
         readonly Dictionary<string, Battle> battles = new Dictionary<string, Battle>();
         int ticks;
+        int turnMilliseconds = DefaultTurnMilliseconds;
         public readonly int Port;
 
         public BattleRelay(SiegeServer server, int port)
@@ -66,7 +68,22 @@ namespace Siege.Server
             udp = new UdpClient(new IPEndPoint(IPAddress.Parse(SiegeServer.Host), Port));
             new Thread(Accept) { IsBackground = true, Name = "relay accept" }.Start();
             new Thread(ReceiveUdp) { IsBackground = true, Name = "relay udp" }.Start();
-            ticker = new Timer(Tick, null, TurnMilliseconds, TurnMilliseconds);
+            ticker = new Timer(Tick, null, turnMilliseconds, turnMilliseconds);
+        }
+
+        /// <summary>
+        /// How often a turn goes out, in real milliseconds (400: the game's own pace). Shorter
+        /// runs the relay's clock faster, as a client's loop ticked faster runs its own; the
+        /// turns stay the same.
+        /// </summary>
+        public int TurnMilliseconds
+        {
+            get { return turnMilliseconds; }
+            set
+            {
+                turnMilliseconds = value;
+                ticker.Change(value, value);
+            }
         }
 
         public void Stop()
@@ -250,7 +267,7 @@ namespace Siege.Server
                     {
                         Send(battle, 0, new NetworkMessage { messageType = NetworkMessage.MessageType.StartGates });
                         Send(battle, 1, new NetworkMessage { messageType = NetworkMessage.MessageType.StartGates });
-                        battle.GatesOpen = DateTime.UtcNow.AddMilliseconds(GateMilliseconds);
+                        battle.GatesOpen = DateTime.UtcNow.AddMilliseconds(GateTurns * turnMilliseconds);
                     }
                     break;
 
@@ -368,7 +385,7 @@ namespace Siege.Server
             }
         }
 
-        /// <summary>Every 400 ms: open the gates that are due, send each running battle its next turn, end stalled ones.</summary>
+        /// <summary>Every turn: open the gates that are due, send each running battle its next turn, end stalled ones.</summary>
         void Tick(object state)
         {
             lock (server.Sync)

@@ -366,6 +366,8 @@ namespace Siege.Server
             message.TotalAllowed = allowed;
             message.TotalDonated = 0;
             Broadcast(clan.id, message);
+            // the requester's game takes the new request time (its request panel counts down to it)
+            SendTo(sender, Clan.GeneratePlayerUpdateMessage(sender));
         }
 
         /// <summary>

@@ -203,6 +203,17 @@ namespace Siege.Server
             p.Decks = (List<Deck>)CallRule(typeof(Player), null, "StartingDeck", Meta);
             p.CurrentDeck = 0;
             p.UpdateTutorial(Tutorial.None, 0);
+            StoreDecks(p);
+        }
+
+        /// <summary>
+        /// The decks as stored: ending the tutorial puts one Deck object in every slot, and a
+        /// server that stores its players hands them back as separate decks, so they are copied
+        /// apart here as storage would.
+        /// </summary>
+        public void StoreDecks(Player p)
+        {
+            p.Decks = JsonConvert.DeserializeObject<List<Deck>>(JsonConvert.SerializeObject(p.Decks));
         }
 
         public Player FindProfile(string publicProfileId)

@@ -46,7 +46,7 @@ namespace Siege.Server
             Add("getbattleprofile/*", Profile);
 
             // tutorial
-            Add("player/{s}/settutorial/*/*", c => c.Player.UpdateTutorial((Tutorial)c.Int(0), c.Int(1)));
+            Add("player/{s}/settutorial/*/*", c => { TutorialUpdatePayload payload = c.Player.UpdateTutorial((Tutorial)c.Int(0), c.Int(1)); server.StoreDecks(c.Player); return payload; });
             Add("player/{s}/fixtutorial/*/*", FixTutorial);
             Add("player/{s}/tutorialonechest", c => TutorialChest(c.Player, (int)ChestRarity.TutorialOne));
             Add("player/{s}/tutorialtwochest", c => TutorialChest(c.Player, (int)ChestRarity.TutorialTwo));
@@ -94,7 +94,7 @@ namespace Siege.Server
             Add("getbattlelog/*", c => (object)LogOf(c.Args[0], l => l) ?? string.Empty);
 
             // leaderboards
-            Add("leaderboards/lastseason", c => new JArray());
+            Add("leaderboards/lastseason", LastSeasonLeaderboard);
             Add("leaderboards/friends/{s}", FriendsLeaderboard);
             Add("leaderboards/*/*/*", Leaderboard);
 
@@ -481,14 +481,17 @@ namespace Siege.Server
             {
                 return server.ChestFailed(p, "NoChest");
             }
+            // the shop prices its chests in gems (ShopUI.PurchaseChest)
             int cost = p.PlayerProgress.GetChestCost(Meta, chestId);
-            if (p.PlayerProgress.Gold < cost)
+            if (p.PlayerProgress.Gems < cost)
             {
-                return server.ChestFailed(p, "NotEnoughGold");
+                return server.ChestFailed(p, "NotEnoughGems");
             }
-            p.PlayerProgress.Gold -= cost;
+            p.PlayerProgress.Gems -= cost;
             p.Stats.ChestsBought++;
-            return server.OpenChest(p, chestId, p.PlayerProgress.Tier);
+            ChestOpenPayload payload = server.OpenChest(p, chestId, p.PlayerProgress.Tier);
+            payload.gemsSpent = cost;
+            return payload;
         }
 
         /// <summary>Mega offers paid with gold or gems; an offer paid at the store is never verified, so it fails.</summary>
@@ -655,6 +658,13 @@ namespace Siege.Server
             return PlayerRows(server.PlayersByProfile.Values.Where(p => filter == LeaderboardFilter.Global
                 || (filter == LeaderboardFilter.Country && p.Info.CountryCode == region)
                 || (filter == LeaderboardFilter.Regional && p.Info.ContinentCode == region)));
+        }
+
+        /// <summary>The players ranked last season, by their rank, with the best victory points they reached.</summary>
+        object LastSeasonLeaderboard(Call c)
+        {
+            return new JArray(server.PlayersByProfile.Values.Where(p => p.PlayerProgress.LastSeasonRank > 0).OrderBy(p => p.PlayerProgress.LastSeasonRank).Take(100)
+                .Select(p => new JObject { { "DisplayName", p.DisplayName }, { "VictoryPoints", p.Stats.HighestVictoryPoints }, { "PublicProfileID", p.PublicProfileID } }));
         }
 
         object FriendsLeaderboard(Call c)

@@ -198,7 +198,8 @@ namespace UnityEngine
         public Rect pixelRect { get { return new Rect(0, 0, pixelWidth, pixelHeight); } }
         public Vector3 WorldToScreenPoint(Vector3 p) { return p; }
         public Vector3 WorldToViewportPoint(Vector3 p) { return new Vector3(p.x / pixelWidth, p.y / pixelHeight, p.z); }
-        public Ray ScreenPointToRay(Vector3 p) { return new Ray(new Vector3(p.x, p.y, -10f), Vector3.forward); }
+        /// <summary>The battle field lies on the ground (y = 0) under the camera: a screen point (x, y) is a straight-down ray onto the ground at (x, y).</summary>
+        public Ray ScreenPointToRay(Vector3 p) { return new Ray(new Vector3(p.x, 100f, p.y), Vector3.down); }
     }
 
     public class Canvas : Behaviour

@@ -1,5 +1,7 @@
 // Stand-in for the TiltingPoint publisher SDK (TiltingPointSDK): analytics and tracking calls are
-// no-ops, player properties are held in memory, there is no push token, and ShowNativeAlert logs
+// no-ops, player properties are held in memory, there is no push token unless the host hands one in
+// (as the push service would), attribution arrives only when the host raises it (as Adjust would),
+// and ShowNativeAlert logs
 // the alert and then runs the game's callback for the button that AlertButtonChoice picks
 // (0 = first button, the default; 1 = second), on the engine loop.
 using System;
@@ -55,11 +57,33 @@ namespace TiltingPoint
         public static event Action<AdjustAttribution> OnAttributionChanged;
 
         /// <summary>
-        /// No push registration happens here, so there is never a token.
+        /// The token the push service registered this device under. No push service runs here, so
+        /// there is none unless the host hands one in (ReceivePushToken).
         /// </summary>
         public string GcmRegistrationId
         {
-            get { return null; }
+            get { return pushToken; }
+        }
+
+        static string pushToken;
+
+        static TiltingPointSDK()
+        {
+            // a new app install (the engine's reset) has no registration yet
+            EngineLoop.Resetting += () => pushToken = null;
+        }
+
+        /// <summary>The push service registered the device under this token (the host plays the service).</summary>
+        public static void ReceivePushToken(string token)
+        {
+            pushToken = token;
+        }
+
+        /// <summary>Adjust reported the install's attribution (the host plays Adjust).</summary>
+        public static void RaiseAttributionChanged(AdjustAttribution attribution)
+        {
+            if (OnAttributionChanged != null)
+                OnAttributionChanged(attribution);
         }
 
         public void Initialize()

@@ -46,11 +46,11 @@ namespace Dalvodor.Siege.Game
         }
 
         /// <summary>
-        /// The tutorial opponent is the trainer profile at the same index.
+        /// The tutorial opponent is the meta rules' tutorial profile at the same index.
         /// </summary>
         public static void SetupTutorialFight(PlayerProfile player, int tutorialIndex)
         {
-            playerProfiles = new PlayerProfile[] { player, GameMaster.instance.MetaRuleset.TrainerProfiles[tutorialIndex] };
+            playerProfiles = new PlayerProfile[] { player, GameMaster.instance.MetaRuleset.TutorialProfiles[tutorialIndex] };
             TrainerGameCoordinator.tutorialIndex = tutorialIndex;
         }
 
