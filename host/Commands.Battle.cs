@@ -3,12 +3,15 @@
 // a card played on the field, the camera swipe, the end screen's close button) and what the
 // battle screen shows.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
 using Dalvodor.Siege.Game;
 using Dalvodor.Siege.SharedDataDefinitions;
+using Newtonsoft.Json;
 using UnityEngine;
 
 namespace Siege.Host
@@ -17,7 +20,7 @@ namespace Siege.Host
     {
         static void RegisterBattle(Commands c)
         {
-            c.Add("battle", "", "the battle on screen: time, mana, hand, troops, castles and towers, result", a => c.BattleStatus());
+            c.Add("battle", "[player]", "the battle on screen: time, mana, hand, troops, castles and towers, result (hot-seat: player 1's hand with 1)", a => c.BattleStatus(a.Length > 0 ? IntArg(a, 0, "battle [player]") : 0));
 
             // job 4: tutorial matches
             c.Add("tutorial", "", "starts the tutorial match the player is at (TutorialUI.CheckForTutorialFight)", a =>
@@ -48,6 +51,14 @@ namespace Siege.Host
                 else RequireGame().PlayTrainer(IntArg(a, 0, "trainer [index]"));
             });
 
+            // job 26: the offline hot-seat battle's reset button (LocalGameCoordinator.ResetPlayers)
+            c.Add("resetplayers", "", "offline: gives both hot-seat players every card and the rules' starting deck (the offline scene's reset)", a =>
+            {
+                LocalGameCoordinator local = GameCoordinator.instance as LocalGameCoordinator;
+                if (local == null || local.gameSimulationContext != null) throw new CommandError("only the offline scene before its battle has the reset");
+                local.ResetPlayers();
+            });
+
             // job 6: online battle through the relay (also the offline hot-seat battle, job 26)
             c.Add("fight", "", "the battle page's battle button (BattleScreenUI.TryStartBattle): an online battle, or the hot-seat battle offline", a =>
             {
@@ -61,11 +72,116 @@ namespace Siege.Host
                 LoadingUI.instance.CancelMatchmaking();
             });
 
-            // inside a battle: the touches
-            c.Add("spawn", "<slot>", "presses a troop button (0-3) of the battle screen", a =>
+            // job 8: challenges (the challenges page: an entry's info popup, the progress screen's battle and chest buttons)
+            c.Add("challenge", "<join ID|battle|chest>", "joins a challenge from its info popup, starts a challenge battle, or claims the finished challenge's chest", a =>
             {
-                GameplayUI ui = RequireBattleUI();
-                int slot = IntArg(a, 0, "spawn <slot>");
+                string usage = "challenge <join ID|battle|chest>";
+                MainMenuUI menu = RequireMenu();
+                ChallengesUI challenges = ChallengesUI.instance;
+                string what = Arg(a, 0, usage).ToLowerInvariant();
+                menu.ScrollToChallengesPage();
+                if (what == "join")
+                {
+                    string id = Arg(a, 1, usage);
+                    ChallengeRule rule = RequireGame().CurrentChallenges.Challenges.FirstOrDefault(r => string.Equals(r.Id, id, StringComparison.OrdinalIgnoreCase));
+                    if (rule == null) throw new CommandError("no challenge " + id + "; the page lists " + string.Join(" ", RequireGame().CurrentChallenges.Challenges.Select(r => r.Id)));
+                    challenges.infoPopup.Show(rule);
+                    challenges.infoPopup.OnJoinPress();
+                }
+                else if (what == "battle")
+                {
+                    if (string.IsNullOrEmpty(RequirePlayer().player.ChallengeState.id)) throw new CommandError("no challenge joined");
+                    if (!challenges.challengeProgressUI.battleButton.activeSelf) throw new CommandError("the progress screen shows no battle button (the challenge is over: claim its chest)");
+                    challenges.challengeProgressUI.OnBattleButtonPress();
+                }
+                else if (what == "chest")
+                {
+                    ChallengeState state = RequirePlayer().player.ChallengeState;
+                    if (string.IsNullOrEmpty(state.id)) throw new CommandError("no challenge joined");
+                    ChallengeRule rule = RequireGame().CurrentChallenges.FindChallenge(state.id);
+                    bool over = rule != null && (state.Losses >= rule.MaxLosses && rule.MaxLosses != 0 || state.Wins >= rule.MaxWins);
+                    challenges.challengeProgressUI.OnChallengeChestPress();
+                    c.Print(over ? "claiming the challenge chest" : "refused: the challenge is not over (" + state.Wins + " wins, " + state.Losses + " losses)");
+                }
+                else throw new CommandError("usage: " + usage);
+            });
+
+            // job 9: friendly clan battle (the clan hub's friendly battle button; a clan mate's battle button on the challenge's row)
+            c.Add("friendly", "[text]", "challenges the clan to a friendly battle from the clan hub, with the text typed in its chat field", a =>
+            {
+                ClanHubUI hub = Hub();
+                if (hub.waitingForFriendlyBattle) c.Print("refused: already waiting for a clan mate to accept (the hub shows the waiting notice)");
+                hub.messageInputField.text = string.Join(" ", a);
+                hub.OnFriendlyBattlePress();
+            });
+            c.Add("accept", "", "presses the battle button on a clan mate's friendly battle challenge in the clan hub", a =>
+            {
+                ClanHubUI hub = Hub();
+                string me = RequirePlayer().player.PublicProfileID;
+                FriendlyBattleMessageUI row = Rows<FriendlyBattleMessageUI>(hub.content).FirstOrDefault(r => r.data is FriendlyBattleEntryData && ((FriendlyBattleEntryData)r.data).Message.InitiatingPlayer != me);
+                if (row == null) throw new CommandError("no clan mate's friendly battle challenge in the hub");
+                if (hub.waitingForFriendlyBattle) c.Print("refused: waiting for an own challenge to be accepted (the hub shows the waiting notice)");
+                row.OnBattlePress();
+            });
+
+            // jobs 10, 11: replays (the battle page's replay popup with its two tabs; a row's watch button; the replay controls)
+            c.Add("replays", "[mine|featured]", "opens the replay popup (it fetches the list) and shows a tab's rows", a =>
+            {
+                ReplayUI popup = RequireMenu().battleScreen.replayPopup;
+                string tab = a.Length > 0 ? a[0].ToLowerInvariant() : "mine";
+                if (tab != "mine" && tab != "featured") throw new CommandError("usage: replays [mine|featured]");
+                if (!popup.disabler.IsDisplayed) popup.Show();
+                if (tab == "mine") popup.SelectReplays();
+                else popup.SelectFeatured();
+                c.PrintReplays(popup, tab == "featured");
+            });
+            c.Add("watch", "<row>", "presses the watch button of a row of the replay popup's open tab", a =>
+            {
+                ReplayDisplayItem row = ReplayRow(IntArg(a, 0, "watch <row>"));
+                row.OnPressWatch();
+            });
+            c.Add("share", "<row> <text>", "shares a row of the replay popup with the clan: its share button, then the message and the share popup's button", a =>
+            {
+                ReplayDisplayItem row = ReplayRow(IntArg(a, 0, "share <row> <text>"));
+                ReplayUI popup = RequireMenu().battleScreen.replayPopup;
+                row.OnSharePress();
+                if (!popup.shareReplayPopup.activeSelf) return;
+                popup.replayShareMessage.text = string.Join(" ", a.Skip(1));
+                popup.OnSharePress();
+            });
+            c.Add("replayctl", "<pause|normal|fast|side|exit>", "the replay's controls: pause, normal or fast speed, the other side's view, exit", a =>
+            {
+                ReplayControlUI controls = ReplayControlUI.instance;
+                if (!(GameCoordinator.instance is ReplayGameCoordinator) || controls == null || !controls.uiDisabler.activeSelf) throw new CommandError("no replay with its controls on");
+                string what = Arg(a, 0, "replayctl <pause|normal|fast|side|exit>").ToLowerInvariant();
+                if (what == "pause") controls.PauseReplay();
+                else if (what == "normal") controls.ReplayNormalSpeed();
+                else if (what == "fast") controls.ReplayFastSpeed();
+                else if (what == "side") controls.ChangeViewpointPlayer();
+                else if (what == "exit") controls.ExitReplay();
+                else throw new CommandError("usage: replayctl <pause|normal|fast|side|exit>");
+            });
+
+            // job 26: the headless replayer on a saved battle log
+            c.Add("replayer", "<file>", "replays a saved battle log (BattleLog JSON) headless with GameReplayer on the game's battle rules and prints its result next to the log's", a =>
+            {
+                string file = Arg(a, 0, "replayer <file>");
+                if (!File.Exists(file)) throw new CommandError("no file " + file);
+                BattleRuleset rules = RequireGame().BattleRuleset;
+                if (rules == null) throw new CommandError("the battle rules are not loaded yet");
+                BattleLog log = JsonConvert.DeserializeObject<BattleLog>(File.ReadAllText(file));
+                GameReplayer replayer = new GameReplayer();
+                if (!replayer.ReplayGame(log, rules, false, error => c.Print("replayer: " + error))) return;
+                c.Print(string.Format(CultureInfo.InvariantCulture, "replayed {0}: {1}, winner {2}, points {3}-{4}, last frame {5} (the log: {6}, winner {7}, points {8}-{9}, last frame {10})",
+                    log.header.matchGUID, replayer.completionInfo.completedReason, replayer.completionInfo.winner, replayer.completionInfo.player0DestructionPoints, replayer.completionInfo.player1DestructionPoints, replayer.lastSimulationFrame,
+                    log.header.completionReason, log.header.winningPlayer, log.header.player0DestructionPoints, log.header.player1DestructionPoints, log.lastSimulationFrame));
+            });
+
+            // inside a battle: the touches
+            c.Add("spawn", "<slot> [player]", "presses a troop button (0-3) of the battle screen (hot-seat: of player 0 or 1)", a =>
+            {
+                GameplayUI ui = RequireBattleUI(a, 1);
+                int slot = IntArg(a, 0, "spawn <slot> [player]");
                 if (slot < 0 || slot >= ui.spawnButtons.Length) throw new CommandError("troop slots are 0-" + (ui.spawnButtons.Length - 1));
                 SpawnUnitButton button = ui.spawnButtons[slot];
                 if (!button.myButton.enabled || !button.myButton.interactable) throw new CommandError("troop button " + slot + " is not active now");
@@ -73,25 +189,33 @@ namespace Siege.Host
                 button.SpawnOnButtonPress();
                 c.Print(ready ? "recruiting " + button.unitId : "refused: " + button.unitId + " needs more mana (the battle screen shows the low-mana warning)");
             });
-            c.Add("play", "<slot> <x> <z>", "taps a card of the hand (0-2), then the field at ground point x z (metres; own castle at z -70, enemy's at 70)", a =>
+            c.Add("play", "<slot> <x> <z> [player]", "taps a card of the hand (0-2), then the field at ground point x z (metres; player 0's castle at z -70, player 1's at 70)", a =>
             {
-                GameplayUI ui = RequireBattleUI();
-                string usage = "play <slot> <x> <z>";
+                GameplayUI ui = RequireBattleUI(a, 3);
+                string usage = "play <slot> <x> <z> [player]";
                 int slot = IntArg(a, 0, usage);
                 float x = FloatArg(a, 1, usage), z = FloatArg(a, 2, usage);
                 if (slot < 0 || slot >= ui.cardDisplays.Length) throw new CommandError("hand slots are 0-" + (ui.cardDisplays.Length - 1));
                 CardUI card = ui.cardDisplays[slot];
                 if (!card.interactable || !card.gameObject.activeInHierarchy) throw new CommandError("card " + slot + " cannot be tapped now");
+                // Another card left staged (one the mana did not cover) is tapped again first: that puts it back.
+                CardUI staged = ui.cardDisplays.FirstOrDefault(d => d.isStaged && d != card);
+                if (staged != null) staged.OnPointerUp(null);
                 if (!card.isStaged) card.OnPointerUp(null);
+                if (!card.isStaged)
+                {
+                    c.Print("refused: the card did not take the tap" + (GameCoordinator.instance is ReplayGameCoordinator ? " (a replay takes no touches)" : ""));
+                    return;
+                }
                 bool enough = card.HaveManaForCard();
                 // The field is tapped where the camera looks down on the ground point.
                 ui.PlayfieldClicked(new Vector2(x, z));
                 c.Print(enough ? "playing " + card.cardId + " at " + x.ToString(CultureInfo.InvariantCulture) + " " + z.ToString(CultureInfo.InvariantCulture)
                     : "refused: " + card.cardId + " costs " + card.GetManaCost() + " mana (the battle screen shows the low-mana warning)");
             });
-            c.Add("scroll", "<base|middle|enemy>", "swipes the battle camera to the own castle, the middle or the enemy castle", a =>
+            c.Add("scroll", "<base|middle|enemy> [player]", "swipes the battle camera to the own castle, the middle or the enemy castle", a =>
             {
-                GameplayUI ui = RequireBattleUI();
+                GameplayUI ui = RequireBattleUI(a, 1);
                 SiegeCameraControl camera = SiegeCameraControl.siegeCameras[ui.playerId];
                 string where = Arg(a, 0, "scroll <base|middle|enemy>").ToLowerInvariant();
                 if (where == "base") camera.MoveToPlayerCastle(0.5f);
@@ -99,40 +223,84 @@ namespace Siege.Host
                 else if (where == "enemy") camera.MoveToOpponentCastle(0.5f);
                 else throw new CommandError("usage: scroll <base|middle|enemy>");
             });
-            c.Add("continue", "", "the end screen's close button (then the rewards screen takes the player back to the menu)", a =>
+            c.Add("continue", "[player]", "the end screen's close button (then the rewards screen takes the player back to the menu)", a =>
             {
-                EndGameUI end = OpenEndScreen();
+                EndGameUI end = OpenEndScreen(a.Length > 0 ? IntArg(a, 0, "continue [player]") : 0);
                 if (end == null) throw new CommandError("no end screen on");
                 end.CloseEndGameUI();
             });
             c.Add("exit", "", "leaves a trainer battle through its exit button (TrainerControlUI.ExitTrainer)", a =>
             {
-                if (!(GameCoordinator.instance is TrainerGameCoordinator) || TrainerControlUI.instance == null || !TrainerControlUI.instance.uiDisabler.activeInHierarchy)
+                if (!(GameCoordinator.instance is TrainerGameCoordinator) || TrainerControlUI.instance == null || !TrainerControlUI.instance.uiDisabler.activeSelf)
                     throw new CommandError("no trainer battle with its exit button on");
                 TrainerControlUI.instance.ExitTrainer();
             });
         }
 
-        /// <summary>The battle screen of a running battle, or a CommandError.</summary>
-        static GameplayUI RequireBattleUI()
+        /// <summary>A row of the replay popup's open tab, or a CommandError.</summary>
+        static ReplayDisplayItem ReplayRow(int index)
         {
-            PlayerModelCoordinator pmc = RequirePlayer();
+            ReplayUI popup = RequireMenu().battleScreen.replayPopup;
+            if (!popup.disabler.IsDisplayed || popup.replayDisplayItems == null) throw new CommandError("the replay popup is not open (replays)");
+            bool featured = popup.featuredDisplay.activeSelf;
+            ReplayDisplayItem[] rows = TabRows(popup, featured);
+            if (index < 0 || index >= rows.Length) throw new CommandError("the " + (featured ? "featured" : "my replays") + " tab has " + rows.Length + " rows");
+            return rows[index];
+        }
+
+        static ReplayDisplayItem[] TabRows(ReplayUI popup, bool featured)
+        {
+            RectTransform container = featured ? popup.featuredContainer : popup.replaysContainer;
+            return (popup.replayDisplayItems ?? new List<ReplayDisplayItem>()).Where(r => r != null && r.transform.parent == container).ToArray();
+        }
+
+        void PrintReplays(ReplayUI popup, bool featured)
+        {
+            ReplayDisplayItem[] rows = TabRows(popup, featured);
+            Print((featured ? "featured" : "my replays") + ": " + (rows.Length == 0 ? "none (yet: the list comes from the server)" : rows.Length + " rows"));
+            for (int i = 0; i < rows.Length; i++)
+            {
+                BattleHeader h = rows[i].header;
+                Print(string.Format(CultureInfo.InvariantCulture, "  {0}: {1} vs {2}  {3}  score {4}  {5}  {6}  match {7}", i, h.players[0].GetDisplayName(), h.players[1].GetDisplayName(),
+                    h.matchBracket, rows[i].scoreText.text, rows[i].resultArea.activeSelf ? rows[i].resultText.text : "(result hidden)", rows[i].matchTimeText.text, h.matchGUID));
+            }
+        }
+
+        /// <summary>
+        /// The battle screen of a running battle (hot-seat: the screen of the player given at
+        /// args[playerArg], 0 by default), or a CommandError.
+        /// </summary>
+        static GameplayUI RequireBattleUI(string[] args, int playerArg)
+        {
+            RequirePlayer();
             GameCoordinator coordinator = GameCoordinator.instance;
-            if (coordinator == null || coordinator.gameSimulationContext == null || pmc.gameplayUI == null) throw new CommandError("no battle on");
+            int player = args.Length > playerArg ? IntArg(args, playerArg, "player 0 or 1") : 0;
+            if (player != 0 && !(coordinator is LocalGameCoordinator)) throw new CommandError("only the hot-seat battle has a second player's screen");
+            GameplayUI ui = BattleUI(player);
+            if (coordinator == null || coordinator.gameSimulationContext == null || ui == null) throw new CommandError("no battle on");
             if (!coordinator.gameSimulationContext.gameRunning) throw new CommandError("the battle is not running (gates closed or over)");
-            return pmc.gameplayUI;
+            return ui;
+        }
+
+        /// <summary>The battle screen of this device's player (hot-seat: of player 0 or 1, the screens the battle's cameras hold).</summary>
+        static GameplayUI BattleUI(int player)
+        {
+            LocalGameCoordinator local = GameCoordinator.instance as LocalGameCoordinator;
+            if (local != null) return player >= 0 && player < local.sceneCameraControls.Length ? local.sceneCameraControls[player].gameplayUI : null;
+            GameMaster gm = GameMaster.instance;
+            return gm == null || gm.pmc == null ? null : gm.pmc.gameplayUI;
         }
 
         /// <summary>The end screen when its close button is up (the battle over, the button not pressed yet).</summary>
-        public static EndGameUI OpenEndScreen()
+        public static EndGameUI OpenEndScreen(int player = 0)
         {
-            GameMaster gm = GameMaster.instance;
-            if (gm == null || gm.pmc == null || gm.pmc.gameplayUI == null) return null;
-            EndGameUI end = (EndGameUI)typeof(GameplayUI).GetField("endGameUI", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(gm.pmc.gameplayUI);
+            GameplayUI ui = GameMaster.instance == null ? null : BattleUI(player);
+            if (ui == null) return null;
+            EndGameUI end = (EndGameUI)typeof(GameplayUI).GetField("endGameUI", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ui);
             return end != null && end.gameObject.activeSelf && end.closeButtonGroup.gameObject.activeSelf ? end : null;
         }
 
-        void BattleStatus()
+        void BattleStatus(int player)
         {
             GameCoordinator coordinator = GameCoordinator.instance;
             if (coordinator == null)
@@ -149,7 +317,8 @@ namespace Siege.Host
                 Print(line.Append(", no simulation yet").ToString());
                 return;
             }
-            int me = RequirePlayer().gameplayUI.playerId;
+            RequirePlayer();
+            int me = BattleUI(player) == null ? player : BattleUI(player).playerId;
             long frame = context.lockstepSimulation.SimulationFrame;
             line.AppendFormat(CultureInfo.InvariantCulture, "  frame {0} ({1:0.0} s)  {2}", frame, frame / (float)context.lockstepSimulation.SimulationFramesPerSecond,
                 context.gameComplete ? "over" : context.gameRunning ? "running" : "gates closed");
@@ -171,14 +340,14 @@ namespace Siege.Host
             }
             Print(hand.ToString());
 
-            for (int player = 0; player < 2; player++)
+            for (int side = 0; side < 2; side++)
             {
-                Unit castle = player == 0 ? context.redCastleUnit : context.blueCastleUnit;
-                Unit front = player == 0 ? context.redForeTowerUnit : context.blueForeTowerUnit;
-                Unit back = player == 0 ? context.redBackTowerUnit : context.blueBackTowerUnit;
-                PlayerProfile profile = context.playerProfiles[player];
+                Unit castle = side == 0 ? context.redCastleUnit : context.blueCastleUnit;
+                Unit front = side == 0 ? context.redForeTowerUnit : context.blueForeTowerUnit;
+                Unit back = side == 0 ? context.redBackTowerUnit : context.blueBackTowerUnit;
+                PlayerProfile profile = context.playerProfiles[side];
                 Print(string.Format(CultureInfo.InvariantCulture, "  player {0} {1}{2}: castle {3}  towers {4} {5}  destroyed {6}",
-                    player, profile == null ? "?" : profile.GetDisplayName(), player == me ? " (me)" : "", Life(castle), Life(front), Life(back), context.playerDestructionPoints[player]));
+                    side, profile == null ? "?" : profile.GetDisplayName(), side == me ? " (me)" : "", Life(castle), Life(front), Life(back), context.playerDestructionPoints[side]));
             }
             if (context.gameComplete)
             {

@@ -131,11 +131,11 @@ namespace Siege.Host
             return GameMaster.instance;
         }
 
-        /// <summary>The coordinator of a logged-in player, or a CommandError.</summary>
+        /// <summary>The coordinator of a logged-in player (offline: of the first local player), or a CommandError.</summary>
         public static PlayerModelCoordinator RequirePlayer()
         {
             PlayerModelCoordinator pmc = RequireGame().pmc;
-            if (pmc == null || pmc.player == null || pmc.loginState != LoginState.LoggedIn) throw new CommandError("not logged in yet");
+            if (pmc == null || pmc.player == null || (pmc.loginState != LoginState.LoggedIn && !GameMaster.instance.offlineMode)) throw new CommandError("not logged in yet");
             return pmc;
         }
 

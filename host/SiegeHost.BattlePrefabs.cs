@@ -1,10 +1,12 @@
-// The start: the battle screen prefab the menu scene's UIFactory instantiates (GameplayUI), as the
-// project's prefab asset would hold it: the arrays the code indexes (mana crystals, troop buttons,
-// the hand's cards) and the parts whose own references the code follows (the timer's sliders).
-// Everything else is left to the engine's blank placeholders.
+// The start: the battle screen prefab the menu scene's UIFactory instantiates (GameplayUI), the
+// challenges page's progress screen and the battle page's replay popup, as the project's prefab assets would hold them: the arrays the
+// code indexes (mana crystals, troop buttons, the hand's cards, loss marks) and the parts whose own
+// references the code follows (the timer's sliders, the rows it lays out). Everything else is left
+// to the engine's blank placeholders.
 using System;
 using Dalvodor.Siege.Game;
 using Dalvodor.Siege.SharedDataDefinitions;
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -48,6 +50,44 @@ namespace Siege.Host
                 typeof(GameplayTimerUI).GetField(slider).SetValue(ui.gameplayTimerUI, s);
             }
             return prefab;
+        }
+
+        /// <summary>
+        /// The challenges page's progress screen: the wins count in its box inside the wins row
+        /// (the screen lays out that row), a mark for each of the three losses in its slot, and the
+        /// reward chest in its container.
+        /// </summary>
+        static void ChallengeScreens(ChallengesUI challenges)
+        {
+            ChallengeProgressUI progress = EngineLoop.CreatePrefab("ChallengeProgressUI", typeof(ChallengeProgressUI)).GetComponent<ChallengeProgressUI>();
+            GameObject winsRow = PrefabChild(PrefabChild(progress.gameObject, "WinsRow"), "Wins");
+            progress.winsLabel = PrefabChild(winsRow, "Count", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+            progress.lossMarks = new RectTransform[3];
+            for (int i = 0; i < progress.lossMarks.Length; i++)
+            {
+                progress.lossMarks[i] = (RectTransform)PrefabChild(PrefabChild(progress.gameObject, "LossSlot" + i), "LossMark", typeof(Image)).transform;
+            }
+            progress.rewardChestContainer = PrefabChild(progress.gameObject, "RewardChest");
+            PrefabChild(progress.rewardChestContainer, "Chest", typeof(ChestUI));
+            challenges.challengeProgressPagePrefab = progress;
+        }
+
+        /// <summary>
+        /// The battle page's replay popup (its own popup handler), with the row prefab of its two
+        /// lists: each row shows both players' profiles with their decks' cards.
+        /// </summary>
+        static void ReplayScreens(BattleScreenUI battleScreen)
+        {
+            ReplayUI replays = OwnPopups(PrefabChild(battleScreen.gameObject, "ReplayUI", typeof(ReplayUI)).GetComponent<ReplayUI>());
+            ReplayDisplayItem row = EngineLoop.CreatePrefab("ReplayDisplayItem", typeof(ReplayDisplayItem)).GetComponent<ReplayDisplayItem>();
+            Fill(row, "replayProfiles", 2);
+            foreach (ReplayProfileUIItem profile in row.replayProfiles)
+            {
+                Fill(profile, "warriorCards", GameConstants.unitsInDeck);
+                Fill(profile, "spellCards", 8);
+            }
+            replays.replayPrefab = row;
+            battleScreen.replayPopup = replays;
         }
     }
 }

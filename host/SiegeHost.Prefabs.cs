@@ -69,6 +69,7 @@ namespace Siege.Host
             challenges.challengeEntryPrefab = entry;
             challenges.challengeScrollContent = (RectTransform)PrefabChild(PrefabChild(challenges.gameObject, "Challenges"), "Content").transform;
             challenges.specialEventScrollContent = (RectTransform)PrefabChild(PrefabChild(challenges.gameObject, "SpecialEvents"), "Content").transform;
+            ChallengeScreens(challenges);
             return challenges;
         }
 
@@ -84,10 +85,11 @@ namespace Siege.Host
             return deck;
         }
 
-        /// <summary>The battle page with the leaderboard, the news and the options screen with its language toggles.</summary>
+        /// <summary>The battle page with the leaderboard, the news, the replay popup and the options screen with its language toggles.</summary>
         static BattleScreenUI BattleScreenPrefab()
         {
             BattleScreenUI battleScreen = EngineLoop.CreatePrefab("BattleScreenUI", typeof(BattleScreenUI)).GetComponent<BattleScreenUI>();
+            ReplayScreens(battleScreen);
             battleScreen.leaderboardUI = PrefabChild(battleScreen.gameObject, "LeaderboardUI", typeof(LeaderboardUI)).GetComponent<LeaderboardUI>();
             battleScreen.newsUI = PrefabChild(battleScreen.gameObject, "NewsUI", typeof(NewsUI)).GetComponent<NewsUI>();
             OptionsUI options = PrefabChild(battleScreen.gameObject, "OptionsUI", typeof(OptionsUI)).GetComponent<OptionsUI>();

@@ -1,7 +1,8 @@
 // The start: the battle scenes' objects, as their scene files would hold them: the coordinator scenes
 // (2-4) with their log, visualizer factories, kingdom loader and camera controls; the middle ground (5);
-// the kingdom scenes (6 + KingdomId) with their castle and towers.
+// the kingdom scenes (6 + KingdomId) with their castle and towers; offline, the hot-seat battle scene.
 using System;
+using System.Linq;
 using Dalvodor.Siege.Game;
 using Dalvodor.Siege.SharedDataDefinitions;
 using UnityEngine;
@@ -32,6 +33,53 @@ namespace Siege.Host
                 KingdomId k = kingdom;
                 AddScene(NoMansLandScene + 1 + (int)k, k.ToString(), () => BuildKingdomScene(k));
             }
+        }
+
+        /// <summary>
+        /// Offline (GameMaster.offlineMode), the boot scene is also the hot-seat battle scene: the
+        /// menu scene's objects (its UIFactory serves the first player), a second UIFactory for the
+        /// second player, a LocalPlayerModelCoordinator per player keeping their model on this
+        /// device (DemoPlayerModelProvider; the first is the GameMaster's coordinator), and the
+        /// LocalGameCoordinator with its battle parts,
+        /// which reloads this scene when the battle is left.
+        /// </summary>
+        void BuildOfflineScene(GameMaster gm)
+        {
+            BuildMenuScene();
+            UIFactory first = (UIFactory)UnityEngine.Object.FindObjectsOfType(typeof(UIFactory)).Single();
+            UIFactory second = new GameObject("UIFactory Player 2", typeof(Canvas)).AddComponent<UIFactory>();
+            second.gameCamera = new GameObject("Camera Player 2").AddComponent<Camera>();
+            second.mainMenuUI = MainMenuPrefab();
+            second.gameplayUI = GameplayPrefab();
+            second.tutorialUI = first.tutorialUI;
+            EngineLoop.Post(() =>
+            {
+                second.instantiatedMainMenuUI = null;
+                second.instantiatedGameplayUI = null;
+                second.instantiatedTutorialUI = null;
+            });
+
+            // The GameMaster's coordinator is the first player's (made after the menu's singletons,
+            // which its menu uses when it starts).
+            LocalPlayerModelCoordinator player0 = new GameObject("Player 1", typeof(DemoPlayerModelProvider)).AddComponent<LocalPlayerModelCoordinator>();
+            player0.playerId = 0;
+            player0.uiFactory = first;
+            player0.playerModelProvider = player0.GetComponent<DemoPlayerModelProvider>();
+            gm.pmc = player0;
+            LocalPlayerModelCoordinator player1 = new GameObject("Player 2", typeof(DemoPlayerModelProvider)).AddComponent<LocalPlayerModelCoordinator>();
+            player1.playerId = 1;
+            player1.uiFactory = second;
+            player1.playerModelProvider = player1.GetComponent<DemoPlayerModelProvider>();
+
+            LocalGameCoordinator coordinator = BuildCoordinatorScene<LocalGameCoordinator>();
+            coordinator.sceneName = "Boot";
+            coordinator.sceneUIFactory = first;
+            coordinator.player2UIFactory = second;
+            coordinator.pmcPlayer0 = player0;
+            coordinator.pmcPlayer1 = player1;
+            coordinator.playerModelProvider = player0.gameObject;
+            first.siegeCameraControl = coordinator.sceneCameraControls;
+            second.siegeCameraControl = coordinator.sceneCameraControls;
         }
 
         /// <summary>

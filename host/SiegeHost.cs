@@ -155,7 +155,7 @@ namespace Siege.Host
         /// </summary>
         void BuildBootScene()
         {
-            NewGameMaster();
+            GameMaster gm = NewGameMaster();
 
             new GameObject("SplashLoadingUI").AddComponent<SplashLoadingUI>();
             new GameObject("SplashAnimation").AddComponent<SplashAnimation>();
@@ -171,6 +171,10 @@ namespace Siege.Host
                 rules.localMetaRulesJson = new TextAsset(File.ReadAllText(Path.Combine(data, "metarules.json")));
                 rules.localBattleRulesJson = new TextAsset(File.ReadAllText(Path.Combine(data, "battlerules.json")));
                 rules.localChallengeRulesJson = new TextAsset(File.ReadAllText(Path.Combine(data, "challengerules.json")));
+            }
+            if (Options.Offline)
+            {
+                BuildOfflineScene(gm);
             }
         }
 

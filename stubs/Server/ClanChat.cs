@@ -420,6 +420,8 @@ namespace Siege.Server
             if (message.MessageHeader == "create")
             {
                 Stamp(message, clan, sender);
+                // the card names itself: a clan mate's join and the hub's row removal name it back
+                message.targetSiegeMessageId = message.id;
                 friendlyBattles[message.id] = message;
                 Broadcast(clan.id, message);
                 return;

@@ -1,0 +1,458 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using Dalvodor.Siege.Game;
+using Dalvodor.Siege.SharedDataDefinitions;
+using Newtonsoft.Json;
+using Siege.Host;
+using UnityEngine;
+using Xunit;
+
+namespace Siege.Tests
+{
+    /// <summary>
+    /// The battle jobs (4-11, 26) run from the host's commands against the server stand-in, the
+    /// loop ticked by the test; a battle runs faster only by ticking with longer frames.
+    /// </summary>
+    [Collection(GameHostTest.Collection)]
+    public class BattleJobTests : GameHostTest
+    {
+        /// <summary>Frames of a quarter second: five simulation frames each.</summary>
+        const float BattleStep = 0.25f;
+
+        string Tail()
+        {
+            lock (Log)
+            {
+                string[] lines = Log.Where(l => !l.StartsWith("spawn: ", StringComparison.Ordinal) && !l.StartsWith("play: ", StringComparison.Ordinal) && !l.StartsWith("tap: ", StringComparison.Ordinal)).ToArray();
+                return string.Join("\n", lines.Skip(Math.Max(0, lines.Length - 80)));
+            }
+        }
+
+        static GameSimulationContext Context { get { return GameCoordinator.instance == null ? null : GameCoordinator.instance.gameSimulationContext; } }
+
+        static bool BackAtMenu
+        {
+            get { return GameCoordinator.instance == null && SiegeHost.MenuBuilt && Pmc.mainMenu.gameObject.activeInHierarchy && !GameMaster.loadInProgress; }
+        }
+
+        /// <summary>
+        /// Plays the battle on screen as a player would until it is over, one touch a frame: every
+        /// second (of real game time, which a tutorial's pause does not stop) the camera is swiped
+        /// between the middle and the own castle (as the first tutorial match asks), and once the
+        /// mana bar is full (or the tutorial waits for a touch) the hand's cards are played onto
+        /// the enemy's half, dearest first, and the troops recruited from the last button (the
+        /// siege units) back; what the battle screen does not allow then is refused. In the
+        /// hot-seat battle the given player fights this way.
+        /// </summary>
+        void FightToTheEnd(float timeoutSeconds = 60f, int hotSeatPlayer = -1)
+        {
+            Assert.True(Host.TickUntil(() => Context != null && Context.gameRunning, 20f, BattleStep), "the battle did not start\n" + Tail());
+            string player = hotSeatPlayer >= 0 ? " " + hotSeatPlayer : "";
+            Queue<string> touches = new Queue<string>();
+            float next = 0f;
+            bool toBase = false;
+            bool over = Host.TickUntil(() =>
+            {
+                if (Context.gameRunning && touches.Count > 0)
+                {
+                    Commands.Run(touches.Dequeue() + player);
+                }
+                else if (Context.gameRunning && Time.unscaledTime >= next)
+                {
+                    next = Time.unscaledTime + 1f;
+                    toBase = !toBase;
+                    touches.Enqueue(toBase ? "scroll base" : "scroll middle");
+                    int me = hotSeatPlayer >= 0 ? hotSeatPlayer : Pmc.gameplayUI.playerId;
+                    if (Context.manaManager.GetPlayerManaFloat(me) - Context.manaManager.GetPlayerSpentManaFloat(me) >= 9f || Time.timeScale == 0f)
+                    {
+                        foreach (int slot in Enumerable.Range(0, GameConstants.cardsInHand).OrderByDescending(i => Context.ruleset.GetCardRule(Context.deckDealer.GetCardInSlot(me, i)).ManaCost))
+                            touches.Enqueue("play " + slot + " 0 " + (me == 0 ? 40 : -40));
+                        for (int slot = GameConstants.unitsInDeck - 1; slot >= 0; slot--) touches.Enqueue("spawn " + slot);
+                    }
+                }
+                return Context.gameComplete;
+            }, timeoutSeconds, BattleStep);
+            Commands.Run("battle" + player);
+            Assert.True(over, "the battle did not end\n" + Tail());
+        }
+
+        /// <summary>Closes the end screen and waits for the menu to come back.</summary>
+        void ContinueToTheMenu()
+        {
+            Assert.True(Host.TickUntil(() => Commands.OpenEndScreen() != null, 20f, BattleStep), Tail());
+            Assert.True(Commands.Run("continue"));
+            Assert.True(Host.TickUntil(() => BackAtMenu, 30f, BattleStep), Tail());
+        }
+
+        /// <summary>The relay's turns every 20 ms of real time, twenty times the game's pace; the second game runs as fast.</summary>
+        const int RelayTurnMilliseconds = 20, SecondGameSpeed = 20;
+
+        /// <summary>The result line the battle command prints for the battle on screen.</summary>
+        static string ResultLine(GameSimulationContext context)
+        {
+            return string.Format(System.Globalization.CultureInfo.InvariantCulture, "result: {0}, winner {1}, frame {2}, frame hash {3:x16}",
+                context.gameCompletedReason, context.winner, context.lockstepSimulation.SimulationFrame, context.lockstepSimulation.frameHashValue);
+        }
+
+        [Fact]
+        public void TwoGamesFightAnOnlineBattleThroughTheRelayToTheSameEndAndItsRewards()
+        {
+            Player mine = ExistingPlayer("online one", "Arthur");
+            Player theirs = ExistingPlayer("online two", "Mordred");
+            Server.Relay.TurnMilliseconds = RelayTurnMilliseconds;
+            LaunchToMenu("online one");
+
+            // Waiting for an opponent, the loading screen's cancel takes the player back to the menu.
+            Commands.Run("fight");
+            Assert.True(Host.TickUntil(() => GameCoordinator.instance is BattleRelayGameCoordinator
+                && ((BattleRelayGameCoordinator)GameCoordinator.instance).state == BattleRelayGameCoordinator.CoordinatorState.WaitingForOpponent, 20f, BattleStep), Tail());
+            Assert.True(Commands.Run("cancel"));
+            Assert.True(Host.TickUntil(() => BackAtMenu, 20f, BattleStep), Tail());
+            lock (Server.Sync) Assert.Null(Server.ActiveMatch(mine));
+
+            using (SecondGame other = new SecondGame(Server.HttpPort, "online two", SecondGameSpeed))
+            {
+                other.Type("fight");
+                Commands.Run("fight");
+
+                FightToTheEnd();
+                BattleRelayGameCoordinator relay = Assert.IsType<BattleRelayGameCoordinator>(GameCoordinator.instance);
+                Assert.Equal("ranked", relay.battleRelayConnector.matchBracket);
+                Assert.Equal(BattleCompletedReason.GameComplete, Context.gameCompletedReason);
+
+                // Both simulations ran the same turns to the same end.
+                other.Type("wait 2");
+                other.Type("battle");
+                Assert.StartsWith(ResultLine(Context), (other.WaitFor("result: ", 30) ?? other.Output).Trim());
+
+                // The relay settled the match; the rewards came back with the end screen.
+                ContinueToTheMenu();
+                lock (Server.Sync)
+                {
+                    Player winner = mine.Stats.Wins == 1 ? mine : theirs;
+                    Player loser = winner == mine ? theirs : mine;
+                    Assert.Equal(1, winner.Stats.Wins);
+                    Assert.Equal(1, loser.Stats.Losses);
+                    Assert.True(winner.PlayerProgress.VictoryPoints > loser.PlayerProgress.VictoryPoints);
+                    Assert.Equal(mine.PlayerProgress.VictoryPoints, Pmc.player.PlayerProgress.VictoryPoints);
+                    Assert.Single(Server.Logs);
+                }
+            }
+        }
+
+        [Fact]
+        public void AGameRestartedInABattleRejoinsItWithTheSameSecretAndEndsItWithTheOther()
+        {
+            ExistingPlayer("rejoin one", "Gareth");
+            ExistingPlayer("rejoin two", "Agravain");
+            Server.Relay.TurnMilliseconds = RelayTurnMilliseconds;
+            using (SecondGame other = new SecondGame(Server.HttpPort, "rejoin two", SecondGameSpeed))
+            {
+                other.Type("fight");
+                LaunchToMenu("rejoin one");
+                Commands.Run("fight");
+                Assert.True(Host.TickUntil(() => Context != null && Context.gameRunning && Context.lockstepSimulation.SimulationFrame > 400, 30f, BattleStep), Tail());
+                string secret = PlayerPrefs.GetString("CurrentBattleSecret");
+                GameSimulationContext before = Context;
+
+                // The login after the restart names the running battle; the game goes straight back in.
+                Commands.Run("restart");
+                Assert.True(Host.TickUntil(() => Context != null && Context != before && Context.gameRunning, 30f, BattleStep), Tail());
+                Assert.IsType<BattleRelayGameCoordinator>(GameCoordinator.instance);
+                Assert.Equal(secret, PlayerPrefs.GetString("CurrentBattleSecret"));
+
+                FightToTheEnd();
+                other.Type("wait 2");
+                other.Type("battle");
+                Assert.StartsWith(ResultLine(Context), (other.WaitFor("result: ", 30) ?? other.Output).Trim());
+            }
+        }
+
+        [Fact]
+        public void AChallengeIsJoinedFoughtThroughTheRelayAndItsChestClaimed()
+        {
+            Player mine = ExistingPlayer("challenge one", "Kay");
+            ExistingPlayer("challenge two", "Lucan");
+            Server.Relay.TurnMilliseconds = RelayTurnMilliseconds;
+            using (SecondGame other = new SecondGame(Server.HttpPort, "challenge two", SecondGameSpeed))
+            {
+                other.Type("challenge join CHALLENGE_1");
+                other.Type("wait 1");
+                other.Type("challenge battle");
+                LaunchToMenu("challenge one");
+
+                // The first entry is free; the chest cannot be claimed before the challenge is over.
+                Commands.Run("challenge join CHALLENGE_1");
+                Assert.True(Host.TickUntil(() => Pmc.player.ChallengeState.id == "CHALLENGE_1", 20f, BattleStep), Tail());
+                Commands.Run("challenge chest");
+                Assert.Contains("refused: the challenge is not over (0 wins, 0 losses)", Log);
+                lock (Server.Sync)
+                {
+                    Assert.Equal(0, mine.PlayerProgress.Gems);
+                    // Eleven wins and two losses already: this battle ends the challenge either way.
+                    mine.ChallengeState.Wins = 11;
+                    mine.ChallengeState.Losses = 2;
+                }
+
+                Commands.Run("challenge battle");
+                FightToTheEnd();
+                BattleRelayGameCoordinator relay = Assert.IsType<BattleRelayGameCoordinator>(GameCoordinator.instance);
+                Assert.True(relay.InChallengeBattle());
+                Assert.Equal("challenge-CHALLENGE_1", relay.battleRelayConnector.matchBracket);
+                ContinueToTheMenu();
+                Assert.True(Pmc.player.ChallengeState.Complete);
+
+                int gold = Pmc.player.PlayerProgress.Gold;
+                Commands.Run("challenge chest");
+                Assert.True(Host.TickUntil(() => Pmc.player.PlayerProgress.Gold > gold, 20f, BattleStep), Tail());
+                Assert.Null(Pmc.player.ChallengeState.id);
+            }
+        }
+
+        [Fact]
+        public void AClanMateAcceptsAFriendlyBattleFromTheHubAndItIsFoughtThroughTheRelayAndShared()
+        {
+            Player mine = ExistingPlayer("friendly one", "Bors");
+            Player theirs = ExistingPlayer("friendly two", "Lionel");
+            lock (Server.Sync)
+            {
+                // Clans open at the second level.
+                mine.PlayerProgress.Level = theirs.PlayerProgress.Level = 2;
+                Clan clan = new Clan { id = Server.NewId(), Name = "Table", Recruitment = ClanRecruitmentType.Public };
+                Server.Clans[clan.id] = clan;
+                Server.Chat.AddMember(clan, mine, ClanRank.Leader);
+                Server.Chat.AddMember(clan, theirs, ClanRank.Member);
+            }
+            Server.Relay.TurnMilliseconds = RelayTurnMilliseconds;
+            using (SecondGame other = new SecondGame(Server.HttpPort, "friendly two", SecondGameSpeed))
+            {
+                LaunchToMenu("friendly one");
+                Assert.True(Host.TickUntil(() => Pmc.ClanChatIsAvailable(), 20f, BattleStep), Tail());
+                // The clan mate's hub is connected: the clan's history (the members joining) is in its feed.
+                Assert.True(Host.TickUntil(() =>
+                {
+                    int seen = other.Lines;
+                    other.Type("hub");
+                    return other.WaitFor("activity: ", 1, seen) != null;
+                }, 60f, BattleStep), other.Output);
+
+                // A second press while the challenge waits is refused.
+                Commands.Run("friendly for the cup");
+                Assert.True(Host.TickUntil(() => Pmc.mainMenu.clanScreen.clanHub.waitingForFriendlyBattle && SiegeHost.Game.OutstandingQueuedRequests == 0, 20f, BattleStep), Tail());
+                Commands.Run("friendly again");
+                Assert.Contains(Log, l => l.StartsWith("refused: already waiting", StringComparison.Ordinal));
+
+                // The clan mate's hub shows the challenge; its battle button takes both into the battle.
+                Assert.True(Host.TickUntil(() =>
+                {
+                    int seen = other.Lines;
+                    other.Type("accept");
+                    return GameCoordinator.instance is BattleRelayGameCoordinator || other.WaitFor("accept", 1, seen) != null && other.WaitFor("no clan mate", 0.5, seen) == null;
+                }, 60f, BattleStep), other.Output);
+
+                FightToTheEnd();
+                BattleRelayGameCoordinator relay = Assert.IsType<BattleRelayGameCoordinator>(GameCoordinator.instance);
+                Assert.Equal("friendly", relay.battleRelayConnector.matchBracket);
+                Assert.True(SiegeHost.Game.inFriendlyBattle);
+                other.Type("wait 2");
+                other.Type("battle");
+                Assert.StartsWith(ResultLine(Context), (other.WaitFor("result: ", 30) ?? other.Output).Trim());
+
+                // No victory points move in a friendly battle; the replay goes to the clan.
+                string match = relay.battleRelayConnector.matchGUID;
+                ContinueToTheMenu();
+                Assert.True(Host.TickUntil(() => Pmc.mainMenu.clanScreen.clanHub.HasSharedReplay(match), 20f, BattleStep), Tail());
+                lock (Server.Sync)
+                {
+                    Assert.Equal(0, mine.PlayerProgress.VictoryPoints);
+                    Assert.Equal(0, theirs.PlayerProgress.VictoryPoints);
+                }
+            }
+        }
+
+        /// <summary>A ranked battle's log as the relay kept it (two players, three towers and castle down), saved for the replay jobs.</summary>
+        static BattleLog SavedLog([CallerFilePath] string source = "")
+        {
+            return JsonConvert.DeserializeObject<BattleLog>(File.ReadAllText(SavedLogPath(source)));
+        }
+
+        static string SavedLogPath([CallerFilePath] string source = "")
+        {
+            return Path.Combine(Path.GetDirectoryName(source), "data", "ranked-battle-log.json");
+        }
+
+        [Fact]
+        public void AReplayFromTheListIsDownloadedAndPlaysToTheResultTheRelayKept()
+        {
+            BattleLog log = SavedLog();
+            lock (Server.Sync) Server.Logs.Add(log);
+            ExistingPlayer("viewer", "Gaheris");
+            LaunchToMenu("viewer");
+
+            Commands.Run("replays featured");
+            Assert.True(Host.TickUntil(() => Pmc.mainMenu.battleScreen.replayPopup.replayDisplayItems.Count == 1, 20f, BattleStep), Tail());
+            Commands.Run("watch 0");
+            Assert.True(Host.TickUntil(() => Context != null && Context.gameRunning, 20f, BattleStep), Tail());
+            ReplayGameCoordinator replay = Assert.IsType<ReplayGameCoordinator>(GameCoordinator.instance);
+            Assert.Equal(log.header.matchGUID, replay.MatchGUID);
+
+            // A viewer's touch plays nothing; the other side's view can be taken.
+            Commands.Run("play 0 0 40");
+            Assert.Contains("refused: the card did not take the tap (a replay takes no touches)", Log);
+            Commands.Run("replayctl side");
+            Assert.True(Host.TickUntil(() => Context.gameComplete, 60f, BattleStep), Tail());
+
+            Assert.Equal(log.header.completionReason, Context.gameCompletedReason);
+            Assert.Equal(log.header.winningPlayer, Context.winner);
+            Assert.Equal(new[] { log.header.player0DestructionPoints, log.header.player1DestructionPoints }, Context.playerDestructionPoints);
+            ContinueToTheMenu();
+        }
+
+        [Fact]
+        public void TheReplayListsSplitOwnBattlesFromFeaturedOnesAndSharingOneNeedsAClan()
+        {
+            Player viewer = ExistingPlayer("lists", "Dinadan");
+            // Match ids of their own: a replay once watched (another test's) shows its result.
+            BattleLog featured = SavedLog();
+            featured.header.matchGUID = Guid.NewGuid().ToString();
+            BattleLog own = SavedLog();
+            own.header.matchGUID = Guid.NewGuid().ToString();
+            own.header.players[1] = viewer.GetPlayerProfile();
+            lock (Server.Sync)
+            {
+                Server.Logs.Add(featured);
+                Server.Logs.Add(own);
+            }
+            LaunchToMenu("lists");
+
+            Commands.Run("replays mine");
+            Assert.True(Host.TickUntil(() => Pmc.mainMenu.battleScreen.replayPopup.replayDisplayItems.Count == 2, 20f, BattleStep), Tail());
+            Log.Clear();
+            Commands.Run("replays mine");
+            Commands.Run("replays featured");
+            Assert.Equal(new[]
+            {
+                "my replays: 1 rows",
+                "  0: Alice vs Dinadan  ranked  score 0 - 3  Defeat  MinutesAgo  match " + own.header.matchGUID,
+                "featured: 1 rows",
+                "  0: Alice vs Bob  ranked  score 3 - 0  (result hidden)  MinutesAgo  match " + featured.header.matchGUID
+            }, Log.Take(4).Select(l => System.Text.RegularExpressions.Regex.Replace(l, @"  [A-Za-z]+Ago  ", "  MinutesAgo  ")));
+
+            Commands.Run("replays mine");
+            Commands.Run("share 0 what a siege");
+            Assert.True(Host.TickUntil(() => Log.Contains("floating text: ReplayNotInClanError"), 5f, BattleStep), Tail());
+        }
+
+        [Fact]
+        public void OfflineTwoPlayersFightOnOneDeviceAndTheHeadlessReplayerReplaysASavedBattle()
+        {
+            Host = new SiegeHost(new HostOptions { Offline = true });
+            Commands = new Commands(Host) { Output = line => { lock (Log) Log.Add(line); } };
+            Host.Start();
+            Assert.True(Host.TickUntil(() => SiegeHost.Settled && Pmc is LocalPlayerModelCoordinator && Pmc.mainMenu != null, 20f, BattleStep), Tail());
+            LocalGameCoordinator local = Assert.IsType<LocalGameCoordinator>(GameCoordinator.instance);
+            Assert.Equal(SiegeHost.Game.MetaRuleset.RulesetVersion, Server.Meta.RulesetVersion);
+
+            // Both players take the rules' starting deck; then the battle page's button starts the battle on this device.
+            Commands.Run("resetplayers");
+            Assert.Equal(SiegeHost.Game.MetaRuleset.StartingHand.SpellCards, local.pmcPlayer1.player.Decks[0].SpellCards);
+            Commands.Run("fight");
+            Assert.True(Host.TickUntil(() => Context != null && Context.gameRunning, 20f, BattleStep), Tail());
+            Commands.Run("resetplayers");
+            Assert.Contains("resetplayers: only the offline scene before its battle has the reset", Log);
+
+            // Each player plays on their own screen.
+            Commands.Run("spawn 0 0");
+            Assert.Contains("recruiting Swordsman", Log);
+            FightToTheEnd(60f, 1);
+            Assert.Equal(WinningPlayer.Player1, Context.winner);
+            Assert.True(Host.TickUntil(() => Commands.OpenEndScreen(1) != null, 20f, BattleStep), Tail());
+            Assert.True(Commands.Run("continue 1"));
+            // Leaving the battle loads the offline scene afresh.
+            Assert.True(Host.TickUntil(() => GameCoordinator.instance != null && !ReferenceEquals(GameCoordinator.instance, local), 20f, BattleStep), Tail());
+
+            // The headless replayer on a saved battle log comes to the log's result.
+            BattleLog log = SavedLog();
+            Log.Clear();
+            Commands.Run("replayer " + SavedLogPath());
+            Assert.Equal(string.Format("replayed {0}: GameComplete, winner {1}, points {2}-{3}, last frame {4} (the log: GameComplete, winner {1}, points {2}-{3}, last frame {5})",
+                log.header.matchGUID, log.header.winningPlayer, log.header.player0DestructionPoints, log.header.player1DestructionPoints, log.lastSimulationFrame + 1, log.lastSimulationFrame), Log.Single());
+        }
+
+        [Fact]
+        public void TheTwoTutorialMatchesAreWonAgainstTheTutorialBotAndMoveTheTutorialOn()
+        {
+            Player stored;
+            lock (Server.Sync) stored = Server.CreatePlayer("tutorial");
+            Launch("tutorial");
+
+            // A new player's first login goes straight into the first tutorial match.
+            Assert.True(Host.TickUntil(() => Context != null, 20f, BattleStep), Tail());
+            TrainerGameCoordinator trainer = Assert.IsType<TrainerGameCoordinator>(GameCoordinator.instance);
+            Assert.IsType<TutorialBot>(trainer.GetTutorialBot());
+            Assert.Equal(SiegeHost.Game.MetaRuleset.TutorialProfiles[0].PlayerProfileID, Context.playerProfiles[1].PlayerProfileID);
+            FightToTheEnd();
+            Assert.Equal(WinningPlayer.Player0, Context.winner);
+            ContinueToTheMenu();
+
+            // Won: the first menu walkthrough is next, and it starts with the first tutorial chest.
+            Assert.True(Host.TickUntil(() => { lock (Server.Sync) return stored.PlayerProgress.CurrentChests[0] != null; }, 20f, BattleStep), Tail());
+            lock (Server.Sync)
+            {
+                Assert.Equal(Tutorial.TutorialFirstMetagame, stored.currentActiveTutorial);
+                Assert.Equal((int)ChestRarity.TutorialOne, stored.PlayerProgress.CurrentChests[0].Rarity);
+
+                // The walkthrough's end as the server keeps it: the chest opened, its titan in the
+                // deck, the second match next.
+                stored.PlayerProgress.CurrentChests[0] = null;
+                Server.OpenChest(stored, (int)ChestRarity.TutorialOne, 0);
+                stored.Decks[stored.CurrentDeck].SwapCardForCard(CardId.OrcThrasher, 6);
+                stored.UpdateTutorial(Tutorial.TutorialSecondMatch, 0);
+            }
+            Commands.Run("restart");
+            Assert.True(Host.TickUntil(() => Context != null, 30f, BattleStep), Tail());
+            Assert.Equal(SiegeHost.Game.MetaRuleset.TutorialProfiles[1].PlayerProfileID, Context.playerProfiles[1].PlayerProfileID);
+            FightToTheEnd();
+            Assert.Equal(WinningPlayer.Player0, Context.winner);
+            ContinueToTheMenu();
+
+            // Won: the second walkthrough gives the second tutorial chest, then the gems.
+            Assert.True(Host.TickUntil(() => { lock (Server.Sync) return stored.PlayerProgress.CurrentChests[0] != null; }, 20f, BattleStep), Tail());
+            lock (Server.Sync)
+            {
+                Assert.Equal(Tutorial.TutorialSecondMetagame, stored.currentActiveTutorial);
+                Assert.Equal((int)ChestRarity.TutorialTwo, stored.PlayerProgress.CurrentChests[0].Rarity);
+            }
+            Assert.True(Host.TickUntil(() =>
+            {
+                Commands.Run("tap");
+                lock (Server.Sync) return stored.PlayerProgress.Gems > 0;
+            }, 30f, BattleStep), Tail());
+        }
+
+        [Fact]
+        public void ATrainerBattleIsFoughtToItsEndAndLeadsBackToTheMenu()
+        {
+            ExistingPlayer("trainer", "Lancelot");
+            LaunchToMenu("trainer");
+
+            // An index past the trainers the rules list is clamped to the last one, as PlayTrainer does.
+            Commands.Run("trainer 20");
+            Assert.True(Host.TickUntil(() => Context != null && Context.gameRunning, 20f, BattleStep), Tail());
+            Assert.IsType<TrainerGameCoordinator>(GameCoordinator.instance);
+            Assert.Equal(SiegeHost.Game.MetaRuleset.TrainerProfiles[8].PlayerProfileID, Context.playerProfiles[1].PlayerProfileID);
+
+            FightToTheEnd();
+
+            Assert.NotEqual(WinningPlayer.Draw, Context.winner);
+            Assert.True(Context.playerDestructionPoints.Sum() > 0);
+            // Cards went in through the battle screen; those the mana did not cover were refused.
+            Assert.Contains(Log, l => l.StartsWith("playing ", StringComparison.Ordinal));
+            Assert.Contains(Log, l => l.StartsWith("refused: ", StringComparison.Ordinal));
+            ContinueToTheMenu();
+        }
+    }
+}
