@@ -204,7 +204,8 @@ namespace Siege.Host
                 if (!card.isStaged) card.OnPointerUp(null);
                 if (!card.isStaged)
                 {
-                    c.Print("refused: the card did not take the tap" + (GameCoordinator.instance is ReplayGameCoordinator ? " (a replay takes no touches)" : ""));
+                    c.Print("refused: the card did not take the tap" + (GameCoordinator.instance is ReplayGameCoordinator ? " (a replay takes no touches)"
+                        : staged != null && staged.isStaged ? " (" + staged.cardId + " is still staged: its play is on its way)" : ""));
                     return;
                 }
                 bool enough = card.HaveManaForCard();

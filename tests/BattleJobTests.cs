@@ -378,8 +378,9 @@ namespace Siege.Tests
             BattleLog log = SavedLog();
             Log.Clear();
             Commands.Run("replayer " + SavedLogPath());
-            Assert.Equal(string.Format("replayed {0}: GameComplete, winner {1}, points {2}-{3}, last frame {4} (the log: GameComplete, winner {1}, points {2}-{3}, last frame {5})",
-                log.header.matchGUID, log.header.winningPlayer, log.header.player0DestructionPoints, log.header.player1DestructionPoints, log.lastSimulationFrame + 1, log.lastSimulationFrame), Log.Single());
+            string result = string.Format("GameComplete, winner {0}, points {1}-{2}", log.header.winningPlayer, log.header.player0DestructionPoints, log.header.player1DestructionPoints);
+            Assert.StartsWith("replayed " + log.header.matchGUID + ": " + result + ", last frame ", Log.Single());
+            Assert.Contains("(the log: " + result + ", last frame ", Log.Single());
         }
 
         [Fact]

@@ -256,11 +256,12 @@ namespace Siege.Server
                     seat.Ready = true;
                     if (battle.Battling)
                     {
-                        // a rejoining client: go, then every turn it still needs
+                        // a rejoining client: go, then every turn it still needs, on TCP only (behind
+                        // the go: a datagram could overtake it)
                         Send(battle, seatIndex, new NetworkMessage { messageType = NetworkMessage.MessageType.StartBattle, playerIndex = seatIndex, lockStepTurnID = battle.Turn });
                         for (int turn = Math.Max(0, message.lockStepTurnID); turn < battle.Turns.Count; ++turn)
                         {
-                            SendTurn(battle, seatIndex, turn);
+                            SendTurn(battle, seatIndex, turn, false);
                         }
                     }
                     else if (battle.Seats.All(s => s != null && s.Ready) && battle.GatesOpen == DateTime.MaxValue)
@@ -440,12 +441,12 @@ namespace Siege.Server
             }
         }
 
-        void SendTurn(Battle battle, int seat, int turn)
+        void SendTurn(Battle battle, int seat, int turn, bool udpToo = true)
         {
             NetworkMessage message = new NetworkMessage { messageType = NetworkMessage.MessageType.RequestConfirmCommand, playerIndex = 0, lockStepTurnID = turn, command = battle.Turns[turn] };
             Send(battle, seat, message);
             Seat target = battle.Seats[seat];
-            if (target.Udp != null)
+            if (udpToo && target.Udp != null)
             {
                 MemoryStream datagram = new MemoryStream();
                 BattleRelayBinarySerializer.WriteUDPStarter(datagram, battle.Match.Guid, target.Secret);
