@@ -165,6 +165,14 @@ namespace Siege.Host
                 if (index < 0 || index >= RequireGame().MetaRuleset.StoreRules.GemItems.Count) throw new CommandError("the shop has gem packs 1.." + RequireGame().MetaRuleset.StoreRules.GemItems.Count);
                 shop.PurchaseGems(index);
             });
+            c.Add("buyoffer", "", "presses the buy button of the shop's special offer card (gold, gems or free: PurchaseOfferWebRequest; real money: the store)", a =>
+            {
+                MainMenuUI menu = RequireMenu();
+                SpecialOfferUI card = menu.Shop.specialOfferCarouselA.currentDisplayedOffer;
+                if (RequirePlayer().player.OfferState.GetCurrentOffer(card.trackId) == null) throw new CommandError("the shop shows no special offer");
+                menu.ScrollToShopPage();
+                card.OnSpecialOfferButtonPress();
+            });
             c.Add("refreshdeals", "", "presses the shop's refresh-deals button", a => RequireMenu().Shop.RefreshDeals());
             c.Add("megaoffer", "<offer code>", "takes up a mega offer, as the in-app message's MEGA action does", a =>
             {
@@ -522,6 +530,8 @@ namespace Siege.Host
                 ChestUIItem chest = shop.chestUIItems[i];
                 Print(string.Format(CultureInfo.InvariantCulture, "chest {0}: {1} chest for {2} gems", i + 1, rules.GetChestById(chest.chestId).ChestName, pmc.player.PlayerProgress.GetChestCost(rules, chest.chestId)));
             }
+            CurrentOffer offer = pmc.player.OfferState.GetCurrentOffer(shop.specialOfferCarouselA.currentDisplayedOffer.trackId);
+            if (offer != null) Print(string.Format(CultureInfo.InvariantCulture, "offer: {0} for {1} ({2})", offer.Offer, offer.Type == CurrentOffer.OfferPurchaseType.IAP ? offer.IAPSKU : offer.quantity + " " + offer.Type, offer.Track));
             Print(string.Format(CultureInfo.InvariantCulture, "refresh deals: {0} gems ({1})", pmc.player.StoreDealState.GemCostToRefreshDeals, pmc.player.StoreDealState.CanRefreshDeals ? "allowed" : "not now"));
         }
 

@@ -34,9 +34,13 @@ namespace Siege.Host
                 typeof(MainMenuUI).GetField(counter).SetValue(mainMenu, text);
             }
             mainMenu.chestPopupUIPrefab = ChestPopupPrefab();
-            // the card level-up popup starts hidden; the info panel shows it
-            mainMenu.cardLevelUpUIPrefab = Screen<CardLevelUpUI>(EngineLoop.CreatePrefab("CardLevelUpUI", typeof(CardLevelUpUI)));
-            mainMenu.cardLevelUpUIPrefab.gameObject.SetActive(false);
+            // the card level-up popup hides by deactivating itself (its handler hides the menu's
+            // copy on Awake; the info panel activates it, and a close of a hidden one is ignored)
+            CardLevelUpUI cardLevelUp = EngineLoop.CreatePrefab("CardLevelUpUI", typeof(CardLevelUpUI), typeof(PopupHandler)).GetComponent<CardLevelUpUI>();
+            cardLevelUp.disabler = cardLevelUp.GetComponent<PopupHandler>();
+            cardLevelUp.disabler.disabler = cardLevelUp.gameObject;
+            cardLevelUp.disabler.disableType = UIDisableType.GameObjectDeactivate;
+            mainMenu.cardLevelUpUIPrefab = Screen(cardLevelUp);
             mainMenu.levelUpUIPrefab = Screen<LevelUpUI>(EngineLoop.CreatePrefab("LevelUpUI", typeof(LevelUpUI)));
             mainMenu.infoPanel = Screen<InfoPanelUI>(PrefabChild(menu, "InfoPanelUI", typeof(InfoPanelUI)));
             mainMenu.unlockChestPopup = Screen<UnlockChestPopup>(PrefabChild(menu, "UnlockChestPopup", typeof(UnlockChestPopup)));
@@ -65,6 +69,15 @@ namespace Siege.Host
             shop.gemUIItems = Items<GemUIItem>(shop.gameObject, "Gems", 6);
             shop.chestUIItems = Items<ChestUIItem>(shop.gameObject, "Chest", 3);
             for (int i = 0; i < shop.chestUIItems.Length; i++) shop.chestUIItems[i].chestId = i + 2;
+            // the first offer carousel scrolls the card of the shop's offer track
+            shop.specialOfferCarouselA = PrefabChild(shop.gameObject, "SpecialOfferCarouselA", typeof(SpecialOfferCarouselUI)).GetComponent<SpecialOfferCarouselUI>();
+            shop.specialOfferCarouselA.infiniteScroll = PrefabChild(shop.specialOfferCarouselA.gameObject, "Scroll", typeof(UnityEngine.UI.Extensions.UI_InfiniteScroll), typeof(ScrollRect)).GetComponent<UnityEngine.UI.Extensions.UI_InfiniteScroll>();
+            ScrollRect offerScroll = shop.specialOfferCarouselA.infiniteScroll.GetComponent<ScrollRect>();
+            offerScroll.content = (RectTransform)PrefabChild(offerScroll.gameObject, "Content").transform;
+            SpecialOfferUI offerCard = PrefabChild(offerScroll.content.gameObject, "SpecialOffer", typeof(SpecialOfferUI)).GetComponent<SpecialOfferUI>();
+            offerCard.trackId = "shopa1";
+            offerCard.carousel = shop.specialOfferCarouselA;
+            shop.specialOfferCarouselA.specialOfferContainers = new[] { offerCard };
 
             // the news and inbox popup, and the leaderboard with its row prefab and viewport
             NewsUI news = Screen(battle.newsUI);

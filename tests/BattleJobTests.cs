@@ -399,46 +399,59 @@ namespace Siege.Tests
             Assert.Equal(WinningPlayer.Player0, Context.winner);
             ContinueToTheMenu();
 
-            // Won: the first menu walkthrough is next, and it starts with the first tutorial chest.
-            Assert.True(Host.TickUntil(() => { lock (Server.Sync) return stored.PlayerProgress.CurrentChests[0] != null; }, 20f, BattleStep), Tail());
-            lock (Server.Sync)
-            {
-                Assert.Equal(Tutorial.TutorialFirstMetagame, stored.currentActiveTutorial);
-                Assert.Equal((int)ChestRarity.TutorialOne, stored.PlayerProgress.CurrentChests[0].Rarity);
-
-                // The walkthrough's end as the server keeps it: the chest opened, its titan in the
-                // deck, the second match next.
-                stored.PlayerProgress.CurrentChests[0] = null;
-                Server.OpenChest(stored, (int)ChestRarity.TutorialOne, 0);
-                stored.Decks[stored.CurrentDeck].SwapCardForCard(CardId.OrcThrasher, 6);
-                stored.UpdateTutorial(Tutorial.TutorialSecondMatch, 0);
-            }
-            Commands.Run("restart");
-            Assert.True(Host.TickUntil(() => Context != null, 30f, BattleStep), Tail());
+            // Won: the first menu walkthrough is next; it unlocks and opens the first tutorial
+            // chest, puts its titan in the deck, upgrades two cards and starts the second match.
+            TapThroughTheWalkthrough(stored, () => Context != null);
+            lock (Server.Sync) Assert.Equal(CardId.OrcThrasher, stored.Decks[stored.CurrentDeck].SpellCards[6]);
             Assert.Equal(SiegeHost.Game.MetaRuleset.TutorialProfiles[1].PlayerProfileID, Context.playerProfiles[1].PlayerProfileID);
             FightToTheEnd();
             Assert.Equal(WinningPlayer.Player0, Context.winner);
             ContinueToTheMenu();
 
-            // Won: the second walkthrough gives the second tutorial chest, then the gems.
-            Assert.True(Host.TickUntil(() => { lock (Server.Sync) return stored.PlayerProgress.CurrentChests[0] != null; }, 20f, BattleStep), Tail());
-            lock (Server.Sync)
-            {
-                Assert.Equal(Tutorial.TutorialSecondMetagame, stored.currentActiveTutorial);
-                Assert.Equal((int)ChestRarity.TutorialTwo, stored.PlayerProgress.CurrentChests[0].Rarity);
-            }
+            // Won: the second walkthrough gives the second chest and gems, buys and equips a card,
+            // asks for a name and ends the tutorial with the battle button.
+            TapThroughTheWalkthrough(stored, () => SiegeHost.NameEntryOpen);
+            lock (Server.Sync) Assert.True(stored.PlayerProgress.Gems > 0);
+            Commands.Run("name Percival");
+            TapThroughTheWalkthrough(stored, () => GameCoordinator.instance is BattleRelayGameCoordinator
+                && ((BattleRelayGameCoordinator)GameCoordinator.instance).state == BattleRelayGameCoordinator.CoordinatorState.WaitingForOpponent);
+            lock (Server.Sync) Assert.Equal(Tutorial.None, stored.currentActiveTutorial);
+            Assert.True(Commands.Run("cancel"));
+            Assert.True(Host.TickUntil(() => BackAtMenu, 20f, BattleStep), Tail());
+        }
+
+        /// <summary>
+        /// Taps where the menu walkthrough points, a tap a frame, until done. The first tutorial
+        /// chest opens five seconds after its unlock by the server's clock (the wall clock), which
+        /// the game's clock (run ahead by the loop) meets only right after a ping: so its unlock
+        /// button is tapped just after a ping, and the game runs in real time while it unlocks.
+        /// </summary>
+        void TapThroughTheWalkthrough(Player stored, Func<bool> done)
+        {
             Assert.True(Host.TickUntil(() =>
             {
-                Commands.Run("tap");
-                lock (Server.Sync) return stored.PlayerProgress.Gems > 0;
-            }, 30f, BattleStep), Tail());
+                ChestSlot chest;
+                lock (Server.Sync) chest = stored.PlayerProgress.CurrentChests[0];
+                if (chest != null && chest.Rarity == (int)ChestRarity.TutorialOne && chest.IsUnlocking && !chest.IsUnlocked(Server.Meta, stored, DateTime.UtcNow)) System.Threading.Thread.Sleep(33);
+                else if (!Pmc.mainMenu.unlockChestPopup.gameObject.activeInHierarchy || SiegeHost.Game.ClientTimeUTC() < DateTime.UtcNow.AddSeconds(0.5)) Commands.Run("tap");
+                return done();
+            }, 60f), Tail());
         }
 
         [Fact]
         public void ATrainerBattleIsFoughtToItsEndAndLeadsBackToTheMenu()
         {
-            ExistingPlayer("trainer", "Lancelot");
+            Player stored = ExistingPlayer("trainer", "Lancelot");
+            lock (Server.Sync)
+            {
+                // a player the rules' review criteria find ready for the rating prompt
+                stored.Stats.FirstLogin = DateTime.UtcNow.AddDays(-4);
+                stored.Stats.Wins = stored.Stats.TotalGames = 15;
+                stored.Stats.CurrentWinStreak = 3;
+                stored.PlayerProgress.Tier = stored.PlayerProgress.Level = 2;
+            }
             LaunchToMenu("trainer");
+            SocialManager.instance.GamesWonThisSession = 2;
 
             // An index past the trainers the rules list is clamped to the last one, as PlayTrainer does.
             Commands.Run("trainer 20");
@@ -454,6 +467,11 @@ namespace Siege.Tests
             Assert.Contains(Log, l => l.StartsWith("playing ", StringComparison.Ordinal));
             Assert.Contains(Log, l => l.StartsWith("refused: ", StringComparison.Ordinal));
             ContinueToTheMenu();
+
+            // The menu has loaded twice with the review criteria met: the reward screen ends
+            // with the rating prompt, and its Yes tells the server (RatedGameWebRequest).
+            Assert.True(Host.TickUntil(() => { lock (Server.Sync) return stored.Stats.LastRatedVersion == SiegeHost.Game.GameVersion; }, 20f, BattleStep), Tail());
+            Assert.Contains(Log, l => l.StartsWith("Native alert: RateAppTitle", StringComparison.Ordinal));
         }
     }
 }

@@ -186,6 +186,11 @@ namespace Siege.Tests
             Run("megaoffer starter");
             Until(() => p.PlayerProgress.purchasedMegaOffers.Contains("starter") && Pmc.player.PlayerProgress.Gems == gems - 50);
 
+            // The offer the shop's offer card shows is bought once.
+            gems = p.PlayerProgress.Gems;
+            Run("buyoffer");
+            Until(() => p.OfferState.CurrentOffers.Count == 0 && Pmc.player.OfferState.CurrentOffers.Count == 0 && Pmc.player.PlayerProgress.Gems == gems - 50);
+
             gems = p.PlayerProgress.Gems;
             Run("buygems 1");
             Until(() => Logged("Process Purchase FAIL"));

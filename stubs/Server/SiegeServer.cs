@@ -172,6 +172,7 @@ namespace Siege.Server
             }
             StartTutorial(p);
             RotateStore(p);
+            GiveOffer(p);
             PlayersByProfile[p.PublicProfileID] = p;
             PlayersByDevice[deviceID] = p;
             return p;
@@ -264,6 +265,34 @@ namespace Siege.Server
                 p.currentActiveTutorial != Tutorial.None ? CardId.Phantom : StoreCard(p, r => r != Rarity.Common && r != Rarity.Uncommon, contents.RotationCount)
             };
             return true;
+        }
+
+        /// <summary>The offer track of the shop's offer card (OfferState.GetCurrentOffer's default).</summary>
+        public const string OfferTrack = "shopa1";
+
+        /// <summary>
+        /// The offers, in their plainest form: a player holds the rules' first offer entry on the
+        /// shop's offer track, priced in gold or gems as the entry is (an entry sold at the store
+        /// is a store offer under its SKU), with no image and no timer.
+        /// </summary>
+        public void GiveOffer(Player p)
+        {
+            MegaOfferRule rule = Meta.StoreRules.MegaOfferRules == null ? null : Meta.StoreRules.MegaOfferRules.FirstOrDefault();
+            if (rule == null)
+            {
+                return;
+            }
+            p.OfferState.CurrentOffers[OfferTrack] = new CurrentOffer
+            {
+                Offer = rule.OfferCode,
+                Track = OfferTrack,
+                ImageURL = string.Empty,
+                Type = rule.PurchaseType == OfferPurchaseType.Gold ? CurrentOffer.OfferPurchaseType.Coin
+                    : rule.PurchaseType == OfferPurchaseType.Gems ? CurrentOffer.OfferPurchaseType.Gem : CurrentOffer.OfferPurchaseType.IAP,
+                quantity = rule.PurchaseType == OfferPurchaseType.Gold ? rule.GoldCost : rule.GemCost,
+                IAPSKU = rule.StoreId,
+                StartRun = DateTime.UtcNow
+            };
         }
 
         CardId StoreCard(Player p, Func<Rarity, bool> rarity, int rotation)

@@ -497,8 +497,32 @@ namespace Siege.Server
         /// <summary>Mega offers paid with gold or gems; an offer paid at the store is never verified, so it fails.</summary>
         object PurchaseMegaOffer(Call c)
         {
-            Player p = c.Player;
             MegaOfferRule rule = Meta.StoreRules.MegaOfferRules == null ? null : Meta.StoreRules.GetMegaOfferRule(c.Args[0]) ?? Meta.StoreRules.GetMegaOfferRuleBySKU(c.Args[0]);
+            MegaOfferPayload payload = BuyOffer(c.Player, rule);
+            if (payload.Succeeded)
+            {
+                c.Player.PlayerProgress.purchasedMegaOffers.Add(rule.OfferCode);
+            }
+            return payload;
+        }
+
+        /// <summary>The offer the player holds on a track, bought as its rule entry says; then it is held no more.</summary>
+        object PurchaseOffer(Call c)
+        {
+            CurrentOffer offer = c.Player.OfferState.GetCurrentOffer(c.Args[0]);
+            MegaOfferRule rule = offer == null || offer.Offer != c.Args[1] ? null : Meta.StoreRules.GetMegaOfferRule(offer.Offer);
+            MegaOfferPayload payload = BuyOffer(c.Player, rule);
+            if (payload.Succeeded)
+            {
+                c.Player.OfferState.CurrentOffers.Remove(offer.Track);
+                c.Player.OfferState.PreviousOffers[offer.Track] = offer;
+            }
+            return payload;
+        }
+
+        /// <summary>Pays an offer's gold or gems and awards its contents; an unknown offer, a store offer (never verified) or too little gold or gems fails.</summary>
+        MegaOfferPayload BuyOffer(Player p, MegaOfferRule rule)
+        {
             if (rule == null || rule.PurchaseType == OfferPurchaseType.SKU)
             {
                 return new MegaOfferPayload { Succeeded = false, ErrorMessage = rule == null ? "UnknownOffer" : "PurchaseNotVerified", Player = p };
@@ -509,20 +533,11 @@ namespace Siege.Server
             }
             p.PlayerProgress.Gold -= rule.GoldCost;
             p.PlayerProgress.Gems -= rule.GemCost;
-            p.PlayerProgress.purchasedMegaOffers.Add(rule.OfferCode);
             MegaOfferPayload payload = server.Award(p, rule.GoldAward, rule.GemAward, rule.ChestAwards, rule.CardAward, new MegaOfferPayload());
             payload.Succeeded = true;
             payload.GoldSpent = rule.GoldCost;
             payload.GemsSpent = rule.GemCost;
             return payload;
-        }
-
-        /// <summary>This stand-in runs no offer engine, so a player holds no current offer to buy.</summary>
-        object PurchaseOffer(Call c)
-        {
-            CurrentOffer offer;
-            c.Player.OfferState.CurrentOffers.TryGetValue(c.Args[0], out offer);
-            return new MegaOfferPayload { Succeeded = false, ErrorMessage = offer == null ? "UnknownOffer" : "PurchaseNotVerified", Player = c.Player };
         }
 
         #endregion
