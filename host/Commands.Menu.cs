@@ -138,6 +138,7 @@ namespace Siege.Host
                 ShopUI shop = RequireMenu().Shop;
                 int slot = IntArg(a, 0, "buycard <slot> [all]");
                 if (slot < 0 || slot >= RequirePlayer().player.StoreContents.slotCardIds.Count) throw new CommandError("the deals are slots 0.." + (RequirePlayer().player.StoreContents.slotCardIds.Count - 1));
+                if (!shop.cardButtons[slot].interactable) throw new CommandError("the deal cards are face down or turning");
                 shop.PopupCard(slot);
                 if (a.Length > 1 && a[1] == "all") shop.PurchaseSlotMulti();
                 else shop.PurchaseSlot();
@@ -169,7 +170,7 @@ namespace Siege.Host
             {
                 MainMenuUI menu = RequireMenu();
                 SpecialOfferUI card = menu.Shop.specialOfferCarouselA.currentDisplayedOffer;
-                if (RequirePlayer().player.OfferState.GetCurrentOffer(card.trackId) == null) throw new CommandError("the shop shows no special offer");
+                if (RequirePlayer().player.OfferState.GetCurrentOffer(card.trackId) == null || !card.gameObject.activeSelf) throw new CommandError("the shop shows no special offer");
                 menu.ScrollToShopPage();
                 card.OnSpecialOfferButtonPress();
             });

@@ -162,7 +162,7 @@ namespace Siege.Tests
 
             int rotation = deals.RotationCount;
             Run("refreshdeals");
-            Until(() => p.StoreContents.RotationCount == rotation + 1 && Pmc.player.PlayerProgress.Gems == 300);
+            Until(() => p.StoreContents.RotationCount == rotation + 1 && Pmc.player.PlayerProgress.Gems == 300 && Pmc.mainMenu.Shop.cardButtons[0].interactable);
             lock (Server.Sync) deal = p.StoreContents.slotCardIds[0];
 
             Run("buycard 0");

@@ -273,7 +273,7 @@ namespace Siege.Server
         /// <summary>
         /// The offers, in their plainest form: a player holds the rules' first offer entry on the
         /// shop's offer track, priced in gold or gems as the entry is (an entry sold at the store
-        /// is a store offer under its SKU), with no image and no timer.
+        /// is a store offer under its SKU), with a blank image and no timer.
         /// </summary>
         public void GiveOffer(Player p)
         {
@@ -286,7 +286,7 @@ namespace Siege.Server
             {
                 Offer = rule.OfferCode,
                 Track = OfferTrack,
-                ImageURL = string.Empty,
+                ImageURL = "http://" + Host + ":" + HttpPort + "/offers/" + rule.OfferCode + ".png",
                 Type = rule.PurchaseType == OfferPurchaseType.Gold ? CurrentOffer.OfferPurchaseType.Coin
                     : rule.PurchaseType == OfferPurchaseType.Gems ? CurrentOffer.OfferPurchaseType.Gem : CurrentOffer.OfferPurchaseType.IAP,
                 quantity = rule.PurchaseType == OfferPurchaseType.Gold ? rule.GoldCost : rule.GemCost,

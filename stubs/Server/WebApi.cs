@@ -1,4 +1,4 @@
-// Stand-in for the game's web API server: status.json, news.json and the api/ routes the game's
+// Stand-in for the game's web API server: status.json, news.json, blank offer images and the api/ routes the game's
 // WebAPIRequest classes send, on http://127.0.0.1:PORT/. Form fields are read from the body of
 // any method; replies are JSON of the payload class each request reads, or the plain text a few
 // requests expect. An unknown session token answers 503, which makes the game log in again.
@@ -100,6 +100,7 @@ namespace Siege.Server
             int code = 200;
             string body = string.Empty;
             string type = "application/json";
+            byte[] image = null;
             try
             {
                 string form;
@@ -111,6 +112,11 @@ namespace Siege.Server
                 if (reply is Status)
                 {
                     code = ((Status)reply).Code;
+                }
+                else if (reply is byte[])
+                {
+                    image = (byte[])reply;
+                    type = "image/png";
                 }
                 else if (reply is string)
                 {
@@ -134,7 +140,7 @@ namespace Siege.Server
             }
             try
             {
-                byte[] bytes = Encoding.UTF8.GetBytes(body);
+                byte[] bytes = image ?? Encoding.UTF8.GetBytes(body);
                 context.Response.StatusCode = code;
                 context.Response.ContentType = type;
                 context.Response.ContentLength64 = bytes.Length;
@@ -146,6 +152,9 @@ namespace Siege.Server
                 // the client went away
             }
         }
+
+        /// <summary>The offers' art is missing: every offer image is this blank 1x1 PNG.</summary>
+        static readonly byte[] BlankImage = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg==");
 
         object Dispatch(Uri url, NameValueCollection form)
         {
@@ -162,6 +171,10 @@ namespace Siege.Server
             if (path == "news.json")
             {
                 return JToken.Parse(server.NewsJson);
+            }
+            if (path.StartsWith("offers/", StringComparison.Ordinal))
+            {
+                return BlankImage;
             }
             if (!path.StartsWith("api/", StringComparison.Ordinal))
             {

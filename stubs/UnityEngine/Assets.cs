@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine (Unity engine): rendering, audio, animation, particles, physics, cameras,
-// canvases and assets. They hold the values the game sets and draw or play nothing.
+// canvases and assets. They hold the values the game sets and draw or play nothing; WWW does a real GET.
 using System;
 using System.Collections.Generic;
 
@@ -328,14 +328,27 @@ namespace UnityEngine
         public void Stop() { playing = false; }
     }
 
-    /// <summary>Downloads nothing: every request ends at once with an error.</summary>
-    public class WWW
+    /// <summary>A real GET of the bytes on a worker, done on the loop's thread (EngineLoop.Post); a coroutine waits on it.</summary>
+    public class WWW : CustomYieldInstruction
     {
-        public WWW(string url) { }
-        public string error { get { return "WWW is not available"; } }
-        public Texture2D texture { get { return null; } }
+        static readonly System.Net.Http.HttpClient client = new System.Net.Http.HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+        byte[] bytes;
+        bool done;
+
+        public WWW(string url)
+        {
+            client.GetByteArrayAsync(url).ContinueWith(t => EngineLoop.Post(() =>
+            {
+                if (t.IsFaulted || t.IsCanceled) error = t.Exception != null ? t.Exception.GetBaseException().Message : "Request timeout";
+                else bytes = t.Result;
+                done = true;
+            }));
+        }
+        public override bool keepWaiting { get { return !done; } }
+        public string error { get; private set; }
+        public Texture2D texture { get { if (bytes == null || bytes.Length == 0) return null; var tex = new Texture2D(2, 2, TextureFormat.ARGB32, false); tex.LoadImage(bytes); return tex; } }
         /// <summary>Form encoding: a space becomes "+".</summary>
         public static string EscapeURL(string s) { return System.Net.WebUtility.UrlEncode(s); }
-        public void LoadImageIntoTexture(Texture2D tex) { }
+        public void LoadImageIntoTexture(Texture2D tex) { if (bytes != null) tex.LoadImage(bytes); }
     }
 }

@@ -18,7 +18,7 @@ namespace UnityEngine
     {
         static int nextId;
         internal bool destroyed;
-        internal string objectName;
+        internal string objectName = string.Empty;
         readonly int instanceId = ++nextId;
 
         public string name
