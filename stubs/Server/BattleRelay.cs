@@ -62,11 +62,9 @@ namespace Siege.Server
         public BattleRelay(SiegeServer server, int port)
         {
             this.server = server;
-            tcp = new TcpListener(IPAddress.Parse(SiegeServer.Host), port);
-            tcp.Start();
+            tcp = SiegeServer.Listen(port, "relay", Read);
             Port = ((IPEndPoint)tcp.LocalEndpoint).Port;
             udp = new UdpClient(new IPEndPoint(IPAddress.Parse(SiegeServer.Host), Port));
-            new Thread(Accept) { IsBackground = true, Name = "relay accept" }.Start();
             new Thread(ReceiveUdp) { IsBackground = true, Name = "relay udp" }.Start();
             ticker = new Timer(Tick, null, turnMilliseconds, turnMilliseconds);
         }
@@ -97,25 +95,6 @@ namespace Siege.Server
                 {
                     seat.Client.Close();
                 }
-            }
-        }
-
-        void Accept()
-        {
-            while (true)
-            {
-                TcpClient client;
-                try
-                {
-                    client = tcp.AcceptTcpClient();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                client.NoDelay = true;
-                client.SendTimeout = 5000;
-                new Thread(() => Read(client)) { IsBackground = true, Name = "relay connection" }.Start();
             }
         }
 

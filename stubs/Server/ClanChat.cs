@@ -40,10 +40,8 @@ namespace Siege.Server
         public ClanChat(SiegeServer server, int port)
         {
             this.server = server;
-            tcp = new TcpListener(IPAddress.Parse(SiegeServer.Host), port);
-            tcp.Start();
+            tcp = SiegeServer.Listen(port, "chat", client => Read(new Connection { Client = client }));
             Port = ((IPEndPoint)tcp.LocalEndpoint).Port;
-            new Thread(Accept) { IsBackground = true, Name = "chat accept" }.Start();
         }
 
         public void Stop()
@@ -118,25 +116,6 @@ namespace Siege.Server
         #endregion
 
         #region Connections
-
-        void Accept()
-        {
-            while (true)
-            {
-                TcpClient client;
-                try
-                {
-                    client = tcp.AcceptTcpClient();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                client.NoDelay = true;
-                client.SendTimeout = 5000;
-                new Thread(() => Read(new Connection { Client = client })) { IsBackground = true, Name = "chat connection" }.Start();
-            }
-        }
 
         void Read(Connection connection)
         {

@@ -6,6 +6,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
@@ -110,6 +112,35 @@ namespace Siege.Server
             MetaHash = Hash(MetaJson);
             BattleHash = Hash(BattleJson);
             ChallengesHash = Hash(challengesJson);
+        }
+
+        /// <summary>
+        /// Listens on Host:port (0: any free port) and reads each connection on a thread of its
+        /// own, until the listener stops.
+        /// </summary>
+        internal static TcpListener Listen(int port, string name, Action<TcpClient> read)
+        {
+            TcpListener tcp = new TcpListener(IPAddress.Parse(Host), port);
+            tcp.Start();
+            new Thread(() =>
+            {
+                while (true)
+                {
+                    TcpClient client;
+                    try
+                    {
+                        client = tcp.AcceptTcpClient();
+                    }
+                    catch (Exception)
+                    {
+                        return;
+                    }
+                    client.NoDelay = true;
+                    client.SendTimeout = 5000;
+                    new Thread(() => read(client)) { IsBackground = true, Name = name + " connection" }.Start();
+                }
+            }) { IsBackground = true, Name = name + " accept" }.Start();
+            return tcp;
         }
 
         static string Hash(string text)

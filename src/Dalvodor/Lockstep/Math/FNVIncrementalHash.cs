@@ -26,21 +26,20 @@ namespace Dalvodor.Lockstep.Math
 
         public static ulong CalculateIncrementalHash(int value, ulong hashValue)
         {
-            uint bits = (uint)value;
-            for (int i = 0; i < 4; i++)
-            {
-                hashValue = (hashValue ^ (bits & 0xFF)) * Prime;
-                bits >>= 8;
-            }
-            return hashValue;
+            return HashBytes((uint)value, 4, hashValue);
         }
 
         public static ulong CalculateIncrementalHash(long value, ulong hashValue)
         {
-            ulong bits = (ulong)value;
-            for (int i = 0; i < 8; i++)
+            return HashBytes((ulong)value, 8, hashValue);
+        }
+
+        /// <summary>Folds in the low byteCount bytes of bits, lowest first.</summary>
+        private static ulong HashBytes(ulong bits, int byteCount, ulong hashValue)
+        {
+            for (int i = 0; i < byteCount; i++)
             {
-                hashValue = (hashValue ^ (bits & 0xFF)) * Prime;
+                hashValue = CalculateIncrementalHash((byte)bits, hashValue);
                 bits >>= 8;
             }
             return hashValue;

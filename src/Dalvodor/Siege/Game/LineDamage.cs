@@ -33,12 +33,13 @@ namespace Dalvodor.Siege.Game
             IDamageEffect damageEffect;
             damageEffects.TryGetValue(damageIndex, out damageEffect);
 
+            Vector2Fixed start;
             long lineLength;
             long lineWidth;
-            GetLineSize(unit, out lineLength, out lineWidth);
+            GetLine(unit, toUnit, out start, out lineLength, out lineWidth);
             Vector2Fixed forward = (toUnit.Position - unit.Position).Normalized;
-            // Centred half its length ahead, so the line runs from the attacker out to lineLength.
-            rectangleSearch.SetParameters(unit.Position + forward * (lineLength / 2), lineLength, lineWidth, Vector2Fixed.Heading(unit.Position, toUnit.Position));
+            // Centred half its length ahead of its start, so the line runs from there out to lineLength.
+            rectangleSearch.SetParameters(start + forward * (lineLength / 2), lineLength, lineWidth, Vector2Fixed.Heading(unit.Position, toUnit.Position));
 
             SimpleDamage.ApplyDamageBasedOnTargetType(unit, toUnit);
             if (damageEffect != null)
@@ -59,8 +60,10 @@ namespace Dalvodor.Siege.Game
             }
         }
 
-        private static void GetLineSize(Unit unit, out long lineLength, out long lineWidth)
+        /// <summary>The line starts at the attacker and runs toward the target.</summary>
+        protected virtual void GetLine(Unit unit, Unit toUnit, out Vector2Fixed start, out long lineLength, out long lineWidth)
         {
+            start = unit.Position;
             LineDamageStatModifier lineStat = unit.unitStatsModifier.damageStat as LineDamageStatModifier;
             if (lineStat != null)
             {

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using Dalvodor.Lockstep.Math;
 
@@ -51,26 +50,10 @@ namespace Dalvodor.Siege.Game
             toUnit.currentAttacker = null;
         }
 
-        /// <summary>
-        /// A target that is both building and titan takes the larger of the two special values.
-        /// </summary>
         private static long SecondaryDamageBasedOnTargetType(Unit fromUnit, Unit toUnit)
         {
             MultiDamageStatModifier damageStat = fromUnit.unitStatsModifier.damageStat as MultiDamageStatModifier;
-
-            if (toUnit.unitStatsModifier.lifeStat.isBuilding && toUnit.unitStatsModifier.lifeStat.isTitan)
-            {
-                return Math.Max((long)damageStat.secondaryDamageVsTitan, (long)damageStat.secondaryDamageVsBuilding);
-            }
-            if (toUnit.unitStatsModifier.lifeStat.isBuilding)
-            {
-                return damageStat.secondaryDamageVsBuilding;
-            }
-            if (toUnit.unitStatsModifier.lifeStat.isTitan)
-            {
-                return damageStat.secondaryDamageVsTitan;
-            }
-            return damageStat.secondaryDamage;
+            return SimpleDamage.ByTargetType(toUnit, damageStat.secondaryDamage, damageStat.secondaryDamageVsBuilding, damageStat.secondaryDamageVsTitan);
         }
     }
 }

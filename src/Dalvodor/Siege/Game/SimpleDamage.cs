@@ -57,26 +57,31 @@ namespace Dalvodor.Siege.Game
             toUnit.currentAttacker = null;
         }
 
-        /// <summary>
-        /// A target that is both building and titan takes the larger of the two special values.
-        /// </summary>
         private static long DamageBasedOnTargetType(Unit fromUnit, Unit toUnit)
         {
             DamageStatModifier damageStat = fromUnit.unitStatsModifier.damageStat;
+            return ByTargetType(toUnit, damageStat.damage, damageStat.damageVsBuilding, damageStat.damageVsTitan);
+        }
 
+        /// <summary>
+        /// The value for the target's type; a target that is both building and titan takes the
+        /// larger of the two special values.
+        /// </summary>
+        internal static long ByTargetType(Unit toUnit, long damage, long damageVsBuilding, long damageVsTitan)
+        {
             if (toUnit.unitStatsModifier.lifeStat.isBuilding && toUnit.unitStatsModifier.lifeStat.isTitan)
             {
-                return Math.Max((long)damageStat.damageVsTitan, (long)damageStat.damageVsBuilding);
+                return Math.Max(damageVsTitan, damageVsBuilding);
             }
             if (toUnit.unitStatsModifier.lifeStat.isBuilding)
             {
-                return damageStat.damageVsBuilding;
+                return damageVsBuilding;
             }
             if (toUnit.unitStatsModifier.lifeStat.isTitan)
             {
-                return damageStat.damageVsTitan;
+                return damageVsTitan;
             }
-            return damageStat.damage;
+            return damage;
         }
     }
 }
