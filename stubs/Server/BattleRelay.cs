@@ -108,11 +108,12 @@ namespace Siege.Server
                 NetworkStream stream = client.GetStream();
                 while (true)
                 {
-                    byte[] length = ReadExactly(stream, 4);
+                    byte[] length = new byte[4];
+                    stream.ReadExactly(length, 0, 4);
                     int bodyLength = BitConverter.ToInt32(length, 0);
                     byte[] frame = new byte[4 + bodyLength];
                     Array.Copy(length, frame, 4);
-                    Array.Copy(ReadExactly(stream, bodyLength), 0, frame, 4, bodyLength);
+                    stream.ReadExactly(frame, 4, bodyLength);
                     NetworkMessage message = serializer.DeserializeWithLengthPrefix(new MemoryStream(frame));
                     lock (server.Sync)
                     {
@@ -143,21 +144,6 @@ namespace Siege.Server
                     Disconnected(battle, seat);
                 }
             }
-        }
-
-        static byte[] ReadExactly(Stream stream, int count)
-        {
-            byte[] buffer = new byte[count];
-            for (int read = 0; read < count; )
-            {
-                int got = stream.Read(buffer, read, count - read);
-                if (got <= 0)
-                {
-                    throw new EndOfStreamException();
-                }
-                read += got;
-            }
-            return buffer;
         }
 
         /// <summary>

@@ -124,9 +124,12 @@ namespace Siege.Server
                 NetworkStream stream = connection.Client.GetStream();
                 while (true)
                 {
-                    byte[] prefix = ReadExactly(stream, 4);
+                    byte[] prefix = new byte[4];
+                    stream.ReadExactly(prefix, 0, 4);
                     int length = BitConverter.ToInt32(prefix, 0);
-                    SiegeMessage message = length == 0 ? new SiegeMessage() : ClanChatBinarySerializer.DeserializeFromBuffer(ReadExactly(stream, length), 0, length);
+                    byte[] body = new byte[length];
+                    stream.ReadExactly(body, 0, length);
+                    SiegeMessage message = length == 0 ? new SiegeMessage() : ClanChatBinarySerializer.DeserializeFromBuffer(body, 0, length);
                     lock (server.Sync)
                     {
                         if (connection.Player == null)
@@ -152,21 +155,6 @@ namespace Siege.Server
                 connections.Remove(connection);
                 connection.Client.Close();
             }
-        }
-
-        static byte[] ReadExactly(Stream stream, int count)
-        {
-            byte[] buffer = new byte[count];
-            for (int read = 0; read < count; )
-            {
-                int got = stream.Read(buffer, read, count - read);
-                if (got <= 0)
-                {
-                    throw new EndOfStreamException();
-                }
-                read += got;
-            }
-            return buffer;
         }
 
         /// <summary>

@@ -160,28 +160,32 @@ namespace Dalvodor.Siege.Game
                     break;
 
                 case AttackPhase.StartingAttack:
-                    currentAttackElapsedMilliseconds += elapsedMilliseconds;
-                    if (currentAttackElapsedMilliseconds >= attackStat.durationUntilDamage)
-                    {
-                        AttackLaunched(unit);
-                        currentAttackPhase = AttackPhase.FinishingAttack;
-                    }
-                    break;
-
                 case AttackPhase.FinishingAttack:
-                    // The elapsed time runs on from the wind-up, so attackDuration is measured
-                    // from the start of the attack.
-                    currentAttackElapsedMilliseconds += elapsedMilliseconds;
-                    if (currentAttackElapsedMilliseconds >= attackStat.attackDuration)
-                    {
-                        AttackFinished(unit);
-
-                        // Back to approaching, which keeps the target for the next strike and
-                        // searches again once it is gone.
-                        currentAttackPhase = AttackPhase.ApproachingTarget;
-                        currentAttackElapsedMilliseconds = 0;
-                    }
+                    StepSwing(unit, elapsedMilliseconds, attackStat.durationUntilDamage, attackStat.attackDuration);
                     break;
+            }
+        }
+
+        /// <summary>
+        /// Runs a swing under way: launched at launchTime, finished at finishTime. The elapsed
+        /// time runs on from the wind-up, so finishTime is measured from the start of the attack.
+        /// </summary>
+        protected void StepSwing(Unit unit, long elapsedMilliseconds, long launchTime, long finishTime)
+        {
+            currentAttackElapsedMilliseconds += elapsedMilliseconds;
+            if (currentAttackPhase == AttackPhase.StartingAttack && currentAttackElapsedMilliseconds >= launchTime)
+            {
+                AttackLaunched(unit);
+                currentAttackPhase = AttackPhase.FinishingAttack;
+            }
+            else if (currentAttackPhase == AttackPhase.FinishingAttack && currentAttackElapsedMilliseconds >= finishTime)
+            {
+                AttackFinished(unit);
+
+                // Back to approaching, which keeps the target for the next strike and searches
+                // again once it is gone.
+                currentAttackPhase = AttackPhase.ApproachingTarget;
+                currentAttackElapsedMilliseconds = 0;
             }
         }
 

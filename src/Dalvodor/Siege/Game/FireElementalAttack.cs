@@ -58,29 +58,11 @@ namespace Dalvodor.Siege.Game
                 return;
             }
 
-            if (activeAttackType == ActiveAttackType.Erupt)
+            if (activeAttackType == ActiveAttackType.Erupt &&
+                (currentAttackPhase == AttackPhase.StartingAttack || currentAttackPhase == AttackPhase.FinishingAttack))
             {
-                if (currentAttackPhase == AttackPhase.StartingAttack)
-                {
-                    currentAttackElapsedMilliseconds += elapsedMilliseconds;
-                    if (currentAttackElapsedMilliseconds >= fireElementalStat.eruptTimeTillDamage)
-                    {
-                        AttackLaunched(unit);
-                        currentAttackPhase = AttackPhase.FinishingAttack;
-                    }
-                    return;
-                }
-                if (currentAttackPhase == AttackPhase.FinishingAttack)
-                {
-                    currentAttackElapsedMilliseconds += elapsedMilliseconds;
-                    if (currentAttackElapsedMilliseconds >= fireElementalStat.eruptAttackDuration)
-                    {
-                        AttackFinished(unit);
-                        currentAttackPhase = AttackPhase.ApproachingTarget;
-                        currentAttackElapsedMilliseconds = 0;
-                    }
-                    return;
-                }
+                StepSwing(unit, elapsedMilliseconds, fireElementalStat.eruptTimeTillDamage, fireElementalStat.eruptAttackDuration);
+                return;
             }
 
             base.Attack(unit, elapsedMilliseconds);

@@ -64,19 +64,7 @@ namespace Dalvodor.Siege.Game
                     launchTime = monkeyKingStat.baseJumpDuration;
                     finishTime = System.Math.Max(monkeyKingStat.baseJumpDuration, (long)(unit.unitStatsModifier.attackStat as SingleAttackStatModifier).attackDuration);
                 }
-
-                currentAttackElapsedMilliseconds += elapsedMilliseconds;
-                if (currentAttackPhase == AttackPhase.StartingAttack && currentAttackElapsedMilliseconds >= launchTime)
-                {
-                    AttackLaunched(unit);
-                    currentAttackPhase = AttackPhase.FinishingAttack;
-                }
-                else if (currentAttackPhase == AttackPhase.FinishingAttack && currentAttackElapsedMilliseconds >= finishTime)
-                {
-                    AttackFinished(unit);
-                    currentAttackPhase = AttackPhase.ApproachingTarget;
-                    currentAttackElapsedMilliseconds = 0;
-                }
+                StepSwing(unit, elapsedMilliseconds, launchTime, finishTime);
                 return;
             }
 
