@@ -16,12 +16,14 @@ namespace Siege.Host
         {
             c.Add("help", "", "lists the commands", a => c.PrintHelp());
             c.Add("wait", "<seconds>", "lets the game run before the next command", a => { }, onReader: true);
-            c.Add("status", "", "the logged-in player: name, level, gold, gems, victory points, tutorial, deck, clan", a => c.Status());
+            c.Add("status", "", "the logged-in player: name, player id, level, gold, gems, victory points, tutorial, deck, clan; the menu page and the saved settings", a => c.Status());
 
             // job 2: first-run name entry (LoginUI's button)
             c.Add("name", "<text>", "enters a name in the first-run name box and presses its button", a =>
             {
                 if (!SiegeHost.NameEntryOpen) throw new CommandError("the name box is not open");
+                // the box's error text prints when the game sets it, even to the one it showed before
+                c.shown.Remove("name");
                 LoginUI.instance.usernameField.text = string.Join(" ", a);
                 LoginUI.instance.OnLoginButtonClick();
             });
@@ -113,13 +115,19 @@ namespace Siege.Host
             }
             PlayerProgress progress = p.PlayerProgress;
             Print(string.Format(CultureInfo.InvariantCulture,
-                "player {0} ({1})  login {2}  level {3} xp {4}  gold {5}  gems {6}  victory points {7} tier {8}",
-                p.DisplayName, p.PlayerIDHash, pmc.loginState, progress.Level, progress.Experience, progress.Gold, progress.Gems, progress.VictoryPoints, progress.Tier));
+                "player {0} ({1}, id {9})  login {2}  level {3} xp {4}  gold {5}  gems {6}  victory points {7} tier {8}",
+                p.DisplayName, p.PlayerIDHash, pmc.loginState, progress.Level, progress.Experience, progress.Gold, progress.Gems, progress.VictoryPoints, progress.Tier, p.PublicProfileID));
             Print(string.Format(CultureInfo.InvariantCulture,
                 "tutorial {0}  kingdom {1}  deck {2}  cards {3}  clan {4}  language {5}  menu {6}  server time {7:u}",
                 p.currentActiveTutorial, p.CurrentKingdom, p.CurrentDeck, progress.Cards == null ? 0 : progress.Cards.Count,
                 string.IsNullOrEmpty(p.ClanID) ? "-" : (pmc.playerClan != null ? pmc.playerClan.Name : p.ClanID),
-                LocalizationManager.CurrentLanguageCode, pmc.mainMenu != null ? "built" : "not built", gm.ClientTimeUTC()));
+                LocalizationManager.CurrentLanguageCode, pmc.mainMenu != null ? "page " + Pages[pmc.mainMenu.currentTierPage] : "not built", gm.ClientTimeUTC()));
+            // what the options screen saved, read with its defaults
+            Print(string.Format(CultureInfo.InvariantCulture, "settings: sfx {0} music {1} low quality {2}",
+                PlayerPrefs.GetFloat("sfxVolume", 1.0f), PlayerPrefs.GetFloat("musicVolume", 1.0f), PlayerPrefs.GetInt("QualityLevel", 1) == 0 ? "on" : "off"));
         }
+
+        /// <summary>The main menu's pages in order (MainMenuUI.currentTierPage), as the page command names them.</summary>
+        static readonly string[] Pages = { "shop", "deck", "battle", "clan", "challenges" };
     }
 }

@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using com.adjust.sdk;
 using Dalvodor.Siege.Game;
 using Dalvodor.Siege.SharedDataDefinitions;
@@ -459,7 +460,7 @@ namespace Siege.Host
         static UnlockChestPopup UnlockPopup()
         {
             UnlockChestPopup popup = RequireMenu().unlockChestPopup;
-            if (!popup.gameObject.activeInHierarchy) throw new CommandError("the unlock popup is not open (chest <slot>)");
+            if (!popup.myCanvas.IsDisplayed) throw new CommandError("the unlock popup is not open (chest <slot>)");
             return popup;
         }
 
@@ -650,6 +651,7 @@ namespace Siege.Host
                 seenPlayer = pmc.player;
                 seenState = state;
             }
+            Watch("name", SiegeHost.NameEntryOpen && !string.IsNullOrEmpty(LoginUI.instance.errorText.text) ? "name: " + LoginUI.instance.errorText.text : null);
             if (pmc.mainMenu == null) return;
             if (newsPending > 0 && --newsPending == 0) PrintNews();
             if (collecting)
@@ -713,17 +715,24 @@ namespace Siege.Host
                 ui.playerName.text, ui.playerHash.text, ui.playerLevel.text, ui.vpText.text, ui.Wins.text, ui.Losses.text, ui.CardsFound.text, ui.clanName.text, ui.kingdomText.text);
         }
 
+        /// <summary>The player (or clan) id a leaderboard row opens (its entry data, which the row keeps to itself).</summary>
+        static string RowId(LeaderboardEntryUI row)
+        {
+            LeaderboardEntryData data = (LeaderboardEntryData)typeof(LeaderboardEntryUI).GetField("myData", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(row);
+            return data == null ? "-" : data.Id;
+        }
+
         static string LeaderboardText(LeaderboardUI lb)
         {
             List<string> lines = new List<string> { "leaderboard: " + lb.title.text };
-            if (!string.IsNullOrEmpty(lb.FirstName.text)) lines.Add("  1. " + lb.FirstName.text + " " + lb.FirstVP.text);
+            if (!string.IsNullOrEmpty(lb.FirstName.text)) lines.Add("  1. " + lb.FirstName.text + " " + lb.FirstVP.text + "  id " + (string.IsNullOrEmpty(lb.FirstPublicProfileID) ? lb.FirstClanID : lb.FirstPublicProfileID));
             foreach (LeaderboardEntryUI row in Rows<LeaderboardEntryUI>(lb.smartLeaderboardList.scrollRect.content))
             {
-                lines.Add("  " + row.rankDisplay.text + ". " + row.nameDisplay.text + " " + row.victoryPointDisplay.text);
+                lines.Add("  " + row.rankDisplay.text + ". " + row.nameDisplay.text + " " + row.victoryPointDisplay.text + "  id " + RowId(row));
             }
             if (lb.lastSeasonPreviewArea.activeSelf)
             {
-                lines.Add("  last season's top: " + string.Join(", ", lb.lastSeasonEntries.Where(e => e.gameObject.activeSelf).Select(e => e.rankDisplay.text + ". " + e.nameDisplay.text + " " + e.victoryPointDisplay.text)));
+                lines.Add("  last season's top: " + string.Join(", ", lb.lastSeasonEntries.Where(e => e.gameObject.activeSelf).Select(e => e.rankDisplay.text + ". " + e.nameDisplay.text + " " + e.victoryPointDisplay.text + " (id " + RowId(e) + ")")));
             }
             if (lines.Count == 1) lines.Add("  (no rows)");
             return string.Join(Environment.NewLine, lines);

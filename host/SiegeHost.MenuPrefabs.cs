@@ -194,10 +194,10 @@ namespace Siege.Host
         /// <summary>The sounds the header times its reward counters by (their clips are blank).</summary>
         static readonly string[] HeaderSounds = { "GoldRewardApply", "GemRewardApply" };
 
-        /// <summary>The audio manager's clip list: a blank clip for each sound the menu looks up by name.</summary>
+        /// <summary>The audio manager's clip list: a blank clip for each sound the menu looks up by name (the header's, and the options' button sound).</summary>
         static AudioManager MenuSounds(AudioManager audio)
         {
-            List<AudioIndex> clips = HeaderSounds.Select(name => new AudioIndex(name, new AudioClip { name = name })).ToList();
+            List<AudioIndex> clips = HeaderSounds.Concat(new[] { "Select_Button" }).Select(name => new AudioIndex(name, new AudioClip { name = name })).ToList();
             audio.audioIndexList = new List<AudioIndexList> { new AudioIndexList("Menu", clips, clips.Count, false) };
             return audio;
         }

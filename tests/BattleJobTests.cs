@@ -164,6 +164,15 @@ namespace Siege.Tests
                 Assert.IsType<BattleRelayGameCoordinator>(GameCoordinator.instance);
                 Assert.Equal(secret, PlayerPrefs.GetString("CurrentBattleSecret"));
 
+                // Closed and launched again on the same device, it finds the secret it saved and goes back in.
+                before = Context;
+                Commands.Run("quit");
+                Host.Stop();
+                Launch("rejoin one");
+                Assert.True(Host.TickUntil(() => Context != null && Context != before && Context.gameRunning, 30f, BattleStep), Tail());
+                Assert.IsType<BattleRelayGameCoordinator>(GameCoordinator.instance);
+                Assert.Equal(secret, PlayerPrefs.GetString("CurrentBattleSecret"));
+
                 FightToTheEnd();
                 other.Type("wait 2");
                 other.Type("battle");

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using Dalvodor.Siege.Game;
 using Dalvodor.Siege.SharedDataDefinitions;
 using I2.Loc;
@@ -30,6 +31,17 @@ namespace Siege.Tests
         protected Commands Commands;
         /// <summary>Command output and the game's log, in order.</summary>
         protected readonly List<string> Log = new List<string>();
+
+        /// <summary>
+        /// A temp folder of this run's own, in this process and in a SecondGame's: the devices' saved
+        /// PlayerPrefs (Application.persistentDataPath is under it) start empty in each run.
+        /// </summary>
+        static GameHostTest()
+        {
+            string temp = Directory.CreateTempSubdirectory("siege-test-").FullName;
+            Environment.SetEnvironmentVariable("TMPDIR", temp);
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => Directory.Delete(temp, true);
+        }
 
         protected GameHostTest()
         {

@@ -56,6 +56,8 @@ namespace Siege.Tests
             Commands.Run("name ab");
             Assert.Equal("NameLengthIssue", LoginUI.instance.errorText.text);
             Assert.Equal(0, SiegeHost.Game.OutstandingQueuedRequests);
+            Host.Tick();
+            Assert.Contains("name: NameLengthIssue", Log);
 
             Commands.Run("name You");
             Assert.True(Host.TickUntil(() => LoginUI.instance.errorText.text == "NameLengthIssue" && SiegeHost.Game.OutstandingQueuedRequests == 0));
@@ -85,6 +87,9 @@ namespace Siege.Tests
             Assert.Equal("250", Pmc.mainMenu.goldText.text);
             Commands.Run("page shop");
             Assert.Equal(0, Pmc.mainMenu.currentTierPage);
+            Commands.Run("status");
+            Assert.Contains(Log, l => l.Contains("menu page shop"));
+            Assert.Contains(Log, l => l.StartsWith("player Percival (" + stored.PlayerIDHash + ", id " + stored.PublicProfileID + ")"));
         }
 
         [Fact]
@@ -97,6 +102,9 @@ namespace Siege.Tests
             Commands.Run("sfx 0.25");
             Assert.Equal(0.25f, PlayerPrefs.GetFloat("sfxVolume"));
             Assert.Equal(0.25f, AudioManager.instance.sfxVolume);
+            Commands.Run("status");
+            Assert.Contains("settings: sfx 0.25 music 1 low quality off", Log);
+            Assert.DoesNotContain(Log, l => l.Contains("Select_Button"));
 
             Commands.Run("language fr");
             Assert.True(Host.TickUntil(() => SiegeHost.Game != null && SiegeHost.Game != before && SiegeHost.MenuBuilt));

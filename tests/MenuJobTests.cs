@@ -154,7 +154,8 @@ namespace Siege.Tests
         [Fact]
         public void ShopSellsCardsGoldChestsAndOffersForGemsAndAGemPackIsNotPaid()
         {
-            Player p = Seed("shop", x => { x.PlayerProgress.Gems = 320; x.StoreDealState.CanRefreshDeals = true; x.StoreDealState.GemCostToRefreshDeals = 20; });
+            // at the tier that unlocks the deal refresh
+            Player p = Seed("shop", x => { x.PlayerProgress.Gems = 420; x.PlayerProgress.Tier = Server.Values.DealRefreshTier - 1; });
             StoreContents deals;
             lock (Server.Sync) deals = p.StoreContents;
             CardId deal = deals.slotCardIds[0];
@@ -162,13 +163,14 @@ namespace Siege.Tests
 
             int rotation = deals.RotationCount;
             Run("refreshdeals");
-            Until(() => p.StoreContents.RotationCount == rotation + 1 && Pmc.player.PlayerProgress.Gems == 300 && Pmc.mainMenu.Shop.cardButtons[0].interactable);
+            Until(() => p.StoreContents.RotationCount == rotation + 1 && Pmc.player.PlayerProgress.Gems == 420 - Server.Values.DealRefreshGemCost && Pmc.mainMenu.Shop.cardButtons[0].interactable);
+            Assert.Equal(Server.Values.DealRefreshesPerDay - 1, Pmc.player.StoreDealState.NumberOfDealRefreshesLeftToday);
             lock (Server.Sync) deal = p.StoreContents.slotCardIds[0];
 
             Run("buycard 0");
             Assert.True(PurchaseCoinsForGemsPopup.instance.disabler.IsDisplayed);
             Run("usegems");
-            Until(() => p.GetCardById(deal) != null && p.GetCardById(deal).Quantity == 1 && Pmc.player.PlayerProgress.Gems < 300);
+            Until(() => p.GetCardById(deal) != null && p.GetCardById(deal).Quantity == 1 && Pmc.player.PlayerProgress.Gems < 420 - Server.Values.DealRefreshGemCost);
 
             Run("buygold 1");
             Until(() => Pmc.player.PlayerProgress.Gold == p.PlayerProgress.Gold && p.PlayerProgress.Gold >= 1000);

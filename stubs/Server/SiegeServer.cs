@@ -28,6 +28,8 @@ namespace Siege.Server
         public const int DefaultHttpPort = 5080;
         public const int DefaultRelayPort = 5081;
         public const int DefaultChatPort = 5082;
+        /// <summary>Where every player logs in from, continent/country (this machine has no address lookup).</summary>
+        public const string DefaultLocation = "EU/GB";
 
         public readonly object Sync = new object();
         public readonly Random Rng = new Random();
@@ -40,7 +42,11 @@ namespace Siege.Server
         /// <summary>Given out in status.json and expected back as the version-check passcode.</summary>
         public readonly string LoginKey = Guid.NewGuid().ToString("N");
 
+        /// <summary>Where every player logs in from (--location sets it).</summary>
+        public string Location = DefaultLocation;
+
         public MetaRuleset Meta;
+        public ServerValues Values;
         public BattleRuleset Battle;
         public ChallengesRuleset Challenges;
         public string MetaJson, BattleJson, MetaHash, BattleHash, ChallengesHash, NewsJson;
@@ -106,6 +112,7 @@ namespace Siege.Server
             BattleJson = File.ReadAllText(Path.Combine(DataDir, "battlerules.json"));
             string challengesJson = File.ReadAllText(Path.Combine(DataDir, "challengerules.json"));
             NewsJson = File.ReadAllText(Path.Combine(DataDir, "news.json"));
+            Values = JsonConvert.DeserializeObject<ServerValues>(File.ReadAllText(Path.Combine(DataDir, "server.json")));
             Meta = JsonConvert.DeserializeObject<MetaRuleset>(MetaJson);
             Battle = JsonConvert.DeserializeObject<BattleRuleset>(BattleJson);
             Challenges = JsonConvert.DeserializeObject<ChallengesRuleset>(challengesJson);
@@ -260,6 +267,16 @@ namespace Siege.Server
             return clanId != null && Clans.TryGetValue(clanId, out c) ? c : null;
         }
 
+        /// <summary>The clans, each scored with the sum of its members' victory points (the clan board and the clan search rank by it).</summary>
+        public IEnumerable<Clan> ScoredClans()
+        {
+            foreach (Clan clan in Clans.Values)
+            {
+                clan.Score = clan.Members.Keys.Select(FindProfile).Where(p => p != null).Sum(p => p.PlayerProgress.VictoryPoints);
+            }
+            return Clans.Values;
+        }
+
         public void QueueAction(Player p, ProcessedAction action)
         {
             List<ProcessedAction> list;
@@ -296,6 +313,22 @@ namespace Siege.Server
                 p.currentActiveTutorial != Tutorial.None ? CardId.Phantom : StoreCard(p, r => r != Rarity.Common && r != Rarity.Uncommon, contents.RotationCount)
             };
             return true;
+        }
+
+        /// <summary>
+        /// The deal-refresh state as the shop reads it: the gem price, the refreshes left today (full
+        /// again each day), the tier that unlocks it, and whether one can be made now.
+        /// </summary>
+        public void KeepDealState(Player p)
+        {
+            PlayerStoreDealState deals = p.StoreDealState;
+            if (deals.LastTimePlayerRefreshedDeals.Date < DateTime.UtcNow.Date)
+            {
+                deals.NumberOfDealRefreshesLeftToday = Values.DealRefreshesPerDay;
+            }
+            deals.GemCostToRefreshDeals = Values.DealRefreshGemCost;
+            deals.TierToUnlockFeature = Values.DealRefreshTier;
+            deals.CanRefreshDeals = p.DisplayTier() >= deals.TierToUnlockFeature && deals.NumberOfDealRefreshesLeftToday > 0;
         }
 
         /// <summary>The offer track of the shop's offer card (OfferState.GetCurrentOffer's default).</summary>
@@ -575,6 +608,12 @@ namespace Siege.Server
         }
 
         #endregion
+    }
+
+    /// <summary>The stand-in's own values (data/server.json): the shop's deal refresh, its gem price, the refreshes a day and the tier that unlocks it.</summary>
+    public class ServerValues
+    {
+        public int DealRefreshGemCost, DealRefreshesPerDay, DealRefreshTier;
     }
 
     /// <summary>What a client's EndBattle reports.</summary>

@@ -206,7 +206,12 @@ namespace Siege.Server
                     {
                         return new Status(503);
                     }
-                    return route.Value(call);
+                    object reply = route.Value(call);
+                    if (call.Player != null)
+                    {
+                        server.KeepDealState(call.Player);
+                    }
+                    return reply;
                 }
             }
             return new Status(404);

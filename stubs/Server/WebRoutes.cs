@@ -101,7 +101,7 @@ namespace Siege.Server
             // clans and inbox
             Add("clans/getclaninfo/*", ClanInfo);
             Add("clans/searchclans", SearchClans);
-            Add("clans/defaultclansearch", c => new SearchClanPayload { Clans = server.Clans.Values.ToList() });
+            Add("clans/defaultclansearch", c => new SearchClanPayload { Clans = server.ScoredClans().ToList() });
             Add("clans/createclan/{s}", CreateClan);
             Add("clans/joinclan/*/{s}", JoinClan);
             Add("clans/getclanchattoken/{s}", c => c.Player.ClanID == null ? string.Empty : string.Join(":", c.Player.ClanID, SiegeServer.Host, server.ChatPort.ToString(), server.Chat.NewChatGuid(c.Player)));
@@ -141,6 +141,8 @@ namespace Siege.Server
                 p = server.CreatePlayer(deviceID);
             }
             p.AssociatedDevices[deviceID] = new DeviceAssociation { DeviceModel = c.Field("deviceModel"), PlatformName = c.Field("platform"), OSVersion = c.Field("osVersion"), Gaid = c.Field("gaid"), AndroidId = c.Field("AndroidId"), Idfa = c.Field("idfa"), Idfv = c.Field("idfv") };
+            string[] location = server.Location.Split('/');
+            p.SetPlayerInformation(location[0], location[1], null, null, null, null, null, c.Field("buildRegion"));
             p.Info.LanguageCode = c.Field("language");
             p.Stats.LoginCount++;
             p.Stats.NextToLastLogin = p.Stats.LastLogin;
@@ -150,6 +152,7 @@ namespace Siege.Server
             // ping (sent before the rules and the player have arrived) finds nothing to process.
             p.ProcessFreeChests(Meta);
             p.ProcessChampionChests(Meta);
+            c.Player = p;
             LoginPayload payload = new LoginPayload { sessionToken = server.NewId(), LoginResult = "Success", currentEmoteSet = string.Empty, playerClan = server.FindClan(p.ClanID), processedActions = TakeActions(p), Player = p };
             if (p.banDays == -1 || (p.banDays > 0 && p.banStartDate.AddDays(p.banDays) > DateTime.UtcNow))
             {
@@ -400,6 +403,7 @@ namespace Siege.Server
                 return new RefreshDealsPayload { Succeeded = false, Player = c.Player };
             }
             c.Player.PlayerProgress.Gems -= deals.GemCostToRefreshDeals;
+            deals.NumberOfDealRefreshesLeftToday--;
             deals.LastTimePlayerRefreshedDeals = DateTime.UtcNow;
             c.Player.StoreContents.NextStoreRotation = DateTime.MinValue;
             server.RotateStore(c.Player);
@@ -666,7 +670,7 @@ namespace Siege.Server
             string region = c.Args[2];
             if (view == LeaderboardView.Clans)
             {
-                return new JArray(server.Clans.Values.Where(cl => filter == LeaderboardFilter.Global || cl.Location == region)
+                return new JArray(server.ScoredClans().Where(cl => filter == LeaderboardFilter.Global || cl.Location == region)
                     .OrderByDescending(cl => cl.Score).Take(100)
                     .Select(cl => new JObject { { "Name", cl.Name }, { "Score", cl.Score }, { "id", cl.id } }));
             }
@@ -700,7 +704,7 @@ namespace Siege.Server
 
         object ClanInfo(Call c)
         {
-            Clan clan = server.FindClan(c.Args[0]);
+            Clan clan = server.ScoredClans().FirstOrDefault(cl => cl.id == c.Args[0]);
             if (clan == null)
             {
                 return new Status(404);
@@ -722,7 +726,7 @@ namespace Siege.Server
             int minScore = int.Parse(c.Field("minScore")), maxScore = int.Parse(c.Field("maxScore"));
             return new SearchClanPayload
             {
-                Clans = server.Clans.Values.Where(cl => cl.Name.IndexOf(name, StringComparison.OrdinalIgnoreCase) >= 0
+                Clans = server.ScoredClans().Where(cl => cl.Name.IndexOf(name, StringComparison.OrdinalIgnoreCase) >= 0
                     && cl.MemberCount >= minMembers && cl.MemberCount <= maxMembers && cl.Score >= minScore && cl.Score <= maxScore
                     && c.Field(cl.Recruitment == ClanRecruitmentType.Public ? "open" : cl.Recruitment == ClanRecruitmentType.Private ? "private" : "closed") == "1").ToList()
             };

@@ -204,9 +204,10 @@ namespace UnityEngine
         /// or list, "" for a string, a new object for a [Serializable] class (filled the same way); a missing
         /// AnimationCurve becomes Linear(0, 0, 1, 1), the default the game's own fields use.
         /// </summary>
-        internal static void FillPlaceholders(object target, int depth = 0, bool shared = false)
+        internal static void FillPlaceholders(object target, int depth = 0, bool shared = false, GameObject owner = null)
         {
             if (depth > MaxDepth) return;
+            if (owner == null && target is Component) owner = ((Component)target).gameObject;
             for (Type t = target.GetType(); t != null && t != typeof(object) && !IsEngineType(t); t = t.BaseType)
             {
                 foreach (FieldInfo f in t.GetFields(Fields))
@@ -216,11 +217,11 @@ namespace UnityEngine
                     object value = f.GetValue(target);
                     if (typeof(Object).IsAssignableFrom(ft))
                     {
-                        if (ReferenceEquals(value, null)) f.SetValue(target, shared ? SharedBlank(ft) : Placeholder(ft, f.Name));
+                        if (ReferenceEquals(value, null)) f.SetValue(target, shared ? SharedBlank(ft) : Placeholder(ft, f.Name, owner));
                     }
                     else if (value != null)
                     {
-                        if (IsSerializableClass(ft)) FillPlaceholders(value, depth + 1, shared);
+                        if (IsSerializableClass(ft)) FillPlaceholders(value, depth + 1, shared, owner);
                     }
                     else if (ft == typeof(AnimationCurve)) f.SetValue(target, AnimationCurve.Linear(0f, 0f, 1f, 1f));
                     else if (ft.IsArray) f.SetValue(target, Array.CreateInstance(ft.GetElementType(), 0));
@@ -229,7 +230,7 @@ namespace UnityEngine
                     else if (IsSerializableClass(ft) && ft.GetConstructor(Type.EmptyTypes) != null)
                     {
                         object made = Activator.CreateInstance(ft);
-                        FillPlaceholders(made, depth + 1, shared);
+                        FillPlaceholders(made, depth + 1, shared, owner);
                         f.SetValue(target, made);
                     }
                 }
@@ -240,13 +241,16 @@ namespace UnityEngine
         /// A blank, inert asset of the type: a GameObject, or a new GameObject carrying a blank component of
         /// that type (asked for another component, it gains a blank one), or a blank asset object. Null
         /// when the type is abstract. A blank component's own references hold the shared blanks, so
-        /// the game's calls through it find blank parts rather than nulls.
+        /// the game's calls through it find blank parts rather than nulls. The owner is the object
+        /// whose field it fills.
         /// </summary>
-        internal static Object Placeholder(Type type, string name)
+        internal static Object Placeholder(Type type, string name, GameObject owner = null)
         {
             Object made = Blank(type, name);
             var component = made as Component;
             if (component != null) FillPlaceholders(component, 0, true);
+            GameObject go = component != null ? component.gameObject : made as GameObject;
+            if (go != null) go.transform.root.gameObject.owner = owner;
             return made;
         }
 

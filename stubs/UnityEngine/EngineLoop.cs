@@ -85,7 +85,7 @@ namespace UnityEngine
             DestroyDue();
         }
 
-        /// <summary>Destroys every object (sending OnDisable/OnDestroy), then clears scenes, PlayerPrefs, time, input and posted actions.</summary>
+        /// <summary>Destroys every object (sending OnDisable/OnDestroy), then clears scenes, PlayerPrefs in memory, time, input and posted actions.</summary>
         public static void Reset()
         {
             if (Resetting != null) Run(Resetting);
@@ -101,7 +101,7 @@ namespace UnityEngine
             buildingScene = null;
             SceneManager.Clear();
             Cloning.ClearSharedBlanks();
-            PlayerPrefs.DeleteAll();
+            PlayerPrefs.Unload();
             Time.Clear();
             Input.Clear();
             Random.InitState(0);

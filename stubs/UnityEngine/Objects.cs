@@ -114,6 +114,8 @@ namespace UnityEngine
         internal bool inert;
         /// <summary>Blank art (a placeholder, a host prefab or a copy of one): asked for a component it lacks, it gains a blank one.</summary>
         internal bool placeholder;
+        /// <summary>On the root of blank art that fills a field of an object's script: that object, whose scene what is parented under the blank joins.</summary>
+        internal GameObject owner;
         bool active = true;
 
         public GameObject() : this("New Game Object") { }
@@ -307,12 +309,14 @@ namespace UnityEngine
             if (p == parentTransform) return;
             Vector3 pos = position, scale = lossyScale;
             Quaternion rot = rotation;
-            SceneData scene = root.go.sceneData;
+            SceneData scene = SceneOf(this);
             if (parentTransform != null) parentTransform.children.Remove(this);
             parentTransform = p;
             if (p != null) p.children.Add(this);
-            // Under blank art (an inert placeholder) the object stays one of its scene's roots.
-            go.sceneData = p == null || p.root.go.inert ? scene : null;
+            // Under blank art (an inert placeholder) the object is one of the roots of the scene
+            // of the blank's owner (the parent the blank stands for belongs there), else of its own.
+            GameObject blank = p == null ? null : p.root.go;
+            go.sceneData = blank == null ? scene : blank.inert ? (blank.owner != null ? SceneOf(blank.owner.transform) : null) ?? scene : null;
             if (worldPositionStays)
             {
                 position = pos;
@@ -324,6 +328,13 @@ namespace UnityEngine
         }
 
         static float Div(float a, float b) { return b != 0 ? a / b : a; }
+
+        /// <summary>The scene of the object: its root's, or under blank art the one its topmost live ancestor was placed in.</summary>
+        static SceneData SceneOf(Transform t)
+        {
+            while (t.parentTransform != null && !t.parentTransform.go.inert) t = t.parentTransform;
+            return t.go.sceneData;
+        }
 
         public Vector3 position
         {

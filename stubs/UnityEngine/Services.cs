@@ -1,9 +1,10 @@
 // Stand-in for UnityEngine (Unity engine): engine services - Time (advanced only by EngineLoop.Tick),
-// PlayerPrefs (in memory), Debug (to the console), Application, Screen, Input (nothing pressed),
+// PlayerPrefs (kept per device), Debug (to the console), Application, Screen, Input (nothing pressed),
 // SystemInfo, QualitySettings, Resources (blank placeholders) and small platform statics.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Newtonsoft.Json;
 
 namespace UnityEngine
 {
@@ -36,20 +37,39 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>
+    /// Kept in memory, read from prefs.json in Application.persistentDataPath (the device's folder)
+    /// at first use and written there by Save and when the application quits, as a phone keeps them
+    /// between launches.
+    /// </summary>
     public static class PlayerPrefs
     {
         static readonly Dictionary<string, object> values = new Dictionary<string, object>();
+        static bool loaded;
+
+        static string FilePath { get { return Path.Combine(Application.persistentDataPath, "prefs.json"); } }
+
+        /// <summary>Reads the device's file once (whole numbers as ints, the others as floats); call under the lock.</summary>
+        static void Load()
+        {
+            if (loaded) return;
+            loaded = true;
+            if (!File.Exists(FilePath)) return;
+            foreach (var pair in JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(FilePath)))
+                values[pair.Key] = pair.Value is long ? (int)(long)pair.Value : pair.Value is double ? (float)(double)pair.Value : pair.Value;
+        }
 
         static T Get<T>(string key, T defaultValue)
         {
             lock (values)
             {
+                Load();
                 object v;
                 return values.TryGetValue(key, out v) && v is T ? (T)v : defaultValue;
             }
         }
 
-        static void Set(string key, object value) { lock (values) values[key] = value; }
+        static void Set(string key, object value) { lock (values) { Load(); values[key] = value; } }
 
         public static int GetInt(string key, int defaultValue = 0) { return Get(key, defaultValue); }
         public static float GetFloat(string key, float defaultValue = 0f) { return Get(key, defaultValue); }
@@ -57,10 +77,13 @@ namespace UnityEngine
         public static void SetInt(string key, int value) { Set(key, value); }
         public static void SetFloat(string key, float value) { Set(key, value); }
         public static void SetString(string key, string value) { Set(key, value); }
-        public static bool HasKey(string key) { lock (values) return values.ContainsKey(key); }
-        public static void DeleteKey(string key) { lock (values) values.Remove(key); }
-        public static void DeleteAll() { lock (values) values.Clear(); }
-        public static void Save() { }
+        public static bool HasKey(string key) { lock (values) { Load(); return values.ContainsKey(key); } }
+        public static void DeleteKey(string key) { lock (values) { Load(); values.Remove(key); } }
+        public static void DeleteAll() { lock (values) { loaded = true; values.Clear(); } }
+        public static void Save() { lock (values) { Load(); File.WriteAllText(FilePath, JsonConvert.SerializeObject(values)); } }
+
+        /// <summary>Forgets what is in memory, as the end of the process does; the next use reads the device's file.</summary>
+        internal static void Unload() { lock (values) { loaded = false; values.Clear(); } }
     }
 
     public enum LogType { Error, Assert, Warning, Log, Exception }
@@ -99,8 +122,6 @@ namespace UnityEngine
 
     public static class Application
     {
-        static string dataPath;
-
         /// <summary>Console messages as Unity reports them (condition, stack trace, type); the host and tests may listen.</summary>
         public static event Action<string, string, LogType> logMessageReceived;
 
@@ -115,27 +136,25 @@ namespace UnityEngine
         public static string identifier { get; set; } = "com.dalvodor.siege";
         public static int targetFrameRate { get; set; }
 
-        /// <summary>A folder under the system temp folder, one per process.</summary>
+        /// <summary>A folder under the system temp folder, one per device (SystemInfo.deviceUniqueIdentifier).</summary>
         public static string persistentDataPath
         {
             get
             {
-                if (dataPath == null)
-                {
-                    dataPath = Path.Combine(Path.GetTempPath(), "siege-data-" + System.Diagnostics.Process.GetCurrentProcess().Id);
-                    Directory.CreateDirectory(dataPath);
-                }
-                return dataPath;
+                string path = Path.Combine(Path.GetTempPath(), "siege-data", SystemInfo.deviceUniqueIdentifier);
+                Directory.CreateDirectory(path);
+                return path;
             }
         }
 
         public static void OpenURL(string url) { Debug.Log("OpenURL: " + url); }
 
-        /// <summary>Sets EngineLoop.QuitRequested and sends OnApplicationQuit.</summary>
+        /// <summary>Sets EngineLoop.QuitRequested, sends OnApplicationQuit and saves the PlayerPrefs.</summary>
         public static void Quit()
         {
             EngineLoop.QuitRequested = true;
             EngineLoop.SendApplicationQuit();
+            PlayerPrefs.Save();
         }
     }
 

@@ -334,7 +334,7 @@ namespace Dalvodor.Siege.Game
                 // "Challenge" from the meta ruleset.
                 SpriteManager.instance.ReplaceChestUI(
                    challenge.ChestContents.Drafts > 0 ? 30 : GameMaster.instance.MetaRuleset.GetChestIDByName("Challenge"),
-                    0, rewardChestContainer.GetComponentInChildren<ChestUI>());
+                    0, rewardChestContainer.GetComponentInChildren<ChestUI>(true));
             }
 
             if (challengeFailed)
