@@ -218,6 +218,8 @@ namespace Siege.Tests
                 Commands.Run("challenge chest");
                 Assert.True(Host.TickUntil(() => Pmc.player.PlayerProgress.Gold > gold, 20f, BattleStep), Tail());
                 Assert.Null(Pmc.player.ChallengeState.id);
+                // the progress screen showed the finished challenge's chest without an exception
+                Assert.DoesNotContain(Log, l => l.StartsWith("Exception: ", StringComparison.Ordinal));
             }
         }
 

@@ -152,6 +152,7 @@ namespace Siege.Server
             // ping (sent before the rules and the player have arrived) finds nothing to process.
             p.ProcessFreeChests(Meta);
             p.ProcessChampionChests(Meta);
+            // the call's player, whose kept state (the deal refresh) Dispatch brings up to date
             c.Player = p;
             LoginPayload payload = new LoginPayload { sessionToken = server.NewId(), LoginResult = "Success", currentEmoteSet = string.Empty, playerClan = server.FindClan(p.ClanID), processedActions = TakeActions(p), Player = p };
             if (p.banDays == -1 || (p.banDays > 0 && p.banStartDate.AddDays(p.banDays) > DateTime.UtcNow))
