@@ -616,6 +616,7 @@ namespace Siege.Host
             newsPending = 0;
             shown.Clear();
             seenFloatingText = null;
+            pickLocation = null;
         }
 
         /// <summary>
@@ -693,6 +694,7 @@ namespace Siege.Host
                 Watch("clans", browser.gameObject.activeInHierarchy && !browser.loadingImage.gameObject.activeSelf ? BrowserText(browser) : null);
                 ClanInfoUI clanInfo = m.clanScreen.clanInfo;
                 Watch("clan info", clanInfo.gameObject.activeInHierarchy ? ClanInfoText(clanInfo) : null);
+                WatchClans(m.clanScreen);
             }
             Watch("attribution", GameMaster.AttributionData == null ? null : GameMaster.AttributionDataChanged ? "attribution: " + GameMaster.AttributionData.Network + " (to send)" : "attribution: " + GameMaster.AttributionData.Network + " sent, the server took it");
             OptionsUI options = m.battleScreen.optionsUI;
@@ -748,7 +750,7 @@ namespace Siege.Host
         static string ClanInfoText(ClanInfoUI info)
         {
             List<ClanMemberEntryUI> members = Rows<ClanMemberEntryUI>(info.content);
-            return string.Format("clan info: {0} - {1}  {2}  minimum tier {3}  members: {4}", info.clanNameText.text, info.descriptionText.text, info.clanTypeText.text, info.requiredTierText.text,
+            return string.Format("clan info: {0} - {1}  {2}  location {3}  minimum tier {4}  members: {5}", info.clanNameText.text, info.descriptionText.text, info.clanTypeText.text, info.locationText.text, info.requiredTierText.text,
                 string.Join(", ", members.Select(x => x.memberName.text + " (" + x.rankText.text + ")")));
         }
 

@@ -126,6 +126,15 @@ namespace Siege.Host
                 Row<ClanMessageUI>(), Row<ClanJoinLeaveMessageUI>(), Row<DonationRequestMessageUI>(), Row<FriendlyBattleMessageUI>(), Row<ClanReplayMessageUI>()
             };
             VirtualList(hub);
+            // the replay popup a shared replay's info button opens shows both players' decks
+            hub.replayPopup = PrefabChild(hub.gameObject, "ClanReplayPopupUI", typeof(ClanReplayPopupUI)).GetComponent<ClanReplayPopupUI>();
+            Fill(hub.replayPopup, "replayProfiles", 2);
+            foreach (ReplayProfileUIItem profile in hub.replayPopup.replayProfiles)
+            {
+                Fill(profile, "warriorCards", GameConstants.unitsInDeck);
+                Fill(profile, "spellCards", 8);
+            }
+            hub.replayPopup.gameObject.SetActive(false);
             clan.clanHubPrefab = hub;
 
             BrowseClansUI browser = Screen<BrowseClansUI>(EngineLoop.CreatePrefab("BrowseClansUI", typeof(BrowseClansUI)));

@@ -206,7 +206,8 @@ namespace Siege.Tests
         {
             Player p = Seed("clans", x => { x.PlayerProgress.Level = 2; x.PlayerProgress.Gold = 100; });
             Player leader = Seed("clan leader");
-            Clan table;
+            Player squire = Seed("squire"), knave = Seed("knave");
+            Clan table, camelot;
             lock (Server.Sync)
             {
                 table = new Clan { id = Server.NewId(), Name = "Round Table", Description = "knights", Recruitment = ClanRecruitmentType.Public, LocationType = ClanLocationType.International, Location = string.Empty };
@@ -220,12 +221,53 @@ namespace Siege.Tests
             Run("createclan Camelot");
             Until(() => p.ClanName == "Camelot" && Pmc.player.ClanName == "Camelot" && Pmc.mainMenu.clanScreen.clanHub.gameObject.activeSelf);
             Assert.Equal(100 - Server.Meta.clanRuleset.creationGoldCost, p.PlayerProgress.Gold);
+            Until(() => Pmc.ClanChatIsAvailable());
+            lock (Server.Sync)
+            {
+                camelot = Server.FindClan(p.ClanID);
+                Server.Chat.AddMember(camelot, squire, ClanRank.Member);
+                Server.Chat.AddMember(camelot, knave, ClanRank.Member);
+            }
 
+            // the leader promotes a member and kicks another from their rows' profiles
             Run("claninfo");
-            Until(() => Pmc.mainMenu.clanScreen.clanInfo.gameObject.activeSelf && Pmc.ClanChatIsAvailable());
+            Until(() => Logged("members: clans (ClanRank0), squire (ClanRank3), knave (ClanRank3)") && Pmc.playerClan.MemberCount == 3);
+            Run("member 2");
+            Run("member promote");
+            Until(() => camelot.Members[squire.PublicProfileID] == ClanRank.Veteran);
+            Run("claninfo");
+            Until(() => Logged("squire (ClanRank2), knave (ClanRank3)"));
+            Run("member 3");
+            Run("member kick");
+            Until(() => knave.ClanID == null && !camelot.Members.ContainsKey(knave.PublicProfileID));
+
+            // the options screen saves a continent as the clan's location, and the clan info shows it
+            Run("claninfo");
+            Until(() => Pmc.mainMenu.clanScreen.clanInfo.gameObject.activeSelf);
+            Run("clanoptions");
+            Run("clanform location Continent_EU");
+            Until(() => Logged("location Continent_EU  recruitment"));
+            Run("clanform save");
+            Until(() => camelot.LocationType == ClanLocationType.Continent && camelot.Location == "EU");
+            Run("claninfo");
+            Until(() => Logged("location Continent_EU  minimum tier"));
             Run("leaveclan");
             Run("press Yes");
             Until(() => p.ClanID == null && Pmc.player.ClanID == null);
+
+            // the default search lists the clans of the player's country (none); the advanced search for
+            // the continent lists Camelot, not the international Round Table
+            Run("clans");
+            Until(() => Logged("clans: no clans found"));
+            Run("clanfilter open");
+            for (int i = 0; i < 9; i++) Run("clanfilter minmembers down");
+            for (int i = 0; i < 4; i++) Run("clanfilter minscore down");
+            Run("clanfilter location Continent_EU");
+            Until(() => Logged("members 1-40  score 0-9500  location Continent_EU"));
+            Run("clans");
+            Until(() => Logged("1. Camelot"));
+            Assert.False(Logged("Round Table"));
+            Run("clanfilter close");
 
             Run("searchclans round");
             Until(() => Logged("1. Round Table"));

@@ -251,10 +251,16 @@ namespace Siege.Server
                 case SiegeMessageType.DemotePlayer:
                     bool promote = message.messageType == SiegeMessageType.PromotePlayer;
                     ClanRank newRank = promote ? affectedRank - 1 : affectedRank + 1;
+                    // a leader who promotes a moderator hands over the lead (the game warns first) and becomes a moderator
+                    bool handOver = promote && rank == ClanRank.Leader && affectedRank == ClanRank.Moderator;
                     if (affected != null && clan.Members.ContainsKey(affected.PublicProfileID) && rank <= ClanRank.Moderator && rank < affectedRank
-                        && newRank > rank && newRank <= ClanRank.Member)
+                        && (newRank > rank || handOver) && newRank <= ClanRank.Member)
                     {
                         clan.Members[affected.PublicProfileID] = newRank;
+                        if (handOver)
+                        {
+                            clan.Members[sender.PublicProfileID] = ClanRank.Moderator;
+                        }
                         Notify(clan, promote ? "ClanPromotePlayerMsg" : "ClanDemotePlayerMsg", sender, affected);
                         Broadcast(clan.id, Clan.GenerateClanUpdateMessage());
                     }

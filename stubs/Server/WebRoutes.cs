@@ -101,7 +101,7 @@ namespace Siege.Server
             // clans and inbox
             Add("clans/getclaninfo/*", ClanInfo);
             Add("clans/searchclans", SearchClans);
-            Add("clans/defaultclansearch", c => new SearchClanPayload { Clans = server.ScoredClans().ToList() });
+            Add("clans/defaultclansearch", c => new SearchClanPayload { Clans = server.ScoredClans().Where(cl => InLocation(cl, c)).ToList() });
             Add("clans/createclan/{s}", CreateClan);
             Add("clans/joinclan/*/{s}", JoinClan);
             Add("clans/getclanchattoken/{s}", c => c.Player.ClanID == null ? string.Empty : string.Join(":", c.Player.ClanID, SiegeServer.Host, server.ChatPort.ToString(), server.Chat.NewChatGuid(c.Player)));
@@ -728,9 +728,17 @@ namespace Siege.Server
             return new SearchClanPayload
             {
                 Clans = server.ScoredClans().Where(cl => cl.Name.IndexOf(name, StringComparison.OrdinalIgnoreCase) >= 0
-                    && cl.MemberCount >= minMembers && cl.MemberCount <= maxMembers && cl.Score >= minScore && cl.Score <= maxScore
+                    && cl.MemberCount >= minMembers && cl.MemberCount <= maxMembers && cl.Score >= minScore && cl.Score <= maxScore && InLocation(cl, c)
                     && c.Field(cl.Recruitment == ClanRecruitmentType.Public ? "open" : cl.Recruitment == ClanRecruitmentType.Private ? "private" : "closed") == "1").ToList()
             };
+        }
+
+        /// <summary>A search's location: All keeps any clan, International the international ones, Continent and Country the clans of that type with the code asked for.</summary>
+        static bool InLocation(Clan clan, Call c)
+        {
+            ClanLocationType type = (ClanLocationType)Enum.Parse(typeof(ClanLocationType), c.Field("locationType"));
+            return type == ClanLocationType.All || clan.LocationType == type
+                && (type == ClanLocationType.International || clan.Location == c.Field(type == ClanLocationType.Country ? "locationCountry" : "locationContinent"));
         }
 
         /// <summary>Creates a clan led by the player for the rules' gold cost, gems covering missing gold when allowed.</summary>
