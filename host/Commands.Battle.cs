@@ -72,27 +72,77 @@ namespace Siege.Host
                 LoadingUI.instance.CancelMatchmaking();
             });
 
-            // job 8: challenges (the challenges page: an entry's info popup, the progress screen's battle and chest buttons)
-            c.Add("challenge", "<join ID|battle|chest>", "joins a challenge from its info popup, starts a challenge battle, or claims the finished challenge's chest", a =>
+            // job 8: challenges (the challenges page: an entry's press and its info popup, the progress screen's battle, info, reward and chest buttons)
+            c.Add("challenge", "<sub-word> [ID|wins] [open]", "join ID: presses a challenge's entry, then its info popup's join button; info [ID]: the entry's (no ID: the progress screen's) info popup, then its close button; battle: starts a challenge battle; reward <wins> [open]: a progress bar reward's popup (open: presses the popup); onetime: collects an earned one-time reward; chest: claims the finished challenge's chest", a =>
             {
-                string usage = "challenge <join ID|battle|chest>";
+                string usage = "challenge <join ID|info [ID]|battle|reward <wins> [open]|onetime|chest>";
                 MainMenuUI menu = RequireMenu();
                 ChallengesUI challenges = ChallengesUI.instance;
+                ChallengeProgressUI progress = challenges.challengeProgressUI;
+                ChallengeInfoPopup popup = challenges.infoPopup;
                 string what = Arg(a, 0, usage).ToLowerInvariant();
                 menu.ScrollToChallengesPage();
-                if (what == "join")
+                if (what == "join" || what == "info" && a.Length > 1)
                 {
                     string id = Arg(a, 1, usage);
-                    ChallengeRule rule = RequireGame().CurrentChallenges.Challenges.FirstOrDefault(r => string.Equals(r.Id, id, StringComparison.OrdinalIgnoreCase));
-                    if (rule == null) throw new CommandError("no challenge " + id + "; the page lists " + string.Join(" ", RequireGame().CurrentChallenges.Challenges.Select(r => r.Id)));
-                    challenges.infoPopup.Show(rule);
-                    challenges.infoPopup.OnJoinPress();
+                    List<ChallengeEntryUI> rows = Rows<ChallengeEntryUI>(challenges.challengeScrollContent).Concat(Rows<ChallengeEntryUI>(challenges.specialEventScrollContent)).ToList();
+                    ChallengeEntryUI row = rows.FirstOrDefault(r => string.Equals(EntryRule(r).Id, id, StringComparison.OrdinalIgnoreCase));
+                    if (row == null) throw new CommandError("no challenge " + id + "; the page lists " + string.Join(" ", rows.Select(r => EntryRule(r).Id)));
+                    row.OnEventPressed();
+                    ChallengeState state = RequirePlayer().player.ChallengeState;
+                    if (EntryRule(row).Id == state.id && progress.gameObject.activeInHierarchy) c.Print("the entry opens the joined challenge's progress screen: " + state.Wins + " wins, " + state.Losses + " losses");
+                    // else the entry refuses (floating text) or opens its info popup
+                    if (!popup.popupHandler.IsDisplayed || popup.challengeRule != EntryRule(row)) return;
+                    c.PrintChallengeInfo(popup);
+                    if (what == "info")
+                    {
+                        popup.OnInfoPopupClosePress();
+                        return;
+                    }
+                    if (!popup.joinButtonGemsContainer.transform.parent.gameObject.activeSelf) throw new CommandError("the info popup shows no join button (a challenge is joined already)");
+                    popup.OnJoinPress();
+                }
+                else if (what == "info")
+                {
+                    if (!progress.gameObject.activeInHierarchy) throw new CommandError("the progress screen is not shown (no challenge joined)");
+                    progress.OnInfoClick();
+                    c.PrintChallengeInfo(popup);
+                    popup.OnInfoPopupClosePress();
                 }
                 else if (what == "battle")
                 {
                     if (string.IsNullOrEmpty(RequirePlayer().player.ChallengeState.id)) throw new CommandError("no challenge joined");
-                    if (!challenges.challengeProgressUI.battleButton.activeSelf) throw new CommandError("the progress screen shows no battle button (the challenge is over: claim its chest)");
-                    challenges.challengeProgressUI.OnBattleButtonPress();
+                    if (!progress.battleButton.activeSelf) throw new CommandError("the progress screen shows no battle button (the challenge is over: claim its chest)");
+                    progress.OnBattleButtonPress();
+                }
+                else if (what == "reward")
+                {
+                    int wins = IntArg(a, 1, usage);
+                    List<ChallengeProgressDivider> dividers = progress.gameObject.activeInHierarchy ? Rows<ChallengeProgressDivider>(progress.progressBarSeparatorParent) : new List<ChallengeProgressDivider>();
+                    ChallengeProgressDivider divider = wins >= 1 && wins <= dividers.Count ? dividers[wins - 1] : null;
+                    if (divider == null || !divider.dividerOneTimeContainer.activeSelf) throw new CommandError("the progress bar shows no reward at " + wins + " wins");
+                    if (a.Length < 3)
+                    {
+                        divider.OnRewardPress();
+                        c.Print(string.Format("reward at {0} wins: {1} ({2}){3}", wins, (divider.nameLabel.text + " " + (divider.rewardArtContainer.activeSelf ? divider.rewardAmountLabel.text : divider.chestAmountLabel.text)).Trim(),
+                            divider.rewardState.ToString().ToLowerInvariant(), divider.collectLabel.gameObject.activeSelf ? "  collect: challenge onetime" : ""));
+                        return;
+                    }
+                    if (a[2].ToLowerInvariant() != "open") throw new CommandError("usage: " + usage);
+                    if (!divider.rewardDisplayPopup.activeSelf) throw new CommandError("the reward's popup is not open (challenge reward " + wins + ")");
+                    divider.OnPopupPress();
+                    UnlockChestPopup chest = menu.unlockChestPopup;
+                    if (chest.myCanvas.IsDisplayed) c.Print(string.Format("unlock popup: {0}  {1}  gold {2}  cards {3}", chest.nameText.text, chest.tierText.text, chest.goldText.text, chest.cardsText.text));
+                    else if (menu.infoPanel.disabler.IsDisplayed) c.PrintCardPanel();
+                    else c.Print("the popup's press opens nothing (an earned reward, or gold or gems)");
+                }
+                else if (what == "onetime")
+                {
+                    GenericRewardPayload reward = ChallengeProgressUI.pendingOneTimeReward;
+                    if (reward == null || !progress.rewardPopupVisible || !progress.gameObject.activeInHierarchy) throw new CommandError("no earned one-time reward's popup is up on the progress screen");
+                    c.Print(string.Format("collecting the one-time reward: {0} gold, {1} gems, {2} chests, {3} cards", reward.GoldAwarded, reward.GemsAwarded,
+                        reward.ChestPayloads == null ? 0 : reward.ChestPayloads.Count, reward.CardPayloads == null ? 0 : reward.CardPayloads.Count));
+                    progress.OnOneTimeRewardProgressPress();
                 }
                 else if (what == "chest")
                 {
@@ -100,10 +150,19 @@ namespace Siege.Host
                     if (string.IsNullOrEmpty(state.id)) throw new CommandError("no challenge joined");
                     ChallengeRule rule = RequireGame().CurrentChallenges.FindChallenge(state.id);
                     bool over = rule != null && (state.Losses >= rule.MaxLosses && rule.MaxLosses != 0 || state.Wins >= rule.MaxWins);
-                    challenges.challengeProgressUI.OnChallengeChestPress();
+                    progress.OnChallengeChestPress();
                     c.Print(over ? "claiming the challenge chest" : "refused: the challenge is not over (" + state.Wins + " wins, " + state.Losses + " losses)");
                 }
                 else throw new CommandError("usage: " + usage);
+            });
+            c.Add("draft", "<choice>", "picks a card of a draft chest's choices (the chest popup's draft buttons), then taps on as collect does", a =>
+            {
+                int choice = IntArg(a, 0, "draft <choice>");
+                List<DraftChoiceUI> choices = DraftChoices(RequireMenu().chestPopupUI);
+                if (choices.Count == 0) throw new CommandError("the chest popup shows no draft choices");
+                if (choice < 0 || choice >= choices.Count) throw new CommandError("the choices are 0-" + (choices.Count - 1));
+                choices[choice].OnPress();
+                c.collecting = true;
             });
 
             // job 9: friendly clan battle (the clan hub's friendly battle button; a clan mate's battle button on the challenge's row)
@@ -236,6 +295,43 @@ namespace Siege.Host
                     throw new CommandError("no trainer battle with its exit button on");
                 TrainerControlUI.instance.ExitTrainer();
             });
+        }
+
+        /// <summary>The challenge a challenges page entry shows (its rule, which the entry keeps to itself).</summary>
+        static ChallengeRule EntryRule(ChallengeEntryUI row)
+        {
+            return (ChallengeRule)typeof(ChallengeEntryUI).GetField("rule", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(row);
+        }
+
+        void PrintChallengeInfo(ChallengeInfoPopup popup)
+        {
+            ChallengeRule rule = popup.challengeRule;
+            SpriteManager art = SpriteManager.instance;
+            List<string> once = new List<string>();
+            for (int i = 0; i < rule.OneTimeRewards.Count; i++)
+            {
+                Sprite icon = popup.oneTimeRewardIcons[i].sprite;
+                once.Add((icon == art.cardIcon ? "card" : icon == art.chestIcon ? "chest" : icon == art.gemIcon ? "gems" : "gold") + " " + popup.oneTimeRewardAmountLabels[i].text + " at " + rule.OneTimeRewards[i].WinsRequired + " wins");
+            }
+            Print(string.Format("challenge info: {0} - {1} - {2}  guaranteed {3} gold {4} cards  top {5} gold {6} cards at {7} wins  one-time rewards: {8}  {9}",
+                popup.infoChallengeTitle.text, popup.infoChallengeSubtitle.text, popup.infoChallengeDescription.text, popup.guaranteedWinsCoinsLabel.text, popup.guaranteedWinsCardsLabel.text,
+                popup.topWinsCoinsLabel.text, popup.topWinsCardsLabel.text, rule.MaxWins, once.Count == 0 ? "none" : string.Join(", ", once),
+                !popup.joinButtonGemsContainer.transform.parent.gameObject.activeSelf ? "(no join button)" : "join: " + popup.buttonGemsLabel.text + (popup.buttonGemsImage.gameObject.activeSelf ? " gems" : "")));
+        }
+
+        /// <summary>The chest popup's draft buttons while they wait for a pick, left to right (choice 0 first).</summary>
+        static List<DraftChoiceUI> DraftChoices(ChestPopupUI popup)
+        {
+            return popup.disabler.IsDisplayed ? popup.draftButtonParent.GetComponentsInChildren<DraftChoiceUI>().Where(b => b.button.enabled).ToList() : new List<DraftChoiceUI>();
+        }
+
+        /// <summary>The draft choices on screen (the cards the chest popup keeps to itself), or null.</summary>
+        static string DraftText(ChestPopupUI popup)
+        {
+            List<DraftChoiceUI> choices = DraftChoices(popup);
+            if (choices.Count == 0) return null;
+            List<List<CardRewardObject>> draft = (List<List<CardRewardObject>>)typeof(ChestPopupUI).GetField("cardDiffDraft", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(popup);
+            return "draft: pick a card (draft <choice>): " + string.Join(", ", choices.Select((b, i) => i + ". " + draft[i][0].CardId + " " + b.quantity.text));
         }
 
         /// <summary>A row of the replay popup's open tab, or a CommandError.</summary>

@@ -129,6 +129,7 @@ namespace Siege.Host
             c.Add("collect", "", "taps through the open reward popup (chest, card level-up, player level-up) until it closes", a =>
             {
                 if (RewardPopup(RequireMenu()) == null) throw new CommandError("no reward popup is open");
+                if (DraftText(RequireMenu().chestPopupUI) != null) throw new CommandError("the chest waits for a draft pick (draft <choice>)");
                 c.collecting = true;
             });
 
@@ -654,6 +655,10 @@ namespace Siege.Host
             Watch("name", SiegeHost.NameEntryOpen && !string.IsNullOrEmpty(LoginUI.instance.errorText.text) ? "name: " + LoginUI.instance.errorText.text : null);
             if (pmc.mainMenu == null) return;
             if (newsPending > 0 && --newsPending == 0) PrintNews();
+            string draft = DraftText(pmc.mainMenu.chestPopupUI);
+            Watch("draft", draft);
+            // a draft chest waits for a pick (draft <choice>): its taps do nothing
+            if (draft != null) collecting = false;
             if (collecting)
             {
                 string open = RewardPopup(pmc.mainMenu);

@@ -54,8 +54,8 @@ namespace Siege.Host
 
         /// <summary>
         /// The challenges page's progress screen: the wins count in its box inside the wins row
-        /// (the screen lays out that row), a mark for each of the three losses in its slot, and the
-        /// reward chest in its container.
+        /// (the screen lays out that row), a mark for each of the three losses in its slot, the
+        /// reward chest in its container and the progress bar that holds the win dividers.
         /// </summary>
         static void ChallengeScreens(ChallengesUI challenges)
         {
@@ -69,6 +69,7 @@ namespace Siege.Host
             }
             progress.rewardChestContainer = PrefabChild(progress.gameObject, "RewardChest");
             PrefabChild(progress.rewardChestContainer, "Chest", typeof(ChestUI));
+            progress.progressBarSeparatorParent = (RectTransform)PrefabChild(progress.gameObject, "ProgressBar").transform;
             challenges.challengeProgressPagePrefab = progress;
         }
 

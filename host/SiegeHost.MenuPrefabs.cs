@@ -236,10 +236,11 @@ namespace Siege.Host
             return items;
         }
 
-        /// <summary>The chest opening popup: its effects and sounds per chest id, reward kind and rarity.</summary>
+        /// <summary>The chest opening popup: its effects and sounds per chest id, reward kind and rarity, and the row of a draft's choices.</summary>
         static ChestPopupUI ChestPopupPrefab()
         {
             ChestPopupUI popup = EngineLoop.CreatePrefab("ChestPopupUI", typeof(ChestPopupUI)).GetComponent<ChestPopupUI>();
+            popup.draftButtonParent = (RectTransform)PrefabChild(popup.gameObject, "DraftButtons").transform;
             OwnPopups(popup);
             FillArrays(popup, MenuArtCount);
             return popup;

@@ -214,10 +214,30 @@ namespace Siege.Tests
                 ContinueToTheMenu();
                 Assert.True(Pmc.player.ChallengeState.Complete);
 
-                int gold = Pmc.player.PlayerProgress.Gold;
+                // Its draft chest offers each card as one of three: the second is picked each time, and the server credits the picks with the chest's gold.
+                int gold = Pmc.player.PlayerProgress.Gold, picks = 0;
+                Dictionary<CardId, int> had = Pmc.player.PlayerProgress.Cards.ToDictionary(x => x.CardId, x => x.Quantity);
+                List<CardRewardObject> picked = null;
                 Commands.Run("challenge chest");
-                Assert.True(Host.TickUntil(() => Pmc.player.PlayerProgress.Gold > gold, 20f, BattleStep), Tail());
+                Commands.Run("collect");
+                Assert.True(Host.TickUntil(() =>
+                {
+                    picked = picked ?? Pmc.player.PendingDraftRewards?.FirstOrDefault()?.CardRewardChoices[1];
+                    if (Log.Count(l => l.StartsWith("draft: pick", StringComparison.Ordinal)) > picks && Commands.Run("draft 1")) picks++;
+                    return Pmc.player.PlayerProgress.Gold > gold;
+                }, 30f, BattleStep), Tail());
+                Assert.Equal(picked.Count, picks);
+                Assert.All(picked, card => Assert.Equal(had.GetValueOrDefault(card.CardId) + card.Quantity, Pmc.player.GetCardById(card.CardId).Quantity));
                 Assert.Null(Pmc.player.ChallengeState.id);
+                // New rules put the challenges above the player's level (the next ping fetches them): the entry's own check refuses.
+                lock (Server.Sync)
+                {
+                    Server.Challenges.MinPlayerLevel = mine.PlayerProgress.Level + 1;
+                    Server.ChallengesHash = "raised";
+                }
+                Assert.True(Host.TickUntil(() => GameMaster.instance.CurrentChallenges.minPlayerLevel > Pmc.player.PlayerProgress.Level, 60f, BattleStep), Tail());
+                Commands.Run("challenge join CHALLENGE_1");
+                Assert.True(Host.TickUntil(() => Log.Contains("floating text: ChallengeLvlTooLowErr"), 5f, BattleStep), Tail());
                 // the progress screen showed the finished challenge's chest without an exception
                 Assert.DoesNotContain(Log, l => l.StartsWith("Exception: ", StringComparison.Ordinal));
             }

@@ -373,13 +373,18 @@ namespace Siege.Server
 
         /// <summary>
         /// Opens a chest for the player: the tutorial chests give the tutorial's own cards; other
-        /// chests give each rarity's minimum card count of one card that tier reaches, gold between
-        /// the chest's bounds and, by chance, its gems.
+        /// chests give each rarity's minimum card count of one card that tier reaches (a chest with
+        /// drafts offers as many cards of that rarity to choose from), gold between the chest's
+        /// bounds and, by chance, its gems.
         /// </summary>
         public ChestOpenPayload OpenChest(Player p, int chestId, int tier, ChestContentsRarityRule chest = null)
         {
             chest = chest ?? Meta.GetChestById(chestId);
             ChestReward reward = new ChestReward();
+            if (chest.Drafts > 0)
+            {
+                reward.CardRewardChoices = Enumerable.Range(0, chest.Drafts).Select(d => new List<CardRewardObject>()).ToList();
+            }
             if (chestId == (int)ChestRarity.TutorialOne)
             {
                 CallRule(typeof(ChestReward), reward, "CreateTutorialOneCardRewards", Meta, p);
@@ -394,10 +399,11 @@ namespace Siege.Server
                 {
                     int count = chest.MinimumCardCountForRarity(chestId, rarity, tier, Meta, p);
                     List<MetaCardRule> pool = AvailableCards(tier, r => r == rarity);
-                    if (count > 0 && pool.Count > 0)
+                    int first = Rng.Next(Math.Max(1, pool.Count));
+                    for (int d = 0; count > 0 && pool.Count > 0 && d < Math.Max(1, chest.Drafts); d++)
                     {
-                        CardId cardId = pool[Rng.Next(pool.Count)].CardId;
-                        reward.CardRewards.Add(new CardRewardObject { CardId = cardId, Rarity = rarity, Quantity = count, NewCard = !p.HasCard(cardId) });
+                        CardId cardId = pool[(first + d) % pool.Count].CardId;
+                        (reward.CardRewardChoices == null ? reward.CardRewards : reward.CardRewardChoices[d]).Add(new CardRewardObject { CardId = cardId, Rarity = rarity, Quantity = count, NewCard = !p.HasCard(cardId) });
                     }
                 }
             }
