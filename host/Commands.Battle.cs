@@ -224,6 +224,26 @@ namespace Siege.Host
                 else if (where == "enemy") camera.MoveToOpponentCastle(0.5f);
                 else throw new CommandError("usage: scroll <base|middle|enemy>");
             });
+            c.Add("emote", "<index> [player]", "the battle screen's emote button, then an emote of its grid (0 Grin, 1 Laugh, 2 Tongue, 3 ThumbsUp, 4 Wink, 5 Cool, 6 Sleeping, 7 Meh, 8 Shocked, 9 Cry, 10 Angry)", a =>
+            {
+                GameplayUI ui = RequireEmoteUI(a, 1);
+                int index = IntArg(a, 0, "emote <index> [player]");
+                if (!Enum.IsDefined(typeof(EmoteEmotion), index) || index >= ui.emoteButtonGrid.childCount) throw new CommandError("emotes are 0-" + (Enum.GetValues(typeof(EmoteEmotion)).Length - 1));
+                if (!ui.emoteButtonGrid.gameObject.activeSelf) ui.OnEmoteSelectionPress();
+                if (!ui.emoteButtonGrid.gameObject.activeSelf)
+                {
+                    c.Print("the end screen's emote grid opens once its button has slid up: emote again");
+                    return;
+                }
+                ui.emoteButtonGrid.GetChild(index).GetComponent<EmoteButton>().OnPress();
+            });
+            c.Add("mute", "[player]", "the battle screen's emote mute button: the opponent's emotes are no longer shown (again to unmute)", a =>
+            {
+                GameplayUI ui = RequireEmoteUI(a, 0);
+                ui.OnEmoteMutePress();
+                bool muted = (bool)typeof(GameplayUI).GetField("muteEmotes", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ui);
+                c.Print(muted ? "the opponent's emotes are muted" : "the opponent's emotes are shown");
+            });
             c.Add("continue", "[player]", "the end screen's close button (then the rewards screen takes the player back to the menu)", a =>
             {
                 EndGameUI end = OpenEndScreen(a.Length > 0 ? IntArg(a, 0, "continue [player]") : 0);
@@ -281,6 +301,40 @@ namespace Siege.Host
             if (coordinator == null || coordinator.gameSimulationContext == null || ui == null) throw new CommandError("no battle on");
             if (!coordinator.gameSimulationContext.gameRunning) throw new CommandError("the battle is not running (gates closed or over)");
             return ui;
+        }
+
+        /// <summary>
+        /// The battle screen whose emote button is up (in the battle and on its end screen; a
+        /// tutorial match hides it), or a CommandError.
+        /// </summary>
+        static GameplayUI RequireEmoteUI(string[] args, int playerArg)
+        {
+            RequirePlayer();
+            int player = args.Length > playerArg ? IntArg(args, playerArg, "player 0 or 1") : 0;
+            if (player != 0 && !(GameCoordinator.instance is LocalGameCoordinator)) throw new CommandError("only the hot-seat battle has a second player's screen");
+            GameplayUI ui = BattleUI(player);
+            if (GameCoordinator.instance == null || ui == null || !ui.emoteButtonContainer.parent.gameObject.activeSelf || !ui.emoteButtonGrid.parent.gameObject.activeSelf)
+                throw new CommandError("the battle screen shows no emote button" + (TutorialUI.activeTutorial == Tutorial.None ? "" : " (a tutorial match hides it)"));
+            return ui;
+        }
+
+        /// <summary>Each frame: the emotes the battle screens show (hot-seat: both players' screens).</summary>
+        void WatchEmotes()
+        {
+            for (int player = 0; player < 2; player++)
+            {
+                GameplayUI ui = player == 0 || GameCoordinator.instance is LocalGameCoordinator ? BattleUI(player) : null;
+                string mine = ui == null ? "" : string.Join(" ", ui.selfActiveEmotes.Select(EmoteName));
+                string theirs = ui == null ? "" : string.Join(" ", ui.opponentActiveEmotes.Select(EmoteName));
+                Watch("emotes " + player, mine == "" && theirs == "" ? null : (player == 0 ? "" : "player 1 ") + "emotes shown: "
+                    + (mine == "" ? "" : "mine " + mine) + (mine != "" && theirs != "" ? "; " : "") + (theirs == "" ? "" : "the opponent's " + theirs));
+            }
+        }
+
+        /// <summary>An emote's emotion: the index of its sprite among the emote set's.</summary>
+        static string EmoteName(Emote emote)
+        {
+            return ((EmoteEmotion)SpriteManager.instance.currentEmotes.IndexOf(emote.sprite.sprite)).ToString();
         }
 
         /// <summary>The battle screen of this device's player (hot-seat: of player 0 or 1, the screens the battle's cameras hold).</summary>

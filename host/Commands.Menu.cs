@@ -698,6 +698,7 @@ namespace Siege.Host
             OptionsUI options = m.battleScreen.optionsUI;
             Watch("device link", options.deviceLinkPopup.activeSelf && options.oldDeviceLinkSection.activeSelf ? "device link code: " + options.deviceLinkDisplay.text : null);
             Watch("device link error", options.deviceLinkPopup.activeSelf && options.errorSection.activeSelf ? "device link: the error section shows (the code was not taken)" : null);
+            WatchEmotes();
         }
 
         /// <summary>Prints the screen's text when it changes to something new.</summary>

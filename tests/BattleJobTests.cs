@@ -118,6 +118,12 @@ namespace Siege.Tests
                 other.Type("fight");
                 Commands.Run("fight");
 
+                // An emote sent by one game is shown in the other.
+                Assert.True(Host.TickUntil(() => Context != null && Context.gameRunning, 20f, BattleStep), Tail());
+                int seen = other.Lines;
+                Assert.True(Commands.Run("emote 3"));
+                Assert.True(Host.TickUntil(() => other.WaitFor("emotes shown: the opponent's ThumbsUp", 0.1, seen) != null, 20f, BattleStep), other.Output);
+
                 FightToTheEnd();
                 BattleRelayGameCoordinator relay = Assert.IsType<BattleRelayGameCoordinator>(GameCoordinator.instance);
                 Assert.Equal("ranked", relay.battleRelayConnector.matchBracket);
