@@ -140,6 +140,7 @@ namespace Siege.Host
                 int slot = IntArg(a, 0, "buycard <slot> [all]");
                 if (slot < 0 || slot >= RequirePlayer().player.StoreContents.slotCardIds.Count) throw new CommandError("the deals are slots 0.." + (RequirePlayer().player.StoreContents.slotCardIds.Count - 1));
                 if (!shop.cardButtons[slot].interactable) throw new CommandError("the deal cards are face down or turning");
+                if (!shop.shopCards[slot].gameObject.activeSelf) throw new CommandError("the card bundle takes that deal's place: the shop does not show it");
                 shop.PopupCard(slot);
                 if (a.Length > 1 && a[1] == "all") shop.PurchaseSlotMulti();
                 else shop.PurchaseSlot();
@@ -515,8 +516,12 @@ namespace Siege.Host
             StoreContents contents = pmc.player.StoreContents;
             for (int i = 0; i < contents.slotCardIds.Count; i++)
             {
-                Print(string.Format("deal {0}: {1}, {2} gold", i, contents.slotCardIds[i], shop.costTexts.Length > i ? shop.costTexts[i].text : "?"));
+                Print(string.Format("deal {0}: {1}, {2} gold{3}", i, contents.slotCardIds[i], shop.costTexts.Length > i ? shop.costTexts[i].text : "?", shop.shopCards[i].gameObject.activeSelf ? "" : " (hidden: the bundle takes its place)"));
             }
+            if (shop.cardButtons[3].gameObject.activeSelf) Print(string.Format(CultureInfo.InvariantCulture, "bundle (slot 3): {0} {1} for {2} gems until {3:u}{4}", contents.limitedCardBundle.CardId, shop.bundleQuantity.text, shop.costTexts[3].text, contents.limitedCardBundle.UTCEndSale, shop.bundleCardSoldOut.activeSelf ? " (sold out)" : ""));
+            TierBundleRuleV2 tierBundle = rules.StoreRules.GetTierBundleRuleV2(contents.tierBundleOfferV2);
+            if (shop.tierBundleContainer.activeSelf && tierBundle != null) Print(string.Format(CultureInfo.InvariantCulture, "tier bundle: {0} gems, {1} gold and a {2} chest of tier {3} for {4} ({5} the value) until {6:u} ({7})", shop.tierBundleGemsAmt.text, shop.tierBundleGoldAmt.text,
+                rules.GetChestById(tierBundle.Chest).ChestName, tierBundle.Tier + 1, shop.tierBundleCurrencyValue.text, shop.tierBundleValueLabel.text, contents.NextStoreRotation, tierBundle.BundleStoreId));
             for (int i = 0; i < rules.StoreRules.GoldItems.Count; i++)
             {
                 GoldStoreItemRule gold = rules.StoreRules.GoldItems[i];
@@ -586,7 +591,7 @@ namespace Siege.Host
             for (int i = 0; i < items.Count; i++)
             {
                 NewsItem item = items[i];
-                string buttons = (item.ButtonDisabler.activeSelf ? " [" + item.Button.text + "]" : "") + (item.Button2Disabler.activeSelf ? " [" + item.Button2.text + "]" : "");
+                string buttons = (item.ButtonDisabler.activeSelf ? " [" + item.Button.text + "]" : "") + (item.Button2Disabler.activeSelf ? " [" + item.Button2.text + "]" : "") + (item.ClanInfoButtonDisabler.activeSelf ? " [clan]" : "");
                 Print(string.Format("  {0}. {1} {2}: {3}{4}", i + 1, item.Date.text, item.HeadLine.text, item.News.text, buttons));
             }
         }

@@ -92,6 +92,15 @@ namespace Siege.Host
             rows.scrollRect.content = (RectTransform)PrefabChild(rows.scrollRect.viewport.gameObject, "Content").transform;
             leaderboard.smartLeaderboardList = rows;
 
+            // the tier screen: its rows and season reset markers, listed in the content of its scroll view
+            TierUI tiers = Screen<TierUI>(PrefabChild(menu, "TierUI", typeof(TierUI)));
+            tiers.tierEntryPrefab = Screen<TierEntryUI>(EngineLoop.CreatePrefab("TierEntryUI", typeof(TierEntryUI)));
+            tiers.seasonResetMarkerPrefab = EngineLoop.CreatePrefab("SeasonResetMarkerUI", typeof(SeasonResetMarkerUI)).GetComponent<SeasonResetMarkerUI>();
+            tiers.scroll = PrefabChild(tiers.gameObject, "Scroll", typeof(ScrollRect)).GetComponent<ScrollRect>();
+            tiers.scroll.viewport = Viewport(tiers.scroll.gameObject);
+            tiers.scroll.content = tiers.tierEntryContainer = (RectTransform)PrefabChild(tiers.scroll.viewport.gameObject, "Content", typeof(VerticalLayoutGroup)).transform;
+            mainMenu.tierUI = tiers;
+
             mainMenu.clanScreenPrefab = ClanScreenPrefab();
 
             // the challenges page's info popup, which the page reopens whenever it shows

@@ -44,10 +44,16 @@ namespace Siege.Host
             return menu;
         }
 
-        /// <summary>The shop page: the four card deal slots.</summary>
+        /// <summary>
+        /// The shop page: the four card deal slots, and the bought cards that fly from the buy popup
+        /// (at most 10 a purchase; a new card's flight takes a second, in which the server's answer
+        /// adds the card that its end reads).
+        /// </summary>
         static ShopUI ShopPrefab()
         {
             ShopUI shop = EngineLoop.CreatePrefab("ShopUI", typeof(ShopUI)).GetComponent<ShopUI>();
+            shop.maxPopUpCards = 10;
+            shop.popUpCardNewMoveDuration = 1f;
             foreach (string slots in new[] { "cardButtons", "shopCards", "costTexts", "cardRarities", "cardManaBlocks", "cardBacks", "cardRarityContainers", "cardLabelBackgrounds", "newCardEffects" })
             {
                 Fill(shop, slots, 4);

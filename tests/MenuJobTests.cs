@@ -199,6 +199,15 @@ namespace Siege.Tests
             Host.TickFor(0.5f);
             Assert.Equal(gems, p.PlayerProgress.Gems);
             Assert.False(SiegeHost.Game.iapManager.OutstandingPurchaseExists());
+
+            // The shop's tier bundle offer goes to the store as well: unpaid, nothing is credited.
+            Run("shop");
+            Assert.True(Logged("(tier_bundle_3)"));
+            Run("buytierbundle");
+            Until(() => Logged("Process Purchase FAIL tier_bundle_3"));
+            Host.TickFor(0.5f);
+            Assert.Equal(gems, p.PlayerProgress.Gems);
+            Assert.Empty(p.PlayerProgress.purchasedTierBundleTiers);
         }
 
         [Fact]

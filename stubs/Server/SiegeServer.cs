@@ -294,7 +294,9 @@ namespace Siege.Server
         /// <summary>
         /// The card deals: one common, one uncommon and one card of a higher rarity the player's tier
         /// reaches, changing once a day. While a tutorial runs, the third deal is the Phantom its
-        /// store step buys (Player.TutorialStateIsValid, second metagame step 15).
+        /// store step buys (Player.TutorialStateIsValid, second metagame step 15). The limited card
+        /// bundle is the one the rules have on sale (GetLimitedCardBundle); the tier bundle offer,
+        /// at the rules' odds, one of the bundles of the player's tier.
         /// </summary>
         public bool RotateStore(Player p)
         {
@@ -312,6 +314,9 @@ namespace Siege.Server
                 StoreCard(p, r => r == Rarity.Uncommon, contents.RotationCount),
                 p.currentActiveTutorial != Tutorial.None ? CardId.Phantom : StoreCard(p, r => r != Rarity.Common && r != Rarity.Uncommon, contents.RotationCount)
             };
+            contents.limitedCardBundle = Meta.StoreRules.GetLimitedCardBundle(Meta, p, DateTime.UtcNow);
+            List<TierBundleRuleV2> tierBundles = Meta.StoreRules.TierBundleItemsV2.Where(b => b.Tier == p.PlayerProgress.Tier).ToList();
+            contents.tierBundleOfferV2 = tierBundles.Count > 0 && Rng.NextDouble() < Meta.StoreRules.OddsForTierBundle ? tierBundles[Rng.Next(tierBundles.Count)].bundleID : null;
             return true;
         }
 

@@ -413,7 +413,7 @@ namespace Siege.Server
 
         /// <summary>
         /// One card, or all the cards of that rarity left today, at GetCardCost2's price; gems
-        /// cover missing gold when the player allows it.
+        /// cover missing gold when the player allows it. Slot 3 is the limited card bundle.
         /// </summary>
         object PurchaseCard(Call c)
         {
@@ -422,6 +422,10 @@ namespace Siege.Server
             int slot = c.Int(2);
             StoreContents contents = p.StoreContents;
             PurchaseCardPayload payload = new PurchaseCardPayload { PurchasedCard = card, Player = p };
+            if (slot == 3)
+            {
+                return PurchaseBundle(p, card, payload);
+            }
             if (slot < 0 || slot >= contents.slotCardIds.Count || contents.slotCardIds[slot] != card)
             {
                 return payload;
@@ -443,6 +447,36 @@ namespace Siege.Server
             payload.Succeeded = true;
             payload.quantity = quantity;
             payload.goldValue = cost;
+            payload.NewCardCount = owned.Quantity;
+            return payload;
+        }
+
+        /// <summary>
+        /// The limited card bundle on sale to the player (GetLimitedCardBundle: in its sale window,
+        /// not bought yet), once: the rarity's bundle quantity of the card for its gem price.
+        /// </summary>
+        object PurchaseBundle(Player p, CardId card, PurchaseCardPayload payload)
+        {
+            LimitedCardBundleRule bundle = Meta.StoreRules.GetLimitedCardBundle(Meta, p, DateTime.UtcNow);
+            if (bundle == null || bundle.CardId != card)
+            {
+                return payload;
+            }
+            Rarity rarity = Meta.GetCardRule(card).Rarity;
+            int gems = Meta.StoreRules.CardBundleGemCostPerRarity[(int)rarity];
+            if (p.PlayerProgress.Gems < gems)
+            {
+                return payload;
+            }
+            int quantity = Meta.StoreRules.CardBundleQuantityPerRarity[(int)rarity];
+            p.PlayerProgress.Gems -= gems;
+            p.PlayerProgress.purchasedLimitedBundle.Add(card);
+            Card owned = p.GetCardById(card, true);
+            owned.Quantity += quantity;
+            owned.TotalReceived += quantity;
+            payload.Succeeded = true;
+            payload.gemsSpent = gems;
+            payload.quantity = quantity;
             payload.NewCardCount = owned.Quantity;
             return payload;
         }
