@@ -539,7 +539,9 @@ namespace Siege.Host
                 Print(string.Format(CultureInfo.InvariantCulture, "chest {0}: {1} chest for {2} gems", i + 1, rules.GetChestById(chest.chestId).ChestName, pmc.player.PlayerProgress.GetChestCost(rules, chest.chestId)));
             }
             CurrentOffer offer = pmc.player.OfferState.GetCurrentOffer(shop.specialOfferCarouselA.currentDisplayedOffer.trackId);
-            if (offer != null) Print(string.Format(CultureInfo.InvariantCulture, "offer: {0} for {1} ({2})", offer.Offer, offer.Type == CurrentOffer.OfferPurchaseType.IAP ? offer.IAPSKU : offer.quantity + " " + offer.Type, offer.Track));
+            SpecialOfferUI offerCard = shop.specialOfferCarouselA.currentDisplayedOffer;
+            if (offer != null) Print(string.Format(CultureInfo.InvariantCulture, "offer: {0} for {1} ({2}){3}", offer.Offer, offer.Type == CurrentOffer.OfferPurchaseType.IAP ? offer.IAPSKU : offer.quantity + " " + offer.Type, offer.Track,
+                offerCard.specialOfferLinkButton.activeSelf ? "  link button: " + offerCard.specialOfferLinkButtonLabel.text + " (offerlink)" : ""));
             Print(string.Format(CultureInfo.InvariantCulture, "refresh deals: {0} gems ({1})", pmc.player.StoreDealState.GemCostToRefreshDeals, pmc.player.StoreDealState.CanRefreshDeals ? "allowed" : "not now"));
         }
 

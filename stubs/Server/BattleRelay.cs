@@ -256,7 +256,9 @@ namespace Siege.Server
                     break;
 
                 case NetworkMessage.MessageType.Emote:
-                    battle.Match.Log.playerEmoteEvents.Add(new BattleLog.PlayerEmoteEvent { lockstepFrameNumber = message.lockStepTurnID, playerIndex = seatIndex, emoteIndex = (int)message.gameSeed });
+                    // kept in turn order: a replay shows the events of each turn as it comes up
+                    List<BattleLog.PlayerEmoteEvent> emotes = battle.Match.Log.playerEmoteEvents;
+                    emotes.Insert(emotes.FindLastIndex(e => e.lockstepFrameNumber <= message.lockStepTurnID) + 1, new BattleLog.PlayerEmoteEvent { lockstepFrameNumber = message.lockStepTurnID, playerIndex = seatIndex, emoteIndex = (int)message.gameSeed });
                     Send(battle, 0, message);
                     Send(battle, 1, message);
                     break;

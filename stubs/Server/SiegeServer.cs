@@ -342,7 +342,7 @@ namespace Siege.Server
         /// <summary>
         /// The offers, in their plainest form: a player holds the rules' first offer entry on the
         /// shop's offer track, priced in gold or gems as the entry is (an entry sold at the store
-        /// is a store offer under its SKU), with a blank image and no timer.
+        /// is a store offer under its SKU), with a blank image, the link button of server.json and no timer.
         /// </summary>
         public void GiveOffer(Player p)
         {
@@ -360,6 +360,7 @@ namespace Siege.Server
                     : rule.PurchaseType == OfferPurchaseType.Gems ? CurrentOffer.OfferPurchaseType.Gem : CurrentOffer.OfferPurchaseType.IAP,
                 quantity = rule.PurchaseType == OfferPurchaseType.Gold ? rule.GoldCost : rule.GemCost,
                 IAPSKU = rule.StoreId,
+                ButtonText = Values.OfferButtonText,
                 StartRun = DateTime.UtcNow
             };
         }
@@ -625,6 +626,8 @@ namespace Siege.Server
     public class ServerValues
     {
         public int DealRefreshGemCost, DealRefreshesPerDay, DealRefreshTier;
+        /// <summary>The offer card's link button ("#key#link", as SpecialOfferUI reads it).</summary>
+        public string OfferButtonText;
     }
 
     /// <summary>What a client's EndBattle reports.</summary>
