@@ -245,7 +245,7 @@ namespace Siege.Tests
                 Commands.Run("challenge join CHALLENGE_1");
                 Assert.True(Host.TickUntil(() => Log.Contains("floating text: ChallengeLvlTooLowErr"), 5f, BattleStep), Tail());
                 // the progress screen showed the finished challenge's chest without an exception
-                Assert.DoesNotContain(Log, l => l.StartsWith("Exception: ", StringComparison.Ordinal));
+                Assert.DoesNotContain(Log, l => l.StartsWith("Exception: ", StringComparison.Ordinal) || l.Contains("tween callback failed"));
             }
         }
 

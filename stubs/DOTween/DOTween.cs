@@ -92,11 +92,12 @@ namespace DG.Tweening
 
         internal float Full { get { return loops < 0 ? float.PositiveInfinity : duration * Math.Max(loops, 1); } }
 
+        /// <summary>As DOTween's safe mode: an error inside a callback is logged as a warning and the tween goes on.</summary>
         internal static void Fire(TweenCallback callback)
         {
             if (callback == null) return;
             try { callback(); }
-            catch (Exception e) { Debug.LogException(e); }
+            catch (Exception e) { Debug.LogWarning("DOTween: a tween callback failed, safe mode goes on (" + e.GetType().Name + ": " + e.Message + (e.StackTrace == null ? "" : " " + e.StackTrace.Split('\n')[0].Trim()) + ")"); }
         }
 
         internal void Update(float dt)
