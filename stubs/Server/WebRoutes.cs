@@ -441,12 +441,18 @@ namespace Siege.Server
             payload.gemsSpent = gems;
             payload.goldSpent = gold;
             contents.CardTypesBought[(int)rarity] += quantity;
+            payload.goldValue = cost;
+            return Credit(p, card, quantity, payload);
+        }
+
+        /// <summary>Gives the bought cards and makes the payload say so.</summary>
+        static PurchaseCardPayload Credit(Player p, CardId card, int quantity, PurchaseCardPayload payload)
+        {
             Card owned = p.GetCardById(card, true);
             owned.Quantity += quantity;
             owned.TotalReceived += quantity;
             payload.Succeeded = true;
             payload.quantity = quantity;
-            payload.goldValue = cost;
             payload.NewCardCount = owned.Quantity;
             return payload;
         }
@@ -471,14 +477,8 @@ namespace Siege.Server
             int quantity = Meta.StoreRules.CardBundleQuantityPerRarity[(int)rarity];
             p.PlayerProgress.Gems -= gems;
             p.PlayerProgress.purchasedLimitedBundle.Add(card);
-            Card owned = p.GetCardById(card, true);
-            owned.Quantity += quantity;
-            owned.TotalReceived += quantity;
-            payload.Succeeded = true;
             payload.gemsSpent = gems;
-            payload.quantity = quantity;
-            payload.NewCardCount = owned.Quantity;
-            return payload;
+            return Credit(p, card, quantity, payload);
         }
 
         /// <summary>Spends gold, and gems for the gold missing when allowed (StoreRule.GemsRequiredForGoldBalance).</summary>
