@@ -131,8 +131,7 @@ namespace Siege.Host
                     if (a[2].ToLowerInvariant() != "open") throw new CommandError("usage: " + usage);
                     if (!divider.rewardDisplayPopup.activeSelf) throw new CommandError("the reward's popup is not open (challenge reward " + wins + ")");
                     divider.OnPopupPress();
-                    UnlockChestPopup chest = menu.unlockChestPopup;
-                    if (chest.myCanvas.IsDisplayed) c.Print(string.Format("unlock popup: {0}  {1}  gold {2}  cards {3}", chest.nameText.text, chest.tierText.text, chest.goldText.text, chest.cardsText.text));
+                    if (menu.unlockChestPopup.myCanvas.IsDisplayed) c.PrintChestInfo();
                     else if (menu.infoPanel.disabler.IsDisplayed) c.PrintCardPanel();
                     else c.Print("the popup's press opens nothing (an earned reward, or gold or gems)");
                 }

@@ -171,10 +171,8 @@ namespace Siege.Host
             });
             c.Add("buyoffer", "", "presses the buy button of the shop's special offer card (gold, gems or free: PurchaseOfferWebRequest; real money: the store)", a =>
             {
-                MainMenuUI menu = RequireMenu();
-                SpecialOfferUI card = menu.Shop.specialOfferCarouselA.currentDisplayedOffer;
-                if (RequirePlayer().player.OfferState.GetCurrentOffer(card.trackId) == null || !card.gameObject.activeSelf) throw new CommandError("the shop shows no special offer");
-                menu.ScrollToShopPage();
+                SpecialOfferUI card = OfferCard();
+                RequireMenu().ScrollToShopPage();
                 card.OnSpecialOfferButtonPress();
             });
             c.Add("refreshdeals", "", "presses the shop's refresh-deals button", a => RequireMenu().Shop.RefreshDeals());
@@ -429,6 +427,14 @@ namespace Siege.Host
             if (menu.currentTierPage != (int)MainMenuUI.TierPage.Browse) menu.ScrollToClanPage();
             if (menu.clanScreen.lockedScreen.gameObject.activeSelf) throw new CommandError("the clan page is locked: " + menu.clanScreen.lockedScreen.label.text);
             return menu.clanScreen;
+        }
+
+        /// <summary>The shop's special offer card on show, or a CommandError.</summary>
+        static SpecialOfferUI OfferCard()
+        {
+            SpecialOfferUI card = RequireMenu().Shop.specialOfferCarouselA.currentDisplayedOffer;
+            if (RequirePlayer().player.OfferState.GetCurrentOffer(card.trackId) == null || !card.gameObject.activeSelf) throw new CommandError("the shop shows no special offer");
+            return card;
         }
 
         static ClanHubUI Hub()

@@ -81,8 +81,7 @@ namespace Siege.Host
             });
             c.Add("offerlink", "", "presses the link button of the shop's special offer card", a =>
             {
-                SpecialOfferUI card = RequireMenu().Shop.specialOfferCarouselA.currentDisplayedOffer;
-                if (RequirePlayer().player.OfferState.GetCurrentOffer(card.trackId) == null || !card.gameObject.activeSelf) throw new CommandError("the shop shows no special offer");
+                SpecialOfferUI card = OfferCard();
                 if (!card.specialOfferLinkButton.activeSelf) throw new CommandError("the offer card shows no link button");
                 card.OnLinkPress();
             });
