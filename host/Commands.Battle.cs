@@ -63,7 +63,7 @@ namespace Siege.Host
             c.Add("fight", "", "the battle page's battle button (BattleScreenUI.TryStartBattle): an online battle, or the hot-seat battle offline", a =>
             {
                 MainMenuUI menu = RequireMenu();
-                menu.ScrollToBattlePage();
+                Swipe(menu, menu.ScrollToBattlePage);
                 menu.battleScreen.TryStartBattle();
             });
             c.Add("cancel", "", "the loading screen's cancel button while waiting for an opponent", a =>
@@ -81,7 +81,7 @@ namespace Siege.Host
                 ChallengeProgressUI progress = challenges.challengeProgressUI;
                 ChallengeInfoPopup popup = challenges.infoPopup;
                 string what = Arg(a, 0, usage).ToLowerInvariant();
-                menu.ScrollToChallengesPage();
+                Swipe(menu, menu.ScrollToChallengesPage);
                 if (what == "join" || what == "info" && a.Length > 1)
                 {
                     string id = Arg(a, 1, usage);

@@ -172,7 +172,8 @@ namespace Siege.Host
             c.Add("buyoffer", "", "presses the buy button of the shop's special offer card (gold, gems or free: PurchaseOfferWebRequest; real money: the store)", a =>
             {
                 SpecialOfferUI card = OfferCard();
-                RequireMenu().ScrollToShopPage();
+                MainMenuUI menu = RequireMenu();
+                Swipe(menu, () => menu.ScrollToShopPage());
                 card.OnSpecialOfferButtonPress();
             });
             c.Add("refreshdeals", "", "presses the shop's refresh-deals button", a => RequireMenu().Shop.RefreshDeals());
@@ -424,7 +425,7 @@ namespace Siege.Host
         static ClanUI Clans()
         {
             MainMenuUI menu = RequireMenu();
-            if (menu.currentTierPage != (int)MainMenuUI.TierPage.Browse) menu.ScrollToClanPage();
+            if (menu.currentTierPage != (int)MainMenuUI.TierPage.Browse) Swipe(menu, menu.ScrollToClanPage);
             if (menu.clanScreen.lockedScreen.gameObject.activeSelf) throw new CommandError("the clan page is locked: " + menu.clanScreen.lockedScreen.label.text);
             return menu.clanScreen;
         }

@@ -7,6 +7,7 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using Dalvodor.Siege.Game;
+using UnityEngine;
 
 namespace Siege.Host
 {
@@ -78,6 +79,11 @@ namespace Siege.Host
                 c.Run(words.Skip(1).ToArray());
                 return true;
             }
+            catch (Swiping)
+            {
+                RunOnLanding(line, 60);
+                return true;
+            }
             catch (CommandError e)
             {
                 Print(c.Name + ": " + e.Message);
@@ -89,6 +95,46 @@ namespace Siege.Host
                 Print(c.Name + " failed: " + e.GetType().Name + ": " + e.Message + where);
                 return false;
             }
+        }
+
+        /// <summary>A line stopped by its swipe to another page, to run again once that page has landed; the reader sends the next line after it.</summary>
+        public bool Swiped { get; private set; }
+
+        /// <summary>Runs the line again on the frame the menu's page has landed (at most after the given frames).</summary>
+        void RunOnLanding(string line, int frames)
+        {
+            Swiped = true;
+            EngineLoop.Post(() =>
+            {
+                MainMenuUI menu = GameMaster.instance == null || GameMaster.instance.pmc == null ? null : GameMaster.instance.pmc.mainMenu;
+                if (menu != null && !Landed(menu) && frames > 0)
+                {
+                    RunOnLanding(line, frames - 1);
+                    return;
+                }
+                Swiped = false;
+                Run(line);
+            });
+        }
+
+        /// <summary>Whether the menu's scroll stands on its page, within the distance MainMenuUI.MoveTierPageT counts as there.</summary>
+        static bool Landed(MainMenuUI menu)
+        {
+            return Math.Abs(menu.scroll.normalizedPosition.x - 0.25f * menu.currentTierPage) <= 0.0005f;
+        }
+
+        /// <summary>
+        /// Thrown by Swipe: a press follows the swipe once its page has landed, as a player's tap comes
+        /// after it (the landing, MainMenuUI.OnCanvasScrollComplete, resets the pages and would close
+        /// what a press before it opened).
+        /// </summary>
+        public class Swiping : Exception { }
+
+        /// <summary>Swipes the menu to another page as a footer button does; until the page has landed, the command stops here and its line runs again once it has.</summary>
+        public static void Swipe(MainMenuUI menu, Action scroll)
+        {
+            scroll();
+            if (!Landed(menu)) throw new Swiping();
         }
 
         public void Print(string text)

@@ -98,6 +98,7 @@ namespace Siege.Host
                     continue;
                 }
                 OnLoop(() => commands.Run(line));
+                WaitOnLoop(() => !commands.Swiped, 30);
             }
             if (EngineLoop.QuitRequested) return;
             WaitOnLoop(() => GameMaster.instance == null || GameMaster.instance.OutstandingQueuedRequests <= 0, 10);

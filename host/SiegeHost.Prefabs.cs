@@ -45,19 +45,20 @@ namespace Siege.Host
         }
 
         /// <summary>
-        /// The shop page: the four card deal slots, and the bought cards that fly from the buy popup
-        /// (at most 10 a purchase; a new card's flight takes a second, in which the server's answer
-        /// adds the card that its end reads).
+        /// The shop page: the four card deal slots, a new-card effect per rarity, and the bought cards
+        /// that fly from the buy popup (at most 10 a purchase; a new card's flight takes a second, in
+        /// which the server's answer adds the card that its end reads).
         /// </summary>
         static ShopUI ShopPrefab()
         {
             ShopUI shop = EngineLoop.CreatePrefab("ShopUI", typeof(ShopUI)).GetComponent<ShopUI>();
             shop.maxPopUpCards = 10;
             shop.popUpCardNewMoveDuration = 1f;
-            foreach (string slots in new[] { "cardButtons", "shopCards", "costTexts", "cardRarities", "cardManaBlocks", "cardBacks", "cardRarityContainers", "cardLabelBackgrounds", "newCardEffects" })
+            foreach (string slots in new[] { "cardButtons", "shopCards", "costTexts", "cardRarities", "cardManaBlocks", "cardBacks", "cardRarityContainers", "cardLabelBackgrounds" })
             {
                 Fill(shop, slots, 4);
             }
+            Fill(shop, "newCardEffects", (int)Rarity.MAX);
             return shop;
         }
 

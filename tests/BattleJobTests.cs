@@ -302,6 +302,18 @@ namespace Siege.Tests
                 string match = relay.battleRelayConnector.matchGUID;
                 ContinueToTheMenu();
                 Assert.True(Host.TickUntil(() => Pmc.mainMenu.clanScreen.clanHub.HasSharedReplay(match), 20f, BattleStep), Tail());
+                // The taken challenge has left both hubs, and the challenger waits no more.
+                Assert.False(Pmc.mainMenu.clanScreen.clanHub.waitingForFriendlyBattle);
+                Assert.True(Commands.Run("hub"));
+                Assert.DoesNotContain(Log, l => l.StartsWith("friendly battle challenge", StringComparison.Ordinal));
+                other.Type("continue");
+                int shown = other.Lines;
+                Assert.True(Host.TickUntil(() =>
+                {
+                    other.Type("hub");
+                    return other.WaitFor("replay shared by", 1, shown) != null;
+                }, 60f, BattleStep), other.Output);
+                Assert.Null(other.WaitFor("friendly battle challenge", 0.5, shown));
                 lock (Server.Sync)
                 {
                     Assert.Equal(0, mine.PlayerProgress.VictoryPoints);
@@ -455,6 +467,7 @@ namespace Siege.Tests
             lock (Server.Sync) Assert.Equal(Tutorial.None, stored.currentActiveTutorial);
             Assert.True(Commands.Run("cancel"));
             Assert.True(Host.TickUntil(() => BackAtMenu, 20f, BattleStep), Tail());
+            Assert.DoesNotContain(Log, l => l.Contains("tween callback failed"));
         }
 
         /// <summary>

@@ -64,11 +64,12 @@ namespace Siege.Tests
             return Host;
         }
 
-        /// <summary>Launches and ticks until the logged-in main menu is built.</summary>
+        /// <summary>Launches and ticks until the logged-in main menu is built and has had its first frame (its Start shows the battle page).</summary>
         protected void LaunchToMenu(string device)
         {
             Launch(device);
             Assert.True(Host.TickUntil(() => SiegeHost.MenuBuilt), "no main menu; log:\n" + string.Join("\n", Log));
+            Host.Tick();
         }
 
         /// <summary>

@@ -146,9 +146,16 @@ namespace Siege.Tests
             Run("collect");
             Until(() => !Pmc.mainMenu.chestPopupUI.disabler.IsDisplayed);
 
-            int champion = Pmc.player.ChampionChestCount;
+            // the opened chest gives the card count its info shows
+            int champion = Pmc.player.ChampionChestCount, cards, count;
+            lock (Server.Sync)
+            {
+                cards = p.PlayerProgress.Cards.Sum(x => x.Quantity);
+                count = Server.Meta.GetChestById(p.CurrentChampionChestRarity(Server.Meta)).CardCountForTier(p.PlayerProgress.Tier);
+            }
             Run("champion");
             Until(() => p.ChampionChestCount == champion - 1 && Pmc.player.ChampionChestCount == champion - 1);
+            lock (Server.Sync) Assert.Equal(cards + count, p.PlayerProgress.Cards.Sum(x => x.Quantity));
         }
 
         [Fact]
@@ -266,8 +273,9 @@ namespace Siege.Tests
 
             // the default search lists the clans of the player's country (none); the advanced search for
             // the continent lists Camelot, not the international Round Table
+            int seen = Log.Count;
             Run("clans");
-            Until(() => Logged("clans: no clans found"));
+            Until(() => Log.Skip(seen).Any(l => l.Contains("clans: no clans found")));
             Run("clanfilter open");
             for (int i = 0; i < 9; i++) Run("clanfilter minmembers down");
             for (int i = 0; i < 4; i++) Run("clanfilter minscore down");

@@ -385,8 +385,9 @@ namespace Siege.Server
         }
 
         /// <summary>
-        /// "create" shows the challenge card to the clan; "join" sends both players a
-        /// JoinFriendlyBattle naming them with the creator's battle token.
+        /// "create" shows the challenge card to the clan; "join" sends the clan a JoinFriendlyBattle
+        /// naming each of the two players with the creator's battle token: each of them joins on the
+        /// one naming him, and every hub takes the other as the challenge taken.
         /// </summary>
         void FriendlyBattle(Clan clan, Player sender, SiegeMessage message)
         {
@@ -407,7 +408,7 @@ namespace Siege.Server
             friendlyBattles.Remove(card.id);
             foreach (Player player in new[] { server.FindProfile(card.InitiatingPlayer), sender })
             {
-                SendTo(player, new SiegeMessage { id = server.NewId(), messageType = SiegeMessageType.JoinFriendlyBattle, ClanId = clan.id, Date = DateTime.UtcNow, TargetPlayerId = player.PublicProfileID, chatGUID = card.chatGUID, targetSiegeMessageId = card.id });
+                Broadcast(clan.id, new SiegeMessage { id = server.NewId(), messageType = SiegeMessageType.JoinFriendlyBattle, ClanId = clan.id, Date = DateTime.UtcNow, TargetPlayerId = player.PublicProfileID, chatGUID = card.chatGUID, targetSiegeMessageId = card.id });
             }
         }
 

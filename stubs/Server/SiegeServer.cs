@@ -379,8 +379,9 @@ namespace Siege.Server
 
         /// <summary>
         /// Opens a chest for the player: the tutorial chests give the tutorial's own cards; other
-        /// chests give each rarity's minimum card count of one card that tier reaches (a chest with
-        /// drafts offers as many cards of that rarity to choose from), gold between the chest's
+        /// chests give each rarity's minimum card count of one card that tier reaches, and the lowest
+        /// rarity (Uncommon for the Magic chest) what those leave of the chest's card count (a chest
+        /// with drafts offers as many cards of that rarity to choose from), gold between the chest's
         /// bounds and, by chance, its gems.
         /// </summary>
         public ChestOpenPayload OpenChest(Player p, int chestId, int tier, ChestContentsRarityRule chest = null)
@@ -401,9 +402,12 @@ namespace Siege.Server
             }
             else
             {
-                foreach (Rarity rarity in Enum.GetValues(typeof(Rarity)).Cast<Rarity>().Where(r => r != Rarity.MAX))
+                Rarity[] rarities = Enum.GetValues(typeof(Rarity)).Cast<Rarity>().Where(r => r != Rarity.MAX).ToArray();
+                Rarity lowest = chestId == Meta.GetChestIDByName("Magic") ? Rarity.Uncommon : Rarity.Common;
+                int others = rarities.Where(r => r != lowest).Sum(r => chest.MinimumCardCountForRarity(chestId, r, tier, Meta, p));
+                foreach (Rarity rarity in rarities)
                 {
-                    int count = chest.MinimumCardCountForRarity(chestId, rarity, tier, Meta, p);
+                    int count = rarity == lowest ? chest.CardCountForTier(tier) - others : chest.MinimumCardCountForRarity(chestId, rarity, tier, Meta, p);
                     List<MetaCardRule> pool = AvailableCards(tier, r => r == rarity);
                     int first = Rng.Next(Math.Max(1, pool.Count));
                     for (int d = 0; count > 0 && pool.Count > 0 && d < Math.Max(1, chest.Drafts); d++)
