@@ -402,12 +402,13 @@ namespace Siege.Server
             }
             else
             {
-                Rarity[] rarities = Enum.GetValues(typeof(Rarity)).Cast<Rarity>().Where(r => r != Rarity.MAX).ToArray();
                 Rarity lowest = chestId == Meta.GetChestIDByName("Magic") ? Rarity.Uncommon : Rarity.Common;
-                int others = rarities.Where(r => r != lowest).Sum(r => chest.MinimumCardCountForRarity(chestId, r, tier, Meta, p));
-                foreach (Rarity rarity in rarities)
+                Dictionary<Rarity, int> counts = Enum.GetValues(typeof(Rarity)).Cast<Rarity>().Where(r => r != Rarity.MAX && r != lowest)
+                    .ToDictionary(r => r, r => chest.MinimumCardCountForRarity(chestId, r, tier, Meta, p));
+                counts[lowest] = chest.CardCountForTier(tier) - counts.Values.Sum();
+                foreach (Rarity rarity in counts.Keys.OrderBy(r => r))
                 {
-                    int count = rarity == lowest ? chest.CardCountForTier(tier) - others : chest.MinimumCardCountForRarity(chestId, rarity, tier, Meta, p);
+                    int count = counts[rarity];
                     List<MetaCardRule> pool = AvailableCards(tier, r => r == rarity);
                     int first = Rng.Next(Math.Max(1, pool.Count));
                     for (int d = 0; count > 0 && pool.Count > 0 && d < Math.Max(1, chest.Drafts); d++)
