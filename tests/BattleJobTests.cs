@@ -19,7 +19,11 @@ namespace Siege.Tests
     [Collection(GameHostTest.Collection)]
     public class BattleJobTests : GameHostTest
     {
-        /// <summary>Frames of a quarter second: five simulation frames each.</summary>
+        /// <summary>
+        /// Frames of a quarter second: five simulation frames each. A wait that spans a relay battle's
+        /// token request ticks the host's own frames instead: the coordinator asks again on every frame
+        /// once 30 s of game time pass without a token, and a late join would open a new match.
+        /// </summary>
         const float BattleStep = 0.25f;
 
         string Tail()
@@ -49,7 +53,7 @@ namespace Siege.Tests
         /// </summary>
         void FightToTheEnd(float timeoutSeconds = 60f, int hotSeatPlayer = -1)
         {
-            Assert.True(Host.TickUntil(() => Context != null && Context.gameRunning, 20f, BattleStep), "the battle did not start\n" + Tail());
+            Assert.True(Host.TickUntil(() => Context != null && Context.gameRunning, 20f), "the battle did not start\n" + Tail());
             string player = hotSeatPlayer >= 0 ? " " + hotSeatPlayer : "";
             Queue<string> touches = new Queue<string>();
             float next = 0f;
@@ -108,7 +112,7 @@ namespace Siege.Tests
             // Waiting for an opponent, the loading screen's cancel takes the player back to the menu.
             Commands.Run("fight");
             Assert.True(Host.TickUntil(() => GameCoordinator.instance is BattleRelayGameCoordinator
-                && ((BattleRelayGameCoordinator)GameCoordinator.instance).state == BattleRelayGameCoordinator.CoordinatorState.WaitingForOpponent, 20f, BattleStep), Tail());
+                && ((BattleRelayGameCoordinator)GameCoordinator.instance).state == BattleRelayGameCoordinator.CoordinatorState.WaitingForOpponent, 20f), Tail());
             Assert.True(Commands.Run("cancel"));
             Assert.True(Host.TickUntil(() => BackAtMenu, 20f, BattleStep), Tail());
             lock (Server.Sync) Assert.Null(Server.ActiveMatch(mine));
@@ -119,7 +123,7 @@ namespace Siege.Tests
                 Commands.Run("fight");
 
                 // An emote sent by one game is shown in the other.
-                Assert.True(Host.TickUntil(() => Context != null && Context.gameRunning, 20f, BattleStep), Tail());
+                Assert.True(Host.TickUntil(() => Context != null && Context.gameRunning, 20f), Tail());
                 int seen = other.Lines;
                 Assert.True(Commands.Run("emote 3"));
                 Assert.True(Host.TickUntil(() => other.WaitFor("emotes shown: the opponent's ThumbsUp", 0.1, seen) != null, 20f, BattleStep), other.Output);
@@ -160,7 +164,7 @@ namespace Siege.Tests
                 other.Type("fight");
                 LaunchToMenu("rejoin one");
                 Commands.Run("fight");
-                Assert.True(Host.TickUntil(() => Context != null && Context.gameRunning && Context.lockstepSimulation.SimulationFrame > 400, 30f, BattleStep), Tail());
+                Assert.True(Host.TickUntil(() => Context != null && Context.gameRunning && Context.lockstepSimulation.SimulationFrame > 400, 30f), Tail());
                 string secret = PlayerPrefs.GetString("CurrentBattleSecret");
                 GameSimulationContext before = Context;
 
