@@ -106,7 +106,7 @@ public class CameraHealthBars : MonoBehaviour
             return;
         }
 
-        if (healthBarCount == 0) return;
+        if (healthBarCount == 0 || lastFrameRateCount != Time.frameCount) return;
 
         GL.PushMatrix();
         lineMaterial.SetPass(0);
