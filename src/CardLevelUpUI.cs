@@ -317,6 +317,10 @@ public class CardLevelUpUI : MonoBehaviour
         {
 			sequenceSkipped = true;
 			canClose = true;
+			if (TutorialUI.instance != null)
+			{
+				TutorialUI.instance.TriggerTutorialEvent(Tutorial.TutorialFirstMetagame, TutorialUI.TutorialAction.CardUpgraded);
+			}
 
 			//stops sequence and puts everything where it's supposed to be
 			ResetUIDisplayState();
@@ -428,13 +432,17 @@ public class CardLevelUpUI : MonoBehaviour
 				if (!string.IsNullOrEmpty(upgrade))
 				{
 					var endValue = Card.GetUnitStatValue(key, unitRule, card.Level + 1, matchRuleset);
+					if (statUICount >= statUis.Length)
+					{
+						break;
+					}
 					statUis[statUICount].Initialize(key, statConfig.icon, value, upgrade, endValue);
 					statUis[statUICount].gameObject.SetActive(true);
 					statUis[statUICount].revealer.SetActive(false);
 					statUICount++;
 
-					// statUICount may already equal statUis.Length when this is called, and the
-					// first write above would then index past the array.
+					// statUICount may already equal statUis.Length when this is called, so the
+					// write above is guarded as well.
 					if (statUICount >= statUis.Length)
 					{
 						break;
