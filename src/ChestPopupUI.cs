@@ -170,7 +170,7 @@ public class ChestPopupUI : MonoBehaviour
         if (cards.Count <= 0 && chests.Count <= 0 && offerSource != null)
         {
             offerSource.carousel.FinishSpecialOfferRewardAnimation(offerSource);
-            offerSource = null;
+            this.offerSource = null;
             return;
         }
 
