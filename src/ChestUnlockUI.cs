@@ -152,13 +152,13 @@ public class ChestUnlockUI : MonoBehaviour
             {
                 countdownInProgressFlash.gameObject.SetActive(false);
                 
-                // isUnlocked is only set inside this check, so with no TutorialUI the slot never
-                // reaches the unlocked display state.
+                // isUnlocked is set whether or not a TutorialUI exists; the event only fires on the
+                // first pass of an unlock.
                 if (TutorialUI.instance != null && !isUnlocked)
                 {
-                    isUnlocked = true;
                     TutorialUI.instance.TriggerTutorialEvent(Tutorial.TutorialFirstMetagame, TutorialUI.TutorialAction.ChestUnlocked);
                 }
+                isUnlocked = true;
                 
                 StopCountdownAnim();
                 if (!chestOpenSequencePlaying)
@@ -195,6 +195,7 @@ public class ChestUnlockUI : MonoBehaviour
         else
         {
             isUnlocked = false;
+            isUnlocking = false;
 
             countdownInProgressFlash.gameObject.SetActive(false);
 
@@ -248,8 +249,8 @@ public class ChestUnlockUI : MonoBehaviour
 
     public void PlayChestOpenAnim()
     {
-        // Only chestOpenSequence is killed on stop; the bounce and tab sequences are nested or
-        // separately created each call.
+        // chestOpenSequence and tabOpenContainerSequence are killed on stop; the bounce and tab
+        // sequences are nested inside them.
         StopChestOpenAnim();
 
         // Single anim to overarch everything
@@ -300,6 +301,11 @@ public class ChestUnlockUI : MonoBehaviour
         {
             chestOpenSequence.Kill();
             chestOpenSequence = null;
+        }
+        if (tabOpenContainerSequence != null)
+        {
+            tabOpenContainerSequence.Kill();
+            tabOpenContainerSequence = null;
         }
         
         chestOpenSequencePlaying = false;
