@@ -722,11 +722,16 @@ namespace Dalvodor.Lockstep.SpatialSystem
                                 long distance = GetDnDStyleDistance(delta) - curObject.spRadius;
                                 if (isPriorityObject(curObject))
                                 {
-                                    closestDistance = distance;
-                                    closestObject = curObject;
                                     if (distance <= prioritySearchRadius)
                                     {
+                                        closestDistance = distance;
+                                        closestObject = curObject;
                                         closestPriorityAssigned = true;
+                                    }
+                                    else if (distance < closestDistance && distance > minimumDistance)
+                                    {
+                                        closestDistance = distance;
+                                        closestObject = curObject;
                                     }
                                 }
                                 else if (distance < closestDistance && distance > minimumDistance)
@@ -867,11 +872,16 @@ namespace Dalvodor.Lockstep.SpatialSystem
                                 long distance = GetDnDStyleDistance(delta) - curObject.spRadius;
                                 if (isPriorityObject(curObject))
                                 {
-                                    farthestDistance = distance;
-                                    farthestObject = curObject;
                                     if (distance < radius && distance <= prioritySearchRadius)
                                     {
+                                        farthestDistance = distance;
+                                        farthestObject = curObject;
                                         farthestPriorityAssigned = true;
+                                    }
+                                    else if (distance < radius && distance > farthestDistance)
+                                    {
+                                        farthestDistance = distance;
+                                        farthestObject = curObject;
                                     }
                                 }
                                 else if (distance < radius && distance > farthestDistance)
