@@ -66,9 +66,14 @@ namespace Dalvodor.Siege.Game
                 if (targetUnit != null && toUnit != targetUnit)
                 {
                     var heading = Vector2Fixed.Heading(unit.Position, targetUnit.Position);
-                    // The difference is not wrapped, so headings on either side of the 0/360
-                    // boundary compare as far apart.
+                    // The heading is normalized to 0..360000 like Rotation and the difference is
+                    // wrapped, so headings on either side of the 0/360 boundary compare as close.
+                    while (heading < 0) heading += 360000;
                     var angleBetween = Math.Abs(unit.Rotation - heading);
+                    if (angleBetween > 180000)
+                    {
+                        angleBetween = 360000 - angleBetween;
+                    }
 
                     // Rotation, heading and arc share the same millidegree scale, e.g. 45000 means
                     // 45 degrees on each side of facing.
