@@ -22,9 +22,9 @@ namespace Dalvodor.Siege.Game
                                                  Quaternion.identity) as GameObject;
             // spellRadius is in thousandths of a unit; a radius of 2500 scales the effect to 2.5.
             // The cast assumes RadiusSpellCardStat and would throw on any other stat.
-            fieldEffect.transform.localScale = new Vector3(radiusSpellCardStats.spellRadius / 1000,
-                                                           radiusSpellCardStats.spellRadius / 1000,
-                                                           radiusSpellCardStats.spellRadius / 1000);
+            fieldEffect.transform.localScale = new Vector3(radiusSpellCardStats.spellRadius / 1000f,
+                                                           radiusSpellCardStats.spellRadius / 1000f,
+                                                           radiusSpellCardStats.spellRadius / 1000f);
 
             AudioManager.instance.PlayCardAudio(fieldEffectAudioClip);
         }

@@ -28,7 +28,7 @@ namespace Dalvodor.Siege.Game
             fieldEffect = Instantiate(fieldEffectPrefab, origin.ToVector3(), Quaternion.identity);
 
             // Here we scale it to match the radius you enter
-            fieldEffect.transform.localScale = new Vector3(RadiusSpellCardStat.spellRadius / 1000, RadiusSpellCardStat.spellRadius / 1000, RadiusSpellCardStat.spellRadius / 1000);
+            fieldEffect.transform.localScale = new Vector3(RadiusSpellCardStat.spellRadius / 1000f, RadiusSpellCardStat.spellRadius / 1000f, RadiusSpellCardStat.spellRadius / 1000f);
         }
 
         public void InitializeUnitEffect(Unit unit)
