@@ -335,10 +335,10 @@ namespace Dalvodor.Siege.Game {
 			var tweenInVol = DOTween.To(() => sfxVolume, x => sfxVolume = x, cardMuteLevel * PlayerPrefs.GetFloat("sfxVolume", 1), duration / 2).SetEase(cardMuteCurveIn);
 			var tweenOutVol = DOTween.To(() => sfxVolume, x => sfxVolume = x, PlayerPrefs.GetFloat("sfxVolume", 1), duration / 2).SetEase(cardMuteCurveOut);
 
-			var tweenIn1 = musicAudioSource1.DOFade(cardMuteLevel * PlayerPrefs.GetFloat("sfxVolume", 1), duration / 2).SetEase(cardMuteCurveIn);
-			var tweenIn2 = musicAudioSource2.DOFade(cardMuteLevel * PlayerPrefs.GetFloat("sfxVolume", 1), duration / 2).SetEase(cardMuteCurveIn);
-			var tweenOut1 = musicAudioSource1.DOFade(PlayerPrefs.GetFloat("sfxVolume", 1), duration / 2).SetEase(cardMuteCurveIn);
-			var tweenOut2 = musicAudioSource2.DOFade(PlayerPrefs.GetFloat("sfxVolume", 1), duration / 2).SetEase(cardMuteCurveIn);
+			var tweenIn1 = musicAudioSource1.DOFade(cardMuteLevel * musicVolume, duration / 2).SetEase(cardMuteCurveIn);
+			var tweenIn2 = musicAudioSource2.DOFade(cardMuteLevel * musicVolume, duration / 2).SetEase(cardMuteCurveIn);
+			var tweenOut1 = musicAudioSource1.DOFade(musicVolume, duration / 2).SetEase(cardMuteCurveIn);
+			var tweenOut2 = musicAudioSource2.DOFade(musicVolume, duration / 2).SetEase(cardMuteCurveIn);
 
 			var tweenIn3 = uiAudioSource.DOFade(cardMuteLevel * PlayerPrefs.GetFloat("sfxVolume", 1), duration / 2).SetEase(cardMuteCurveIn);
 			var tweenOut3 = uiAudioSource.DOFade(PlayerPrefs.GetFloat("sfxVolume", 1), duration / 2).SetEase(cardMuteCurveIn);
