@@ -174,8 +174,8 @@ namespace Dalvodor.Siege.Game
             relayConnection.onConnectionError += new SerializedConnection<NetworkMessage>.OnConnectionError(OnConnectionError);
             relayConnection.onReadMessage += new SerializedConnection<NetworkMessage>.OnReadMessage(OnReadMessage);
 
-            // Restarts responseTimingStopwatch. Any hash send times already stored in
-            // hashSentTimestamps were measured against the old clock.
+            // Restarts responseTimingStopwatch and clears any hash send times already stored in
+            // hashSentTimestamps, since they were measured against the old clock.
             ClearPingStatistics();
 
             warningPingThreshold = 400;
@@ -850,6 +850,7 @@ namespace Dalvodor.Siege.Game
         {
             responseTimingStopwatch.Reset();
             responseTimingStopwatch.Start();
+            hashSentTimestamps.Clear();
 
             minimumPing = 0;
             maximumPing = 0;
