@@ -111,6 +111,7 @@ namespace Dalvodor.Siege.Game
 		bool openedGates = false;
 
 		float secondsWaitingForOpponent = 0.0f;
+		float secondsWaitingForToken = 0.0f;
 
 		bool opponentDisconnected = false;
 
@@ -461,6 +462,7 @@ namespace Dalvodor.Siege.Game
 		        JoinBattleWebRequest joinBattleWebRequest = new JoinBattleWebRequest();
 		        joinBattleWebRequest.Send( RelayTokenReceived );
 		    }
+			secondsWaitingForToken = 0.0f;
 			state = CoordinatorState.GettingTokenFromWeb;
 		}
 
@@ -474,10 +476,12 @@ namespace Dalvodor.Siege.Game
 				break;
 			case CoordinatorState.GettingTokenFromWeb:
 				secondsWaitingForOpponent += Time.unscaledDeltaTime;
-				// Once the timeout passes, the counter is never reset here, so a join request is
-				// re-sent on every frame until a token arrives.
-				if (secondsWaitingForOpponent > this.matchCompleteOrFailTimeout)
+				secondsWaitingForToken += Time.unscaledDeltaTime;
+				// Once the timeout passes, the token counter is reset and a join request is re-sent,
+				// so requests repeat at most once per timeout until a token arrives.
+				if (secondsWaitingForToken > this.matchCompleteOrFailTimeout)
 				{
+					secondsWaitingForToken = 0.0f;
 				    if (GameMaster.instance.latestBattleRequestIsChallenge)
 				    {
 				        JoinChallengeBattleWebRequest joinBattleWebRequest = new JoinChallengeBattleWebRequest();
