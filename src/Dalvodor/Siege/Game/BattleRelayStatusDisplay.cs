@@ -34,6 +34,10 @@ namespace Dalvodor.Siege.Game
         {
             // On game transition etc, need to update the display.
             BattleRelayGameCoordinator coordinator = GameCoordinator.instance as BattleRelayGameCoordinator;
+            if (coordinator == null)
+            {
+                return;
+            }
 
             // Only reacts to transitions, so the UI is touched once per state change rather than
             // every frame.
