@@ -652,10 +652,10 @@ namespace Dalvodor.Siege.Game
                 var newZ = context.unitTracker.activePlayerUnits[eindex][e].Position.Y * enemySign;
                 if (newZ < spawnLimit)
                 {
-                    foundEnemy = true;
                     // Builds at the enemy closest to this player's side that is within the spawn
                     // limit. If none is in range, nothing is built.
-                    spawnZ = Math.Min(spawnZ, newZ);
+                    spawnZ = foundEnemy ? Math.Min(spawnZ, newZ) : newZ;
+                    foundEnemy = true;
                 }
             }
 

@@ -793,8 +793,8 @@ namespace Dalvodor.Siege.Game
                 var position = context.unitTracker.activePlayerUnits[eindex][i].Position.Y*direction;
                 if (position < trueMaxZForEnemyTowerCount)
                 {
+                    yPosition = valid ? Math.Min(yPosition,position) : position;
                     valid = true;
-                    yPosition = Math.Min(yPosition,position);
                 }
             }
             if (valid)
