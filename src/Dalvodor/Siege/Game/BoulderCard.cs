@@ -101,7 +101,7 @@ namespace Dalvodor.Siege.Game
 
                     accumulatedTickMilliseconds += elapsedMilliseconds;
                     // Leftover time carries over, and at most one damage tick fires per update.
-                    if (accumulatedTickMilliseconds >= boulderStats.damageTickDuration)
+                    if (!exploded && accumulatedTickMilliseconds >= boulderStats.damageTickDuration)
                     {
                         DamageUnitsInRadius(hits, boulderStats);
                         accumulatedTickMilliseconds -= boulderStats.damageTickDuration;
