@@ -167,9 +167,9 @@ namespace Dalvodor.Siege.Game
             if (!GameMaster.instance.offlineMode)
             {
                 var playerInfo = GameMaster.instance.pmc.player.Info;
-                // Info is read without a null check here, while Show checks it for null.
-                var countryCode = playerInfo.CountryCode;
-                var continentCode = playerInfo.ContinentCode;
+                // Info may not be loaded yet, as Show also allows.
+                var countryCode = playerInfo != null ? playerInfo.CountryCode : null;
+                var continentCode = playerInfo != null ? playerInfo.ContinentCode : null;
 
                 var locName = string.IsNullOrEmpty(countryCode) ? string.Empty : countryCode;
                 var conName = string.IsNullOrEmpty(continentCode) ? string.Empty : continentCode;
