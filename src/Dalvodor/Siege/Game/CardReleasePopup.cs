@@ -112,7 +112,7 @@ namespace Dalvodor.Siege.Game
             card.localScale = Vector3.one * cardStartScale;
             cardShowSequence.Join(card.DOScale(Vector3.one, cardMoveDuration).SetEase(cardScaleCurve));
 
-            card.localEulerAngles = new Vector3(cardFinalRot.x, cardFinalRot.y, cardFinalRot.z + cardRotation);
+            card.localEulerAngles = new Vector3(cardFinalRot.x, cardFinalRot.y, cardFinalRot.z - cardRotation);
             cardShowSequence.Join(card.DORotate(new Vector3(0, 0, cardRotation), cardMoveDuration, RotateMode.LocalAxisAdd).SetEase(Ease.InQuad));
 
             // Steps play in this order: fly-in, hit, punch with header fade-in, pause, contract,
