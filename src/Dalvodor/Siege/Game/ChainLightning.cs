@@ -163,7 +163,7 @@ namespace Dalvodor.Siege.Game
                     // its next update.
                     spell.forksToAdd.Add(fork);
 
-                    spellVisualizer.InitializeForkEffect(this, completedChain);
+                    spellVisualizer.InitializeForkEffect(fork, completedChain);
                 }
             }
         }
