@@ -59,7 +59,7 @@ namespace Dalvodor.Siege.Game
             {
                 return false;
             }
-            else if (!canTargetTroops && unit.unitStatsModifier.lifeStat.isBuilding)
+            else if (!canTargetTroops && !unit.unitStatsModifier.lifeStat.isBuilding)
             {
                 return false;
             }
