@@ -398,6 +398,18 @@ namespace DG.Tweening
         public static void PlayBackwards(this Tween t) { if (t == null) return; t.backwards = true; t.Play(); }
         public static void Kill(this Tween t, bool complete = false) { if (t != null) t.Kill(complete); }
         public static void Complete(this Tween t) { if (t != null && !t.killed && t.loops >= 0) t.SetPosition(t.Full, false, false); }
+        /// <summary>Back to the start, paused, ready to play forward again; fires OnRewind.</summary>
+        public static void Rewind(this Tween t, bool includeDelay = true)
+        {
+            if (t == null || t.killed) return;
+            t.delayLeft = includeDelay ? t.delay : 0f;
+            t.backwards = false;
+            t.renderedLoop = 0;
+            t.completedLoops = 0;
+            t.SetPosition(0f, t.parent != null, true);
+            t.playing = false;
+            Tween.Fire(t.onRewind);
+        }
         public static bool IsPlaying(this Tween t) { return t != null && t.playing && !t.killed; }
         public static int CompletedLoops(this Tween t) { return t != null ? t.completedLoops : 0; }
         public static float Duration(this Tween t, bool includeLoops = true) { return t == null ? 0f : includeLoops ? t.Full : t.duration; }

@@ -111,6 +111,7 @@ namespace Dalvodor.Siege.Game
                     buttonTween.PlayForward();
                 } else {
                     // If no tween target just open the dialog line
+                    infoDialogueRect.localScale = Vector3.one;
                     gameObject.SetActive(true);
                 }
             }
@@ -119,6 +120,9 @@ namespace Dalvodor.Siege.Game
         public void Disable() {
             gameObject.SetActive(false);
             if (tweenTarget != null) {
+                if (buttonTween != null) {
+                    buttonTween.Rewind();
+                }
                 tweenTarget.anchoredPosition = 
                     new Vector2(tweenTarget.anchoredPosition.x, initialYPos);
             }
