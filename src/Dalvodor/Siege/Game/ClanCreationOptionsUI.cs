@@ -227,11 +227,11 @@ namespace Dalvodor.Siege.Game
         public void ShowIconSelection()
         {
             iconSelectionUI.SetActive(true);
-            selectionClanIconIndex = clanIconIndex;
-            selectionClanBorderIndex = clanBorderIndex;
-            selectionClanBackgroundIndex = clanBackgroundIndex;
+            selectionClanIconIndex = Mathf.Clamp(clanIconIndex, 0, SpriteManager.instance.clanIcons.Count - 1);
+            selectionClanBorderIndex = Mathf.Clamp(clanBorderIndex, 0, SpriteManager.instance.clanBorders.Count - 1);
+            selectionClanBackgroundIndex = Mathf.Clamp(clanBackgroundIndex, 0, SpriteManager.instance.clanBackgrounds.Count - 1);
 
-            // Not clamped, unlike Show; a committed index must already be valid for these lists.
+            // Clamped as in Show, so a stored index outside these lists selects the nearest sprite.
             clanIconSelector.sprite = SpriteManager.instance.clanIcons[selectionClanIconIndex];
             clanBorderSelector.sprite = SpriteManager.instance.clanBorders[selectionClanBorderIndex];
             clanBackgroundSelector.sprite = SpriteManager.instance.clanBackgrounds[selectionClanBackgroundIndex];
