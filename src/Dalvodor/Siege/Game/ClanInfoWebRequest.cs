@@ -13,7 +13,7 @@ namespace Dalvodor.Siege.Game
 		
 		public void Send(string clanID, Action<ClanInfoPayload> finishAction)
 		{
-			// Stored per instance; the callback gets the deserialized payload without a check.
+			// Stored per instance; the callback gets the deserialized payload, or null on failure.
 			callback = finishAction;
 			request = CreateNewRequest(string.Format(serverPaths.APIUrl + "clans/getclaninfo/{0}" ,clanID),
                                        HTTPMethods.Get, onRequestFinished,
@@ -24,6 +24,11 @@ namespace Dalvodor.Siege.Game
 		
 		private void onRequestFinished(HTTPRequest req, HTTPResponse resp)
 		{
+			if (resp == null || !resp.IsSuccess)
+			{
+				callback(null);
+				return;
+			}
 			ClanInfoPayload info = JsonConvert.DeserializeObject<ClanInfoPayload>(resp.DataAsText);
 			
 			callback(info);

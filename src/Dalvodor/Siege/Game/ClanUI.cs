@@ -200,6 +200,8 @@ namespace Dalvodor.Siege.Game
 
             // Clearing the request flag first lets clan entries send a new info request once this
             // payload has arrived.
+            // A failed request gives a null payload: nothing to show.
+            if (clanInfoPayload == null) return;
             clanInfo.Show(pmc, clanInfoPayload);
         }
 

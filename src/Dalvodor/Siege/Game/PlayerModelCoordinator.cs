@@ -402,7 +402,7 @@ namespace Dalvodor.Siege.Game
         /// </summary>
         void ClanInfoUpdated(ClanInfoPayload payload)
         {
-            if (player.ClanID != payload.clan.id)
+            if (payload == null || player.ClanID != payload.clan.id)
             {//cannot account for the user's current clan
                 return;
             }
