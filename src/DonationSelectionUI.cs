@@ -304,6 +304,7 @@ public class DonationSelectionUI : MonoBehaviour {
     /// Pressing the card that is already selected closes the panel and clears the selection.
     /// </summary>
     public void SetSelectedCard(DeckBuildingCardUI card) {
+        CardId previousSelectedCard = selectedCard;
         DeselectLibraryCards();
 
         DeactivateCardSelectionUI();
@@ -311,10 +312,8 @@ public class DonationSelectionUI : MonoBehaviour {
         RectTransform t = card.GetComponent<RectTransform>();
         Vector2 position = t.anchoredPosition - new Vector2(0, card.GetComponent<RectTransform>().rect.height);
 
-        // DeselectLibraryCards has already set selectedCard to None, so this comparison is always
-        // true for any real card. As a result the clear branch only runs for a card whose id is
-        // None.
-        if (card.cardId != selectedCard) {
+        // Compared with the selection from before DeselectLibraryCards cleared it.
+        if (card.cardId != previousSelectedCard) {
             selectedCard = card.cardId;
             ActivateSelectionUI(position, card);
             AdjustScrollToCard();

@@ -499,6 +499,7 @@ namespace Dalvodor.Siege.Game
 
         public void SetSelectedCard(DeckBuildingCardUI card)
         {
+            CardId previousSelectedCard = selectedCard;
             DeselectLibraryCards();
             DeactivateCardSelectionUI();
 
@@ -507,7 +508,7 @@ namespace Dalvodor.Siege.Game
 
             // Pressing the card that is already selected clears the selection, and the selection
             // UI stays closed because it was deactivated above.
-            if (card.cardId != selectedCard)
+            if (card.cardId != previousSelectedCard)
             {
                 selectedCard = card.cardId;
                 ActivateSelectionUI(pos, card);
