@@ -63,6 +63,7 @@ namespace Dalvodor.Siege.Game
         private TextMeshProUGUI[]       cardTexts;
 
         private bool                    isComingSoon;
+        private bool                    isTextGray;
 
         private Vector2                 originalBorderSizeDelta;
         private Vector2                 originalInnerBorderOffsetMin;
@@ -295,12 +296,12 @@ namespace Dalvodor.Siege.Game
                 levelText.gameObject.SetActive(false);
                 costText.transform.parent.gameObject.SetActive(false);
                 // The tier layout shrinks the border and inner border by 21 and raises the card
-                // back by 21 from their current values, so calling this again shrinks them
-                // further. MarkCardUnfound, MarkCardFound and MarkCardComingSoon restore the
+                // back by 21 from their cached originals, so calling this again gives the same
+                // layout. MarkCardUnfound, MarkCardFound and MarkCardComingSoon restore the
                 // cached sizes instead.
-                border.rectTransform.sizeDelta = new Vector2(border.rectTransform.sizeDelta.x, border.rectTransform.sizeDelta.y - 21.0f);
-                innerBorder.rectTransform.offsetMin = new Vector2(innerBorder.rectTransform.offsetMin.x, innerBorder.rectTransform.offsetMin.y - 21.0f);
-                cardbackXform.offsetMin = new Vector2(cardbackXform.offsetMin.x, cardbackXform.offsetMin.y + 21.0f);
+                border.rectTransform.sizeDelta = new Vector2(originalBorderSizeDelta.x, originalBorderSizeDelta.y - 21.0f);
+                innerBorder.rectTransform.offsetMin = new Vector2(originalInnerBorderOffsetMin.x, originalInnerBorderOffsetMin.y - 21.0f);
+                cardbackXform.offsetMin = new Vector2(originalCardBackOffsetMin.x, originalCardBackOffsetMin.y + 21.0f);
             }
             else if(displayLocation == DisplayLocation.DonationUI)
             {
@@ -315,7 +316,7 @@ namespace Dalvodor.Siege.Game
             }
 
             // do additional overriding updates for certain display locations
-            if(!pmc.player.HasCard(cardId))
+            if(pmc != null && pmc.player != null && !pmc.player.HasCard(cardId))
             {
                 // The card's position in the upcoming list decides how it is shown. Index 0 gets a
                 // countdown, later ones show "coming soon" and a card back.
@@ -487,11 +488,12 @@ namespace Dalvodor.Siege.Game
                 }
 
                 TextMeshProUGUI text    = cardTexts[i];
-                // The current colour is saved before greying. If this runs twice in a row, grey is
-                // saved as the original.
-                originalTextColors[i]   = text.color;
+                // The current colour is saved before greying, unless the text is already grey.
+                if(!isTextGray)
+                    originalTextColors[i]   = text.color;
                 text.color              = Color.gray;
             }
+            isTextGray = true;
 
             // last) update level label from Level to Name
             if(displayLocation != DisplayLocation.TierUI)
@@ -548,6 +550,7 @@ namespace Dalvodor.Siege.Game
                 TextMeshProUGUI text    = cardTexts[i];
                 text.color              = originalTextColors[i];
             }
+            isTextGray = false;
 
             // 5) allow pressing now
             GetComponent<Button>().interactable = true;
@@ -602,9 +605,11 @@ namespace Dalvodor.Siege.Game
                 }
 
                 TextMeshProUGUI text    = cardTexts[i];
-                originalTextColors[i]   = text.color;
+                if(!isTextGray)
+                    originalTextColors[i]   = text.color;
                 text.color              = Color.gray;
             }
+            isTextGray = true;
         }
 
         //
