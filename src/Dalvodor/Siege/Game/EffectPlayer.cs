@@ -94,6 +94,8 @@ namespace Dalvodor.Siege.Game
 
 		public void Stop()
 		{
+			StopAllCoroutines();
+
 			if (particleSystems != null && particleSystems.Length > 0)
 			{
 				for (var idx = 0; idx < particleSystems.Length; idx++)
@@ -118,13 +120,16 @@ namespace Dalvodor.Siege.Game
 				}
 			}
 
-			// Lines are stopped only when a target is set, matching the usual way they were
+			// Lines are stopped under the same conditions in which they were
 			// started.
-			if (targetTransform != null && targetedLineRenderers != null && targetedLineRenderers.Length > 0)
+			if (targetedLineRenderers != null && targetedLineRenderers.Length > 0)
 			{
 				for (var idx = 0; idx < targetedLineRenderers.Length; idx++)
 				{
-					targetedLineRenderers[idx].Stop();
+					if (targetTransform != null || targetedLineRenderers[idx].useFixedEndPoint)
+					{
+						targetedLineRenderers[idx].Stop();
+					}
 				}
 			}
 		}
