@@ -500,11 +500,12 @@ namespace Dalvodor.Siege.Game {
             }
 
             // A pending challenge reward blocks input and locks the menu scroll so the reward UI
-            // can be shown next. This reads TutorialUI.instance without the null check used in
-            // Initialize.
+            // can be shown next. The click block is only set when a TutorialUI instance exists.
             if (ChallengeProgressUI.pendingOneTimeReward != null)
             {
-                TutorialUI.instance.clickBlock.SetActive(true);
+                if (TutorialUI.instance != null) {
+                    TutorialUI.instance.clickBlock.SetActive(true);
+                }
                 GameMaster.instance.pmc.mainMenu.SetScrollLock(true, -110);
             }
 
