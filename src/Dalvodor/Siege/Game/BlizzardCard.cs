@@ -71,11 +71,11 @@ namespace Dalvodor.Siege.Game
 
                 var turnAmount = destinationVector - moveRotation;
                 var absTurnAmount = Math.Abs(turnAmount);
-                // A turn of more than half a circle is reversed to go the short way round, e.g.
-                // 350000 - 10000 becomes -340000, then 10000 - 350000.
+                // A turn of more than half a circle is wrapped to go the short way round, e.g.
+                // 350000 - 10000 becomes -20000.
                 if (absTurnAmount > 180000)
                 {
-                    turnAmount = moveRotation - destinationVector;
+                    turnAmount = turnAmount > 0 ? turnAmount - 360000 : turnAmount + 360000;
                     absTurnAmount = Math.Abs(turnAmount);
                 }
 

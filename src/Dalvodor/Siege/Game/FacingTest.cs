@@ -50,7 +50,7 @@ namespace Dalvodor.Siege.Game
 
                 if (rotationDifferenceAbs > 180000)
                 {
-                    rotationDifference = rotation - desiredRotation;
+                    rotationDifference = rotationDifference > 0 ? rotationDifference - 360000 : rotationDifference + 360000;
                     rotationDifferenceAbs = System.Math.Abs(rotationDifference);
                 }
 

@@ -165,10 +165,10 @@ namespace Dalvodor.Siege.Game
 
                         long absDelta = System.Math.Abs(rotDelta);
                         // Takes the shorter way round. Example: desired 350000, current 10000
-                        // gives a delta of 340000, which flips to -340000.
+                        // gives a delta of 340000, which wraps to -20000.
                         if (absDelta > 180000L)
                         {
-                            rotDelta = unit.Rotation - desiredRot;
+                            rotDelta = rotDelta > 0 ? rotDelta - 360000L : rotDelta + 360000L;
                             absDelta = System.Math.Abs(rotDelta);
                         }
 

@@ -99,11 +99,11 @@ namespace Dalvodor.Siege.Game
 
             long delta = heading - unit.Rotation;
             long absDelta = Math.Abs(delta);
-            // Past 180 degrees the difference is negated to take the other way around; e.g.
-            // heading 10000 and rotation 350000 give -340000, becoming 340000.
+            // Past 180 degrees the difference is wrapped to take the other way around; e.g.
+            // heading 10000 and rotation 350000 give -340000, becoming 20000.
             if (absDelta > 180000)
             {
-                delta = unit.Rotation - heading;
+                delta = delta > 0 ? delta - 360000 : delta + 360000;
                 absDelta = Math.Abs(delta);
             }
 
