@@ -86,10 +86,9 @@ namespace Dalvodor.Siege.Game
             {
                 if (possibilities.Count > 1)
                 {
-                    // The upper bound is Count-1, so the last remaining element is never picked
-                    // until it is alone. All draws use the seeded random system, so every client
-                    // builds the same order.
-                    int next = gameSimulationContext.randomSystem.genrand_intToN(possibilities.Count - 1);
+                    // The upper bound is Count, so any remaining element can be picked. All draws
+                    // use the seeded random system, so every client builds the same order.
+                    int next = gameSimulationContext.randomSystem.genrand_intToN(possibilities.Count);
                     fireballs.Add(possibilities[next]);
                     possibilities.RemoveAt(next);
                 }
