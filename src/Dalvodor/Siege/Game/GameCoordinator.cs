@@ -128,7 +128,9 @@ namespace Dalvodor.Siege.Game
 
 		IEnumerator UnloadCoroutine () {
 			// Kingdoms finish unloading before the menu scene is requested.
-			yield return StartCoroutine (kingdomLoader.UnloadKingdoms ());
+			if (kingdomLoader != null) {
+				yield return StartCoroutine (kingdomLoader.UnloadKingdoms ());
+			}
 			if (GameMaster.instance != null) {
 				GameMaster.instance.GoBackToMenuScene ();
                 Debug.Log("**Loading Main Menu: " + Time.time);
