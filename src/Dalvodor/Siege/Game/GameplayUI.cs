@@ -861,7 +861,7 @@ namespace Dalvodor.Siege.Game
 
             // The test is strictly greater than, so mana equal to the cost still shows the
             // not-ready (red) reticle.
-            bool haveMana = context.manaManager.GetPlayerManaFloat(playerId) > rule.ManaCost;
+            bool haveMana = context.manaManager.GetPlayerManaFloat(playerId) - context.manaManager.GetPlayerSpentManaFloat(playerId) > rule.ManaCost;
 
             // The reticle is rebuilt only on first use or when the mana-ready state flips, which
             // swaps the red and blue prefabs.
