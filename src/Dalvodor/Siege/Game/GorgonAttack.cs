@@ -109,6 +109,7 @@ namespace Dalvodor.Siege.Game {
             if (activeAttackType == ActiveAttackType.Petrify)
             {
                 (unit.unitVisualizer as IUnitAttackVisualizer).AttackInterrupted(1);
+                activeAttackType = ActiveAttackType.Melee;
             }
             else
             {
