@@ -29,30 +29,30 @@ namespace Dalvodor.Siege.Game
 			overlapCirle.centerPoint = unit.Position;
 			overlapCirle.shapeRadius = (long)unit.unitStatsModifier.damageStat.splashRadius;
 
-			// Any dead unit, building, titan or fear-causing unit met here ends the whole loop, so
-			// the units after it are not feared either.
+			// Any dead unit, building, titan or fear-causing unit met here is skipped, and the
+			// units after it are still checked.
 			foreach (Unit u in unit.gameSimulationContext.spatialPartition.ListOverlappedObjects(overlapCirle, unit.unitStatsModifier.targetSearchStat.targetVerificationPredicate))
 			{
-				// if unit is dead, return
+				// if unit is dead, skip it
 				if (!u.Alive)
 				{
-					return;
+					continue;
 				}
-				// if unit is a building, return
+				// if unit is a building, skip it
 				if (u.unitStatsModifier.lifeStat.isBuilding)
 				{
-					return;
+					continue;
 				}
-				// if unit is titan, return
+				// if unit is titan, skip it
 				if (u.unitStatsModifier.lifeStat.isTitan)
 				{
-					return;
+					continue;
 				}
 				FearDamageStatModifier targetFearStat = u.unitStatsModifier.damageStat as FearDamageStatModifier;
-				// If the unit is a fear causer , return
+				// If the unit is a fear causer , skip it
 				if (targetFearStat != null)
 				{
-					return;
+					continue;
 				}
 				// fear all Zombie units
 				FearEffect fearEffect = u.GetUnitEffect<FearEffect>();
