@@ -44,9 +44,9 @@ namespace Dalvodor.Siege.Game
 													(unit.unitStatsModifier.targetSearchStat as PriorityTargetSearchStatModifier).prioritySearchRadius,
 													isPriorityObject) as Unit;
 
-			// Distance counts half of each radius; for example 3000 apart with radii 400 and 600
-			// gives 3500. A missing target counts as 0.
-			long distanceFromTarget = target == null ? 0 : Vector2Fixed.Distance(unit.Position, target.Position) + (long)(unit.RadiusFixed / 2) + (long)(target.RadiusFixed / 2);
+			// Distance subtracts half of each radius; for example 3000 apart with radii 400 and 600
+			// gives 2500. A missing target counts as 0.
+			long distanceFromTarget = target == null ? 0 : Vector2Fixed.Distance(unit.Position, target.Position) - (long)(unit.RadiusFixed / 2) - (long)(target.RadiusFixed / 2);
 			// The secondary pass runs when the first pass found nothing, or for slots after the
 			// first whose target is out of attack range; slot 0 keeps a far primary target.
 			if (target == null || targetIndex > 0 && distanceFromTarget > (int)unit.unitStatsModifier.attackStat.attackRange)
