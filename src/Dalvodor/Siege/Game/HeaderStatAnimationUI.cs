@@ -293,11 +293,14 @@ namespace Dalvodor.Siege.Game
                 playerOldGoldTotal = oldTotal;
             }
 
-            goldDiffs.Add(amount);
+            if (amount > 0)
+            {
+                goldDiffs.Add(amount);
+            }
             goldButtonOrigin = buttonOrigin;
 
-            // A zero or negative amount gets no icons, text or tick-up and returns right after
-            // queueing.
+            // A zero or negative amount is not queued and gets no icons, text or tick-up; it
+            // returns here.
             if (amount <= 0)
             {
                 if(callback != null)
