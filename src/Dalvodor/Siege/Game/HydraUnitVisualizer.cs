@@ -146,6 +146,10 @@ namespace Dalvodor.Siege.Game
 			}
 			playingIdle = false;
 			playingRun = false;
+			if (modelAnimator == null)
+			{
+				return;
+			}
 			switch (attackIndex)
 			{
 				case 0:
