@@ -23,9 +23,9 @@ namespace Dalvodor.Siege.Game
 			accumulatedTickMilliseconds += elapsedMilliseconds;
 			if (accumulatedTickMilliseconds >= tickDuration)
 			{
-				// Once the life's multiplier reaches the cap, ticks stop counting and the
+				// Once this effect's own increase reaches the cap, ticks stop counting and the
 				// accumulator keeps growing without being reset.
-				if (unit.unitLife.currentDamageMultiplier < maxDamageIncrease)
+				if (damageIncreasePerTick * completedTicks < maxDamageIncrease)
 				{
 					completedTicks++;
 					// The previous step's total is swapped for the new one, so only one capped
