@@ -61,10 +61,13 @@ namespace Dalvodor.Siege.Game
 
             textBackground.SetActive(!string.IsNullOrEmpty(info));
 
+            onPrimaryButtonClick = () => { };
+            onSecondaryButtonClick = () => { };
+            onTertiaryButtonClick = () => { };
             if(primary != null)
             {
-                // Callbacks are added with += and cleared only on close, so showing again before
-                // closing makes one click run several callbacks.
+                // Callbacks from an earlier show are cleared above, so one click runs only the
+                // callback given here.
                 onPrimaryButtonClick += primary;
             }
             if(secondary != null)
