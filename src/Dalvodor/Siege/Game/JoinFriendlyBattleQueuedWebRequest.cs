@@ -24,11 +24,13 @@ namespace Dalvodor.Siege.Game
 
         private void onRequestFinished(BestHTTP.HTTPRequest req, BestHTTP.HTTPResponse resp)
         {
-            if (GameMaster.instance != null)
+            if (GameMaster.instance != null && resp != null && resp.IsSuccess)
             {
                 // Hands the relay token on first, then sets both friendly-battle flags before
                 // loading the relay scene with false.
                 BattleTokenPayload p = JsonConvert.DeserializeObject<BattleTokenPayload>(resp.DataAsText);
+                if (p == null)
+                    return;
                 BattleRelayGameCoordinator.RelayTokenReceived(p);
                 GameMaster.instance.inFriendlyBattle = true;
                 GameMaster.instance.pmc.mainMenu.victoryRewardUI.inFriendlyBattle = true;
