@@ -332,11 +332,14 @@ namespace Dalvodor.Siege.Game
 		}
 
 		/// <summary>
-		/// Unlike GotLeaderboardData, this neither checks that the popup is open nor that the
-		/// Friends view is still current, so it writes into whatever view is showing.
+		/// Like GotLeaderboardData, replies that arrive after the popup is hidden, or once the
+		/// Friends view is no longer current, are dropped.
 		/// </summary>
 		public void GotFriendLeaderboardData(JArray lbDataToDisplay)
 		{
+			if (!disabler.IsDisplayed || currentView != LeaderboardView.Friends)
+				return;
+
 			if (lbDataToDisplay.Count == 0)
 				return;
 
