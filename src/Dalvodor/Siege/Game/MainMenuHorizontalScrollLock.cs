@@ -10,6 +10,8 @@ namespace Dalvodor.Siege.Game {
 
         public bool CanLock { get; set; }
 
+        private bool lockedThisDrag;
+
         public void OnBeginDrag(PointerEventData eventData) {
             if(GameMaster.instance == null
             || GameMaster.instance.pmc == null
@@ -18,16 +20,19 @@ namespace Dalvodor.Siege.Game {
                 return;
             }
             GameMaster.instance.pmc.mainMenu.mainMenuHorizontalLocked = true;
+            lockedThisDrag = true;
         }
 
         /// <summary>
-        /// If CanLock turns false mid-drag, the lock set on begin stays on.
+        /// The lock set on begin is cleared even if CanLock turns false mid-drag.
         /// </summary>
         public void OnEndDrag(PointerEventData eventData) {
+            bool wasLocked = lockedThisDrag;
+            lockedThisDrag = false;
             if(GameMaster.instance == null
             || GameMaster.instance.pmc == null
             || GameMaster.instance.pmc.mainMenu == null
-            || !CanLock) {
+            || !wasLocked) {
                 return;
             }
             GameMaster.instance.pmc.mainMenu.mainMenuHorizontalLocked = false;
