@@ -165,9 +165,8 @@ namespace Dalvodor.Siege.Game
 		{
 			for (int n = 0; n < stormRadiusParticles.Length; n++)
 			{
-				// Only the shape of the current team's particle system is changed; the loop writes
-				// the same radius once per array entry.
-				var sm = stormRadiusParticles[teamIndex].shape;
+				// Each particle system's shape gets the same radius.
+				var sm = stormRadiusParticles[n].shape;
 				sm.radius = radius;
 			}
 		}
@@ -330,7 +329,7 @@ namespace Dalvodor.Siege.Game
 			// Keeping the object alive lets the death sound finish. The visible part is hidden,
 			// and the object is destroyed after the part of the clip that runs past sinkDuration,
 			// never less than 0.
-			if (null != audioCleanup && audioCleanup.shouldIgnoreDestruction && onDeathAudioClips.Length > 0)
+			if (null != audioCleanup && audioCleanup.shouldIgnoreDestruction && onDeathAudioClips.Length > 0 && null != this.sinkTransform)
 			{
 				this.sinkTransform.gameObject.SetActive(false);
 				float delay = Mathf.Max(this.onDeathAudioClips[0].length - this.sinkDuration, 0f);
