@@ -114,9 +114,8 @@ namespace Dalvodor.Siege.Game
 					break;
 
 				default:
-					// Covers the default ndx of -1; Length > -1 is always true, so a negative
-					// index reaches the array access.
-					if (this.onAttackAudioClips.Length > ndx)
+					// Covers the default ndx of -1; a negative index plays no clip.
+					if (ndx >= 0 && this.onAttackAudioClips.Length > ndx)
 						if (null != this.onAttackAudioClips[ndx])
 						{
 							AudioManager.instance.Play3DAudio(this.audioSource, this.onAttackAudioClips[ndx]);
@@ -164,7 +163,7 @@ namespace Dalvodor.Siege.Game
 
 			// keep the sfx playing, but destroy the object
 			AudioCleanUp audioCleanup = this.GetComponent<AudioCleanUp>();
-			if (null != audioCleanup && audioCleanup.shouldIgnoreDestruction && onDeathAudioClips.Length > 0)
+			if (null != audioCleanup && audioCleanup.shouldIgnoreDestruction && onDeathAudioClips.Length > 0 && null != this.sinkTransform)
 			{
 				this.sinkTransform.gameObject.SetActive(false);
 				float delay = Mathf.Max(this.onDeathAudioClips[0].length - this.sinkDuration, 0f);
