@@ -386,7 +386,7 @@ namespace Dalvodor.Siege.Game
 			// The delayed path also needs a non-null clip and a sinkTransform separate from this
 			// object, since hiding this object itself would also stop its audio.
 			if (null != audioCleanup && audioCleanup.shouldIgnoreDestruction && this.onDeathAudioClips.Length > 0 &&
-				null != this.onDeathAudioClips[0] && this.sinkTransform != this.transform)
+				null != this.onDeathAudioClips[0] && null != this.sinkTransform && this.sinkTransform != this.transform)
 			{
 				this.sinkTransform.gameObject.SetActive(false);
 				float delay = Mathf.Max(this.onDeathAudioClips[0].length - this.sinkDuration, 0f);
