@@ -158,7 +158,8 @@ namespace Dalvodor.Siege.Game
 
                         this.currentAttackPhase = AttackPhase.FinishingAttack;
                     }
-                    else if (this.currentAttackElapsedMilliseconds >= (int)(unit.unitStatsModifier.attackStat as MultipleAttackStatModifier).durationsUntilDamage[0])
+                    else if (this.activeAttackType != ActiveAttackType.Jump &&
+                        this.currentAttackElapsedMilliseconds >= (int)(unit.unitStatsModifier.attackStat as MultipleAttackStatModifier).durationsUntilDamage[0])
                     {
                         AttackLaunched(unit);
 
@@ -177,7 +178,8 @@ namespace Dalvodor.Siege.Game
                         this.currentAttackPhase = AttackPhase.ApproachingTarget;
                         this.currentAttackElapsedMilliseconds = 0;
                     }
-                    else if (this.currentAttackElapsedMilliseconds >= (int)(unit.unitStatsModifier.attackStat as MultipleAttackStatModifier).attackDurations[0])
+                    else if (this.activeAttackType != ActiveAttackType.Jump &&
+                        this.currentAttackElapsedMilliseconds >= (int)(unit.unitStatsModifier.attackStat as MultipleAttackStatModifier).attackDurations[0])
                     {
                         AttackFinished(unit);
 
