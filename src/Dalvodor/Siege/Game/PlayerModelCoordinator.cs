@@ -103,7 +103,8 @@ namespace Dalvodor.Siege.Game
 			}
 
             // These checks are to try and catch situations where the swrve social authentication isnt fully complete
-            if (TiltingPointSDK.PlayerProperties.knownProperties[PlayerProperties.KnownProperties.InGameName] != p.DisplayName)
+            if (!TiltingPointSDK.PlayerProperties.knownProperties.ContainsKey(PlayerProperties.KnownProperties.InGameName) ||
+                TiltingPointSDK.PlayerProperties.knownProperties[PlayerProperties.KnownProperties.InGameName] != p.DisplayName)
             {
                 TiltingPointSDK.SetPlayerKnownProperty(PlayerProperties.KnownProperties.InGameName, player.DisplayName);
             }
