@@ -25,7 +25,7 @@ namespace Dalvodor.Siege.Game
 
             // A transform resting higher than 2 units is treated as a flying unit and sinks by the
             // flying depth.
-            riseDepth = riseTransform.localPosition.y > 2f ? riseDepthFlying : riseDepthGround;
+            riseDepth = riseTransform != null && riseTransform.localPosition.y > 2f ? riseDepthFlying : riseDepthGround;
             // Milliseconds are turned into seconds for the rise.
             riseDuration = unit.GetUnitEffect<PortalSpawnRiseEffect>().millisecondsTillEffectExpires / 1000f;
 
