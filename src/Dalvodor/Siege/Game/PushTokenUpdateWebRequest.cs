@@ -35,15 +35,30 @@ namespace Dalvodor.Siege.Game
             SendRequest();
         }
 
+        protected override bool HandleResponse(BestHTTP.HTTPRequest req, BestHTTP.HTTPResponse resp, BestHTTP.OnRequestFinishedDelegate callback)
+        {
+            // A timeout never reaches onRequestFinished, so the flag is cleared here for it.
+            if (resp == null)
+            {
+                requestEnRoute = false;
+            }
+            return base.HandleResponse(req, resp, callback);
+        }
+
         private void onRequestFinished(BestHTTP.HTTPRequest req, BestHTTP.HTTPResponse resp)
         {
-            Player player = JsonConvert.DeserializeObject<Player>(resp.DataAsText);
+            try
+            {
+                Player player = JsonConvert.DeserializeObject<Player>(resp.DataAsText);
 
-            GameMaster.instance.pmc.RefreshRemotePlayer(player, false);
-
-            // Cleared after the refresh, so the next Send can go out once this reply has been
-            // handled.
-            requestEnRoute = false;
+                GameMaster.instance.pmc.RefreshRemotePlayer(player, false);
+            }
+            finally
+            {
+                // Cleared after the refresh, so the next Send can go out once this reply has been
+                // handled.
+                requestEnRoute = false;
+            }
         }
     }
 }
