@@ -51,7 +51,7 @@ namespace Dalvodor.Siege.Game
                 return false;
             }
 
-            if (!canTargetTroops && targetUnit.unitStatsModifier.lifeStat.isBuilding)
+            if (!canTargetTroops && !targetUnit.unitStatsModifier.lifeStat.isBuilding)
             {
                 return false;
             }
