@@ -95,9 +95,9 @@ namespace Dalvodor.Siege.Game
 
         public void Update()
         {
-            // Escape only exits while the controls are active. GetKey is true every held frame, so
-            // ExitReplay can run on several consecutive frames.
-            if (uiDisabler.activeInHierarchy && Input.GetKey(KeyCode.Escape))
+            // Escape only exits while the controls are active. GetKeyDown is true only on the press
+            // frame, so ExitReplay runs once per press.
+            if (uiDisabler.activeInHierarchy && Input.GetKeyDown(KeyCode.Escape))
             {
                 ExitReplay();
             }

@@ -44,8 +44,8 @@ namespace Dalvodor.Siege.Game
 
         public void Update()
         {
-            // GetKey fires every frame Escape is held, not once per press.
-            if (uiDisabler.activeInHierarchy && Input.GetKey(KeyCode.Escape))
+            // GetKeyDown fires once per press of Escape.
+            if (uiDisabler.activeInHierarchy && Input.GetKeyDown(KeyCode.Escape))
             {
                 // A press while the exit menu waits to retract exits; when it is idle, Escape
                 // opens it.
