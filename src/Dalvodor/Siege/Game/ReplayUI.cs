@@ -211,7 +211,7 @@ namespace Dalvodor.Siege.Game
             }
             leftTopEdge.SetActive(true);
             rightTopEdge.SetActive(false);
-            for (int i = 0; i < replayDisplayItems.Count; i++)
+            for (int i = 0; replayDisplayItems != null && i < replayDisplayItems.Count; i++)
             {
                 replayDisplayItems[i].itemAnimateIn();
             }
@@ -237,7 +237,7 @@ namespace Dalvodor.Siege.Game
             leftTopEdge.SetActive(false);
             rightTopEdge.SetActive(true);
             // Animates every row, including those in the hidden tab.
-            for (int i = 0; i < replayDisplayItems.Count; i++)
+            for (int i = 0; replayDisplayItems != null && i < replayDisplayItems.Count; i++)
             {
                 replayDisplayItems[i].itemAnimateIn();
             }
