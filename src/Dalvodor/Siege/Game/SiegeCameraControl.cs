@@ -52,6 +52,7 @@ namespace Dalvodor.Siege.Game
         private bool scrollingDisabled = false;
 
         private Vector3 originalCameraLocalPosition;
+        private Coroutine shakeCoroutine;
 
         void Start()
         {
@@ -450,10 +451,12 @@ namespace Dalvodor.Siege.Game
 
         public override void PlayShake(float duration = 0.5f, float speed = 1, float magnitude = 0.1f)
         {
-            // Stopping all coroutines also cancels any pending card position callback, not just a
-            // running shake.
-            StopAllCoroutines();
-            StartCoroutine(Shake(duration, speed, magnitude));
+            // Only a running shake is stopped, so any pending card position callback still runs.
+            if (shakeCoroutine != null)
+            {
+                StopCoroutine(shakeCoroutine);
+            }
+            shakeCoroutine = StartCoroutine(Shake(duration, speed, magnitude));
         }
 
         private IEnumerator Shake(float duration = 0.5f, float speed = 1, float magnitude = 0.1f)
@@ -486,7 +489,7 @@ namespace Dalvodor.Siege.Game
                 yield return null;
             }
 
-            // Restores the exact rest position. A shake cut short by StopAllCoroutines skips this
+            // Restores the exact rest position. A shake cut short by a new shake skips this
             // line.
             cameraTransform.localPosition = originalCameraLocalPosition;
         }
