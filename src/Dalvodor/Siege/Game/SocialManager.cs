@@ -275,6 +275,7 @@ namespace Dalvodor.Siege.Game
                 // A failed sign-in turns off automatic sign-in, so Initialize will not try again
                 // on later launches until a sign-in succeeds.
                 PlayerPrefs.SetString("AUTO_SOCIAL_AUTH", "NO");
+                GameMaster.instance.pmc.mainMenu.socialAuthDone = true;
                 return;
             }
 
@@ -602,9 +603,19 @@ namespace Dalvodor.Siege.Game
         /// </summary>
         private void GotFBProfile(IGraphResult result) {
             if (shouldDisplayFacebook) {
-                // fbU.age_range is read without a null check, so a response lacking that field
-                // throws here.
+                if (result == null || !string.IsNullOrEmpty(result.Error) || string.IsNullOrEmpty(result.RawResult))
+                {
+                    Debug.LogError("Problem with getting profile data");
+                    return;
+                }
+
+                // age is filled only when the response holds an age range.
                 FBUser fbU = JsonConvert.DeserializeObject<FBUser>(result.RawResult);
+                if (fbU == null || string.IsNullOrEmpty(fbU.id))
+                {
+                    Debug.LogError("Problem with getting profile data");
+                    return;
+                }
 
                 myFBProfile = new SocialUserProfile() {
                     socialName = fbU.name,
@@ -612,9 +623,9 @@ namespace Dalvodor.Siege.Game
                     source = SocialSource.Facebook,
                     firstname = fbU.first_name,
                     lastname = fbU.last_name,
-                    age = fbU.age_range.min,
                     gender = fbU.gender
                 };
+                if (fbU.age_range != null) { myFBProfile.age = fbU.age_range.min; }
 
 
                 // link any social ids this user may have anonymously playied on before
