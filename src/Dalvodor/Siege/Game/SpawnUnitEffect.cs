@@ -65,7 +65,8 @@ namespace Dalvodor.Siege.Game
             moveToEnemyCastleEffect.millisecondsTillEffectExpires = stat.noAvoidanceForMilliseconds;
             spawnedUnit.AddIntrinsicEffect(moveToEnemyCastleEffect);
 
-            unit.unitVisualizer.HandleAttackSpeedChange(0);
+            if (unit.unitVisualizer != null)
+                unit.unitVisualizer.HandleAttackSpeedChange(0);
         }
 	}
 }
