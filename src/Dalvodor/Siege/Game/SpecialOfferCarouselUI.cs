@@ -381,15 +381,15 @@ namespace Dalvodor.Siege.Game
             }
 
             //Setup the blips to show which page is active
-            if (infiniteScroll._itemCount < 2 && blipContainer.activeSelf)
+            if (infiniteScroll != null && infiniteScroll._itemCount < 2 && blipContainer.activeSelf)
             {
                 blipContainer.SetActive(false);
             }
-            else if (infiniteScroll._itemCount >= 2 && !blipContainer.activeSelf)
+            else if (infiniteScroll != null && infiniteScroll._itemCount >= 2 && !blipContainer.activeSelf)
             {
                 blipContainer.SetActive(true);
             }
-            for (int i = 0; i < blips.Length; i++)
+            for (int i = 0; infiniteScroll != null && i < blips.Length; i++)
             {
                 if (blips[i].activeSelf && i >= infiniteScroll._itemCount)
                     blips[i].SetActive(false);
