@@ -474,7 +474,7 @@ namespace Dalvodor.Siege.Game
 
 		public void SubtractDamageMultiplier (long multiplier)
 		{
-			currentDamageDealtMultiplier += multiplier;
+			currentDamageDealtMultiplier -= multiplier;
 		}
 
 		/// <summary>
