@@ -322,7 +322,7 @@ namespace Dalvodor.Siege.Game
             var audioCleanup = GetComponent<AudioCleanUp>();
             // When audio cleanup ignores destruction, the object is hidden and kept until the
             // first death clip can finish.
-            if (audioCleanup != null && audioCleanup.shouldIgnoreDestruction && onDeathAudioClips.Length > 0)
+            if (audioCleanup != null && audioCleanup.shouldIgnoreDestruction && onDeathAudioClips.Length > 0 && sinkTransform != null)
             {
                 sinkTransform.gameObject.SetActive(false);
                 // Extra lifetime beyond the sink, e.g. a 2.5 s clip with a 1 s sink gives 1.5 s,

@@ -179,7 +179,7 @@ namespace Dalvodor.Siege.Game
             AudioCleanUp audioCleanup = GetComponent<AudioCleanUp>();
             // If the death clip must keep playing, only the model is hidden, and the object lives
             // until the clip ends, less the sink time.
-            if(audioCleanup != null && audioCleanup.shouldIgnoreDestruction && onDeathAudioClips.Length > 0 && onDeathAudioClips[0] != null && sinkTransform != transform)
+            if(audioCleanup != null && audioCleanup.shouldIgnoreDestruction && onDeathAudioClips.Length > 0 && onDeathAudioClips[0] != null && sinkTransform != null && sinkTransform != transform)
             {
                 sinkTransform.gameObject.SetActive(false);
                 float timeLeftInClip = Mathf.Max(onDeathAudioClips[0].length - sinkDuration, 0.0f);

@@ -509,6 +509,7 @@ namespace Dalvodor.Siege.Game
 				cleanupAudio.shouldIgnoreDestruction &&
 				this.onDeathAudioClips.Length > 0 &&
 				this.onDeathAudioClips[0] != null &&
+				this.sinkTransform != null &&
 				this.sinkTransform != this.transform)
 			{
 				this.sinkTransform.gameObject.SetActive(false);
