@@ -146,7 +146,7 @@ namespace Dalvodor.Siege.Game
                 // entries than bonusCardDisplays or indexing goes out of range.
                 foreach (var bonusRule in chestRaritySettings.BonusCardAwards)
                 {
-                    bonusCardDisplays[activeCount].gameObject.SetActive(false);
+                    bonusCardDisplays[activeCount].gameObject.SetActive(true);
                     bonusCardDisplays[activeCount].Initialize(bonusRule.CardId, bonusRule.CardQuantity, bonusRule.IntChance);
                     activeCount++;
                 }
