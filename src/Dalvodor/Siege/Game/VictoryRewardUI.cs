@@ -104,9 +104,9 @@ namespace Dalvodor.Siege.Game
             castleShieldRect.anchoredPosition = castleShieldStartPos;
             castleShieldRect.sizeDelta = castleShieldStartSize;
             chestUIRect.anchoredPosition = chestUIStartPos;
-            // Restores the chest's sizeDelta from the stored scale value, while its scale stays as
-            // the previous run left it.
-            chestUIRect.sizeDelta = chestUIStartSize;
+            // Restores the chest's scale from the stored scale value, undoing what the previous
+            // run left it at.
+            chestUIRect.localScale = chestUIStartSize;
             dimmer.color = new Color(0.0f, 0.0f, 0.0f, 0.0f);
 
             // -1 means every slot is full; only the first empty slot is used, so the won chest
