@@ -214,9 +214,9 @@ namespace Dalvodor.Siege.Game
 			if (this.currentSpeed < this.targetSpeed)
 			{
 				int accelSpeed = (int)((long)unit.unitStatsModifier.movementStat.movementSpeed * (long)unit.unitStatsModifier.movementStat.accelerationRate / 1000);
-				// The gain is divided by elapsed milliseconds, so longer ticks accelerate less per
+				// The gain scales with elapsed milliseconds, so longer ticks accelerate more per
 				// tick.
-				this.currentSpeed += (int)(accelSpeed / elapsedMilliseconds);
+				this.currentSpeed += (int)((long)accelSpeed * elapsedMilliseconds / 1000);
 				if (this.currentSpeed > this.targetSpeed)
 				{
 					// On overshoot, speed is kept at least minSpeed rather than snapped back to
@@ -227,7 +227,7 @@ namespace Dalvodor.Siege.Game
 			else if (this.currentSpeed > this.targetSpeed)
 			{
 				int decelSpeed = (int)((long)unit.unitStatsModifier.movementStat.movementSpeed * (long)unit.unitStatsModifier.movementStat.decelerationRate / 1000);
-				this.currentSpeed -= (int)(decelSpeed / elapsedMilliseconds);
+				this.currentSpeed -= (int)((long)decelSpeed * elapsedMilliseconds / 1000);
 				if (this.currentSpeed < this.targetSpeed)
 				{
 					this.currentSpeed = this.targetSpeed;
