@@ -45,10 +45,9 @@ namespace Dalvodor.Siege.Game
             this.wallGroupsTotal = 1;
             if (this.wallSegmentsTotal > 1)
             {
-                // Uses the raw unitsPerSpawn rather than the adjusted total: 5 gives 1 + 2 = 3
-                // groups (centre plus two pairs), and 4 gives 1 + 1 = 2 groups, so only 3 segments
-                // spawn.
-                this.wallGroupsTotal += (wallCardStats.unitsPerSpawn - 1) / 2;
+                // Uses the adjusted odd total: 5 gives 1 + 2 = 3 groups (centre plus two pairs),
+                // and 4 is adjusted to 5, so it also gives 3 groups and 5 segments.
+                this.wallGroupsTotal += (this.wallSegmentsTotal - 1) / 2;
             }
 
             // Segments are spaced one unit diameter apart so neighbours touch.
