@@ -37,8 +37,8 @@ namespace Dalvodor.Siege.Game
 				
 				// Only friendlies past the wall relative to its castle count, going by Y and the
 				// castle side.
-				if ((castleIsNorth && friendly.Position.Y > unit.Position.Y)
-					|| (!castleIsNorth && friendly.Position.Y < unit.Position.Y))
+				if ((castleIsNorth && friendly.Position.Y < unit.Position.Y)
+					|| (!castleIsNorth && friendly.Position.Y > unit.Position.Y))
 					friendlyCount++;
 			}
 			
