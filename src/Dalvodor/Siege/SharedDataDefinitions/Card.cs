@@ -99,8 +99,8 @@ namespace Dalvodor.Siege.SharedDataDefinitions
 
 			// Takes the number out of each formatted string so unit text, '%' or localized labels
 			// do not block the subtraction. If "2.5" goes to "3", the result is "0.5".
-			Match regexResult = Regex.Match(second, regexmatch);
-			Match firstResultText = Regex.Match(first, regexmatch);
+			Match regexResult = Regex.Match(second ?? string.Empty, regexmatch);
+			Match firstResultText = Regex.Match(first ?? string.Empty, regexmatch);
 			bool secondParse = decimal.TryParse(regexResult.Value, out diffResult);
 			bool firstParse = decimal.TryParse(firstResultText.Value, out firstResult);
 
@@ -154,8 +154,8 @@ namespace Dalvodor.Siege.SharedDataDefinitions
 
 			decimal diffResult, firstResult;
 
-			Match regexResult = Regex.Match(second, regexmatch);
-			Match firstResultText = Regex.Match(first, regexmatch);
+			Match regexResult = Regex.Match(second ?? string.Empty, regexmatch);
+			Match firstResultText = Regex.Match(first ?? string.Empty, regexmatch);
 			bool secondParse = decimal.TryParse(regexResult.Value, out diffResult);
 			bool firstParse = decimal.TryParse(firstResultText.Value, out firstResult);
 
