@@ -634,14 +634,22 @@ namespace Dalvodor.Siege.SharedDataDefinitions
                         this.completedTutorialActions = completedActions;
                     }
                     break;                
-                // Ending the tutorials copies the current deck reference into every slot, so all
-                // deck slots then share one Deck object; editing one edits all of them.
+                // Ending the tutorials copies the current deck's cards into every other slot; each
+                // slot keeps its own Deck object and arrays.
                 case Tutorial.None:
                     this.currentActiveTutorial = tutorial;
                     this.completedTutorialActions = completedActions;
                     for (int i = 0; i < this.Decks.Count; ++i)
                     {
-                        this.Decks[i] = this.Decks[this.CurrentDeck];
+                        if (i == this.CurrentDeck)
+                        {
+                            continue;
+                        }
+                        this.Decks[i] = new Deck
+                        {
+                            SpellCards = this.Decks[this.CurrentDeck].SpellCards.ToArray(),
+                            TroopCards = this.Decks[this.CurrentDeck].TroopCards.ToArray()
+                        };
                     }
                     break;
                 default:
