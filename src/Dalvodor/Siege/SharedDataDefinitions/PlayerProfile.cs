@@ -82,9 +82,8 @@ namespace Dalvodor.Siege.SharedDataDefinitions
                 Card card = player.GetCardById(cardId, false);
                 if (card == null)
                 {
-                    // Returns from the whole constructor: later troop slots stay null, and wins,
-                    // losses, cards found, highest VP and client version are not set.
-                    return;
+                    // Troops the player no longer owns leave their slot null.
+                    continue;
                 }
 
                 ActiveDeck.TroopCards[i] = new PublicCard()
