@@ -144,11 +144,11 @@ public class InfoPanelUI : MonoBehaviour
         Card progressData = null;
         if (showProgress)
         {
-            // progressData stays null when progress is hidden; the stat builders only dereference
-            // it when showProgress is set.
+            // progressData stays null when progress is hidden or the card is not owned; the stat
+            // builders only dereference it when it is set.
             progressData = pmc.player.GetCardById(cardId);
 
-            if (progressData.CanUpgrade(GameMaster.instance.MetaRuleset))
+            if (progressData != null && progressData.CanUpgrade(GameMaster.instance.MetaRuleset))
             {
                 sliderFill.color = SpriteManager.instance.XPBarUpgrade;
                 fillBG.sprite = SpriteManager.instance.upgradeUpgradeBG;
@@ -332,7 +332,7 @@ public class InfoPanelUI : MonoBehaviour
                 statUI.GetComponent<Image>().color = SpriteManager.instance.cardHighlightColor[(int)metaCardRule.Rarity];
                 
                 var upgrade = string.Empty;
-                if (showProgress)
+                if (showProgress && card != null)
                 {
                     upgrade = card.UpgradeForUnitStat(config.key, GameMaster.instance.MetaRuleset, GameMaster.instance.BattleRuleset);
                 }
@@ -379,7 +379,7 @@ public class InfoPanelUI : MonoBehaviour
                 alreadyInstantiatedAttributes.Add(config.key);
                 var upgrade = string.Empty;
 
-                if (showProgress)
+                if (showProgress && card != null)
                 {
                     upgrade = card.UpgradeForStat(config.key, GameMaster.instance.MetaRuleset, GameMaster.instance.BattleRuleset);
                 }
@@ -443,7 +443,7 @@ public class InfoPanelUI : MonoBehaviour
 
                 var upgrade = string.Empty;
                 // Upgrade deltas appear only when the card can be upgraded right now.
-                if (showProgress && card.CanUpgrade(GameMaster.instance.MetaRuleset))
+                if (showProgress && card != null && card.CanUpgrade(GameMaster.instance.MetaRuleset))
                 {
                     upgrade = Card.GetUnitStatUpgradeValue(config.key, unitRule, cardLevel, matchRules);
                 }
