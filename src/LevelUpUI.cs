@@ -191,10 +191,10 @@ public class LevelUpUI : MonoBehaviour {
         //Level Stats
         levelStatsSequence = DOTween.Sequence();
 
-        Tweener levelUpTextT = levelUpRect.DOMoveY(levelTextEndY, 0.62f).SetEase(levelUpTextTransYEase);
+        Tweener levelUpTextT = levelUpRect.DOLocalMoveY(levelTextEndY, 0.62f).SetEase(levelUpTextTransYEase);
         levelStatsSequence.Append(levelUpTextT);
 
-        Tweener levelUpIconT = levelUpImageRect.DOMoveY(levelIconEndY, 0.78f).SetEase(levelUpIconTransYEase);
+        Tweener levelUpIconT = levelUpImageRect.DOLocalMoveY(levelIconEndY, 0.78f).SetEase(levelUpIconTransYEase);
         levelStatsSequence.Insert(0.12f, levelUpIconT);
 
         // The stat boxes are placed symmetrically at x = ±180 and at the start height each run,

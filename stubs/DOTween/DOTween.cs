@@ -461,6 +461,8 @@ namespace DG.Tweening
             DOTween.To(() => target.position.x, x => target.position = new Vector3(x, target.position.y, target.position.z), endValue, duration).On(target);
         public static Tweener DOMoveY(this Transform target, float endValue, float duration, bool snapping = false) =>
             DOTween.To(() => target.position.y, y => target.position = new Vector3(target.position.x, y, target.position.z), endValue, duration).On(target);
+        public static Tweener DOLocalMoveY(this Transform target, float endValue, float duration, bool snapping = false) =>
+            DOTween.To(() => target.localPosition.y, y => target.localPosition = new Vector3(target.localPosition.x, y, target.localPosition.z), endValue, duration).On(target);
         public static Tweener DOLocalMove(this Transform target, Vector3 endValue, float duration, bool snapping = false) =>
             DOTween.To(() => target.localPosition, x => target.localPosition = x, endValue, duration).On(target);
         public static Tweener DOLocalRotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast) =>
