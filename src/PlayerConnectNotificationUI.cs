@@ -18,6 +18,7 @@ public class PlayerConnectNotificationUI : MonoBehaviour
     public TextMeshProUGUI opponentConnectionDisplay;
 
     Tweener fadeTweener;
+    Coroutine clearRoutine;
     public float fadeDelay;
     public float fadeDuration;
     public Ease fadeEase;
@@ -43,6 +44,8 @@ public class PlayerConnectNotificationUI : MonoBehaviour
     public void OnOpponentDisconnect()
     {
         opponentConnectionDisplay.text = ScriptLocalization.Get("OpponentDisconnected");
+
+        if (clearRoutine != null) { StopCoroutine(clearRoutine); clearRoutine = null; }
 
         // Stopping a running tween stops it from changing alpha after the new message is shown.
         if (fadeTweener != null)
@@ -72,8 +75,9 @@ public class PlayerConnectNotificationUI : MonoBehaviour
            opponentConnectionDisplay.color.b, 1);
 
         // A disconnect notice stays visible; only a reconnect clears itself. An earlier clear
-        // coroutine is not stopped, so it may hide a newer message early.
-        StartCoroutine(AlphaInSeconds());
+        // coroutine is stopped, so it cannot hide a newer message early.
+        if (clearRoutine != null) { StopCoroutine(clearRoutine); }
+        clearRoutine = StartCoroutine(AlphaInSeconds());
     }
 
     public void ClearText()
