@@ -170,7 +170,12 @@ public class SerializedConnection<T> : IDisposable
 	
 	void ConnectionCompleted(object sender, SocketAsyncEventArgs arg)
 	{	
-		if (0 != needToClose) return;
+		if (0 != needToClose)
+		{
+			CloseConnection();
+			Interlocked.Exchange(ref signalConnectionFailed, 1);
+			return;
+		}
 		if (SocketError.Success != arg.SocketError)
 		{
 			// Tries each resolved address in turn; only after all of them fail is the error
