@@ -38,13 +38,13 @@ namespace ShaderWeaver
 			// 10101100101
 			//
 			
-			if (on) mask = mask | (1 << digit);
+			if (on) mask = mask | (1 << digit); else mask = mask & ~(1 << digit);
 		}
 		
 		protected void Remove(int digit)
 		{
 			int A = (mask >> 1) & (-1 << (digit));
-			int B = mask & (-1 >> (31 - digit));
+			int B = mask & ((1 << digit) - 1);
 			mask = A | B; 
 		}
 	}
