@@ -79,7 +79,7 @@ public class TargetedLineRenderer : MonoBehaviour
 		isVisible = true;
 
 		// Gives each line a random scroll phase so repeated beams look different.
-		if(lineRenderer.material.HasProperty(scrollTimeHash))
+		if(lineRenderer != null && lineRenderer.material.HasProperty(scrollTimeHash))
 		{
 			lineRenderer.material.SetFloat(scrollTimeHash,Random.Range(0f, 3f));
 		}
@@ -135,7 +135,10 @@ public class TargetedLineRenderer : MonoBehaviour
 			}
 
 			// Fades from startColor toward zero alpha as the curve goes from 1 to 0.
-			lineRenderer.material.SetColor(colorHash, Color.Lerp(fadeColor, startColor, lineFadeCurve.Evaluate(t)));
+			if (lineRenderer != null)
+			{
+				lineRenderer.material.SetColor(colorHash, Color.Lerp(fadeColor, startColor, lineFadeCurve.Evaluate(t)));
+			}
 			yield return null;
 		}
 		Stop();
