@@ -73,6 +73,8 @@ public class TcpClientSerializedConnection<T> : IDisposable
 
 		connectionError = null;
 		connectionState = ConnectionState.Connecting;
+		currentSendBufferBytes = 0;
+		currentReceiveBufferBytes = 0;
 
 		try
 		{
@@ -139,12 +141,18 @@ public class TcpClientSerializedConnection<T> : IDisposable
 					Buffer.BlockCopy(sendBuffer, bytesWritten, sendBuffer, 0, currentSendBufferBytes);
 				}
 				sendStream.Seek(currentSendBufferBytes, SeekOrigin.Begin);
-				// Length is shrunk by the pending bytes so the stream's capacity matches the free
-				// space left in the fixed buffer.
-				sendStream.SetLength(bufferSize - currentSendBufferBytes);
+				// Length is kept at the full buffer so the free space after the pending bytes
+				// stays writable.
+				sendStream.SetLength(bufferSize);
 			}
 			catch (Exception exception)
 			{
+				SocketException socketException = exception as SocketException;
+				if (socketException != null && socketException.SocketErrorCode == SocketError.WouldBlock)
+				{
+					// The bytes stay pending and are sent with the next write.
+					return;
+				}
 				connectionError = exception.Message;
 				connectionState = ConnectionState.Error;
 			}
@@ -227,7 +235,7 @@ public class TcpClientSerializedConnection<T> : IDisposable
 		}
 
 		// Catches a peer close that raised no exception.
-		if (connectionState == ConnectionState.Connected && !tcpClient.Connected)
+		if (connectionState == ConnectionState.Connected && (!tcpClient.Connected || (tcpClient.Client.Poll(0, SelectMode.SelectRead) && tcpClient.Client.Available == 0)))
 		{
 			connectionState = ConnectionState.Unconnected;
 			onConnectionFailed();
