@@ -49,6 +49,7 @@ public class TrailEmitter : MonoBehaviour
     private float emissionStopTime;
     private float nextEmissionTime;
     private List<TrailEmitterTrail> availableTrails = new List<TrailEmitterTrail>();
+    private Coroutine emissionRoutine;
 
     void Start()
     {
@@ -116,6 +117,12 @@ public class TrailEmitter : MonoBehaviour
         // Must be set before EmitTrail, which returns at once while the emitter is inactive.
         emitterActive = true;
 
+        // Only one emission loop may run; a pending tick from an earlier start is dropped.
+        if (emissionRoutine != null) {
+            StopCoroutine(emissionRoutine);
+            emissionRoutine = null;
+        }
+
         EmitTrail();
     }
 
@@ -171,7 +178,7 @@ public class TrailEmitter : MonoBehaviour
         }
 
         // Wait a small amount of time before trying to emit a new trail.
-        StartCoroutine(EmitAfterDelay());
+        emissionRoutine = StartCoroutine(EmitAfterDelay());
     }
 
 
