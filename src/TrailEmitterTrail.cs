@@ -93,9 +93,9 @@ public class TrailEmitterTrail : MonoBehaviour
         if (moveOutward) {
             trailTransform.localPosition = Vector3.zero;
         } else {
-            // An inward trail starts at the emission distance along local Y and moves toward the
+            // An inward trail starts at the emission point and moves toward the
             // center.
-            trailTransform.localPosition = new Vector3(0.0f, emitDist, 0.0f);
+            trailTransform.localPosition = emitPos;
         }
 
         trailRenderer.enabled = true;
