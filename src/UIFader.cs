@@ -31,7 +31,7 @@ public class UIFader: MonoBehaviour
         yield return new WaitForSeconds(fadeDelay);
 
         float timePassed = 0f;
-        // The last frame shows a small alpha, not exactly 0; a zero fadeTime skips the loop.
+        // The loop ends on a small alpha, so alpha is set to 0 after it; a zero fadeTime skips the loop.
         while (timePassed < fadeTime)
         {
             if (canvasGroup != null)
@@ -46,6 +46,17 @@ public class UIFader: MonoBehaviour
 
             yield return null;
             timePassed += Time.deltaTime;
+        }
+
+        if (canvasGroup != null)
+        {
+            canvasGroup.alpha = 0f;
+        }
+        if (targetGraphic != null)
+        {
+            Color finalColor = targetGraphic.color;
+            finalColor.a = 0f;
+            targetGraphic.color = finalColor;
         }
     }
 }
