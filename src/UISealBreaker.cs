@@ -15,12 +15,12 @@ public class UISealBreaker : MonoBehaviour
 	
 	public void BreakSeal()
 	{
-		// Every piece moves relatively along Y by the same amount, so with radius 100 each piece
-		// ends 100 units higher than it started.
+		// Every piece moves relatively outward in its own direction by the same amount, so with radius 100
+		// each piece ends 100 units away from where it started.
 		northTween = northPiece.DOAnchorPosY(explosionRadius, explosionDuration).SetRelative();
-		westTween = westPiece.DOAnchorPosY(explosionRadius, explosionDuration).SetRelative();
-		eastTween = eastPiece.DOAnchorPosY(explosionRadius, explosionDuration).SetRelative();
-		southTween = southPiece.DOAnchorPosY(explosionRadius, explosionDuration).SetRelative();
+		westTween = westPiece.DOAnchorPosX(-explosionRadius, explosionDuration).SetRelative();
+		eastTween = eastPiece.DOAnchorPosX(explosionRadius, explosionDuration).SetRelative();
+		southTween = southPiece.DOAnchorPosY(-explosionRadius, explosionDuration).SetRelative();
 		northTween.Play();
 		westTween.Play();
 		eastTween.Play();
