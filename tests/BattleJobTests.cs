@@ -412,6 +412,9 @@ namespace Siege.Tests
             // Both players take the rules' starting deck; then the battle page's button starts the battle on this device.
             Commands.Run("resetplayers");
             Assert.Equal(SiegeHost.Game.MetaRuleset.StartingHand.SpellCards, local.pmcPlayer1.player.Decks[0].SpellCards);
+            // Offline the replay popup fetches no list, and its tabs still switch.
+            Assert.True(Commands.Run("replays mine"), Tail());
+            Assert.True(Commands.Run("replays featured"), Tail());
             Commands.Run("fight");
             Assert.True(Host.TickUntil(() => Context != null && Context.gameRunning, 20f, BattleStep), Tail());
             Commands.Run("resetplayers");
