@@ -199,6 +199,9 @@ namespace Siege.Tests
             gems = p.PlayerProgress.Gems;
             Run("buyoffer");
             Until(() => p.OfferState.CurrentOffers.Count == 0 && Pmc.player.OfferState.CurrentOffers.Count == 0 && Pmc.player.PlayerProgress.Gems == gems - 50);
+            // The offers paid no gold; a gold pack after them still ticks the header up to the total.
+            Run("buygold 1");
+            Until(() => Pmc.player.PlayerProgress.Gold == p.PlayerProgress.Gold && Pmc.mainMenu.goldText.text == p.PlayerProgress.Gold.ToString("N0"));
 
             gems = p.PlayerProgress.Gems;
             Run("buygems 1");
