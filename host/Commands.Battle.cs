@@ -22,7 +22,7 @@ namespace Siege.Host
         {
             c.Add("battle", "[player]", "the battle on screen: time, mana, hand, troops, castles and towers, result (hot-seat: player 1's hand with 1)", a => c.BattleStatus(a.Length > 0 ? IntArg(a, 0, "battle [player]") : 0));
 
-            // job 4: tutorial matches
+            // tutorial matches
             c.Add("tutorial", "", "starts the tutorial match the player is at (TutorialUI.CheckForTutorialFight)", a =>
             {
                 RequirePlayer();
@@ -43,7 +43,7 @@ namespace Siege.Host
                 TutorialUI.instance.ExitTutorial();
             });
 
-            // job 5: trainer
+            // trainer
             c.Add("trainer", "[index]", "fights the bot: the deck page's trainer button, or GameMaster.PlayTrainer(index)", a =>
             {
                 RequireMenu();
@@ -51,7 +51,7 @@ namespace Siege.Host
                 else RequireGame().PlayTrainer(IntArg(a, 0, "trainer [index]"));
             });
 
-            // job 26: the offline hot-seat battle's reset button (LocalGameCoordinator.ResetPlayers)
+            // the offline hot-seat battle's reset button (LocalGameCoordinator.ResetPlayers)
             c.Add("resetplayers", "", "offline: gives both hot-seat players every card and the rules' starting deck (the offline scene's reset)", a =>
             {
                 LocalGameCoordinator local = GameCoordinator.instance as LocalGameCoordinator;
@@ -59,7 +59,7 @@ namespace Siege.Host
                 local.ResetPlayers();
             });
 
-            // job 6: online battle through the relay (also the offline hot-seat battle, job 26)
+            // online battle through the relay (also the offline hot-seat battle)
             c.Add("fight", "", "the battle page's battle button (BattleScreenUI.TryStartBattle): an online battle, or the hot-seat battle offline", a =>
             {
                 MainMenuUI menu = RequireMenu();
@@ -72,7 +72,7 @@ namespace Siege.Host
                 LoadingUI.instance.CancelMatchmaking();
             });
 
-            // job 8: challenges (the challenges page: an entry's press and its info popup, the progress screen's battle, info, reward and chest buttons)
+            // challenges (the challenges page: an entry's press and its info popup, the progress screen's battle, info, reward and chest buttons)
             c.Add("challenge", "<sub-word> [ID|wins] [open]", "join ID: presses a challenge's entry, then its info popup's join button; info [ID]: the entry's (no ID: the progress screen's) info popup, then its close button; battle: starts a challenge battle; reward <wins> [open]: a progress bar reward's popup (open: presses the popup); onetime: collects an earned one-time reward; chest: claims the finished challenge's chest", a =>
             {
                 string usage = "challenge <join ID|info [ID]|battle|reward <wins> [open]|onetime|chest>";
@@ -164,7 +164,7 @@ namespace Siege.Host
                 c.collecting = true;
             });
 
-            // job 9: friendly clan battle (the clan hub's friendly battle button; a clan mate's battle button on the challenge's row)
+            // friendly clan battle (the clan hub's friendly battle button; a clan mate's battle button on the challenge's row)
             c.Add("friendly", "[text]", "challenges the clan to a friendly battle from the clan hub, with the text typed in its chat field", a =>
             {
                 ClanHubUI hub = Hub();
@@ -220,7 +220,7 @@ namespace Siege.Host
                 else throw new CommandError("usage: replayctl <pause|normal|fast|side|exit>");
             });
 
-            // job 26: the headless replayer on a saved battle log
+            // the headless replayer on a saved battle log
             c.Add("replayer", "<file>", "replays a saved battle log (BattleLog JSON) headless with GameReplayer on the game's battle rules and prints its result next to the log's", a =>
             {
                 string file = Arg(a, 0, "replayer <file>");

@@ -18,7 +18,7 @@ namespace Siege.Host
             c.Add("wait", "<seconds>", "lets the game run before the next command", a => { }, onReader: true);
             c.Add("status", "", "the logged-in player: name, player id, level, gold, gems, victory points, tutorial, deck, clan; the menu page and the saved settings", a => c.Status());
 
-            // job 2: first-run name entry (LoginUI's button)
+            // first-run name entry (LoginUI's button)
             c.Add("name", "<text>", "enters a name in the first-run name box and presses its button", a =>
             {
                 if (!SiegeHost.NameEntryOpen) throw new CommandError("the name box is not open");
@@ -28,7 +28,7 @@ namespace Siege.Host
                 LoginUI.instance.OnLoginButtonClick();
             });
 
-            // job 3: main menu pages (the footer buttons)
+            // main menu pages (the footer buttons)
             c.Add("page", "<shop|deck|battle|clan|challenges>", "swipes the main menu to a page", a =>
             {
                 MainMenuUI menu = RequireMenu();
@@ -41,7 +41,7 @@ namespace Siege.Host
                 else throw new CommandError("usage: page <shop|deck|battle|clan|challenges>");
             });
 
-            // job 22: settings and language (the battle page's options button and the options screen)
+            // settings and language (the battle page's options button and the options screen)
             c.Add("options", "", "opens the options screen", a => RequireMenu().battleScreen.OpenOptions());
             c.Add("sfx", "<0..1>", "sets the sound effects volume slider", a =>
             {
@@ -73,7 +73,7 @@ namespace Siege.Host
                 language.LanguageToggleChange(true);
             });
 
-            // job 25: session lifecycle
+            // session lifecycle
             c.Add("restart", "", "restarts the game (GameMaster.TryARestart)", a => RequireGame().TryARestart());
             c.Add("pause", "", "sends the app to the background (focus lost, paused)", a =>
             {

@@ -19,7 +19,7 @@ namespace Siege.Host
 
         static void RegisterClans(Commands c)
         {
-            // job 17: clan leadership (the clan info's member rows, the profile's clan buttons, the message box)
+            // clan leadership (the clan info's member rows, the profile's clan buttons, the message box)
             c.Add("member", "<row>|kick|promote|demote|message", "taps a member row of the open clan info (its profile opens), or presses a clan button of that profile", a =>
             {
                 string usage = "member <row>|kick|promote|demote|message";
@@ -64,7 +64,7 @@ namespace Siege.Host
                 info.SendMessage();
             });
 
-            // job 17: clan settings (the creation form before createclan, the options screen)
+            // clan settings (the creation form before createclan, the options screen)
             c.Add("clanoptions", "", "presses the open clan info's settings button (the clan options screen)", a =>
             {
                 ClanInfoUI info = Clans().clanInfo;
@@ -116,7 +116,7 @@ namespace Siege.Host
                 }
             });
 
-            // job 17: the clan browser's advanced search (then clans or searchclans searches with it)
+            // the clan browser's advanced search (then clans or searchclans searches with it)
             c.Add("clanfilter", "<option> ...", "the clan browser's advanced search options: open|close, join (the clans-I-can-join cycle), sort, minmembers|maxmembers|minscore|maxscore <up|down>, location <key>", a =>
             {
                 string usage = "clanfilter open|close|join|sort|minmembers <up|down>|maxmembers <up|down>|minscore <up|down>|maxscore <up|down>|location <key>";
@@ -149,7 +149,7 @@ namespace Siege.Host
                 else throw new CommandError("usage: " + usage);
             });
 
-            // job 18: replays shared in the clan hub (a replay row's watch and info buttons)
+            // replays shared in the clan hub (a replay row's watch and info buttons)
             c.Add("hubreplay", "<row> <watch|info>", "presses a shared replay row's watch or info button in the hub's feed (info opens the hub's replay popup)", a =>
             {
                 string usage = "hubreplay <row> <watch|info>";

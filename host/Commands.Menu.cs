@@ -39,7 +39,7 @@ namespace Siege.Host
                 EngineLoop.Resetting += () => { if (watching != null) watching.ForgetScreens(); };
             }
 
-            // job 12: decks (the deck page: its card tabs, the deck buttons; a profile's copy button)
+            // decks (the deck page: its card tabs, the deck buttons; a profile's copy button)
             c.Add("deck", "", "shows the current deck and the cards owned", a => c.PrintDeck());
             c.Add("swap", "<card> <slot>", "puts an owned card into a slot of the current deck (the card's Use button, then the deck slot)", a =>
             {
@@ -62,7 +62,7 @@ namespace Siege.Host
                 if (profile.DeckCopyPopup.activeSelf) profile.OnDeckCopyPress(deckIndex);
             });
 
-            // job 13: kingdom (the battle page's kingdom arrows)
+            // kingdom (the battle page's kingdom arrows)
             c.Add("kingdom", "<next|prev>", "changes the kingdom with the battle page's arrows", a =>
             {
                 string way = Arg(a, 0, "kingdom <next|prev>").ToLowerInvariant();
@@ -70,7 +70,7 @@ namespace Siege.Host
                 RequireMenu().battleScreen.ChangeKingdom(way == "next");
             });
 
-            // job 14: card level-up (the card's info panel and its upgrade button)
+            // card level-up (the card's info panel and its upgrade button)
             c.Add("card", "<card>", "opens an owned card's info panel, as a deck card's info button does", a =>
             {
                 CardId card = OwnedCard(a, "card <card>");
@@ -98,7 +98,7 @@ namespace Siege.Host
                 PurchaseCoinsForGemsPopup.instance.UseGemsButtonClick();
             });
 
-            // job 15: chests (the battle page's chest slots, the unlock popup, the free and champion chests)
+            // chests (the battle page's chest slots, the unlock popup, the free and champion chests)
             c.Add("chests", "", "shows the chest slots, the free chests and the champion chest", a => c.PrintChests());
             c.Add("chest", "<slot>", "taps a chest slot: an unlocked chest opens, else the unlock popup shows", a =>
             {
@@ -133,7 +133,7 @@ namespace Siege.Host
                 c.collecting = true;
             });
 
-            // job 16: shop
+            // shop
             c.Add("shop", "", "shows the shop: card deals, gold, gems and chests with their prices", a => c.PrintShop());
             c.Add("buycard", "<slot> [all]", "taps a card deal and presses buy (or buy all)", a =>
             {
@@ -183,7 +183,7 @@ namespace Siege.Host
                 RequireGame().InAppMessageAction(new Dictionary<string, string> { { "MEGA", Arg(a, 0, "megaoffer <offer code>") } }, string.Empty);
             });
 
-            // job 17: clans (the clan page: browser, clan info, creation form)
+            // clans (the clan page: browser, clan info, creation form)
             c.Add("clans", "", "presses the clan browser's search button with an empty box (the default search)", a =>
             {
                 ClanUI clan = Clans();
@@ -245,7 +245,7 @@ namespace Siege.Host
                     .Zip(new[] { popup.primaryButtonText, popup.secondaryButtonText, popup.tertiaryButtonText }, (b, t) => b.activeSelf ? t.text : null).Where(t => t != null)));
             });
 
-            // job 18: clan chat and card donations (the clan hub)
+            // clan chat and card donations (the clan hub)
             c.Add("hub", "", "shows the clan hub's feed: chat, activity, donation requests, challenges, replays", a => c.PrintHub());
             c.Add("chat", "<text>", "types in the clan hub's chat box and presses send", a =>
             {
@@ -283,7 +283,7 @@ namespace Siege.Host
                 rows[row - 1].DonatePress();
             });
 
-            // job 19: news and inbox (the battle page's news button)
+            // news and inbox (the battle page's news button)
             c.Add("news", "", "opens the news popup (the battle page's news button) on its news tab and shows the items", a =>
             {
                 NewsUI news = RequireMenu().battleScreen.newsUI;
@@ -311,7 +311,7 @@ namespace Siege.Host
                 else items[item - 1].DoButton();
             });
 
-            // job 20: leaderboards (the battle page's leaderboard button, its tabs and filters)
+            // leaderboards (the battle page's leaderboard button, its tabs and filters)
             c.Add("leaderboard", "[players|clans|lastseason] [global|regional|country]", "opens the leaderboard on a tab and filter", a =>
             {
                 BattleScreenUI battle = RequireMenu().battleScreen;
@@ -326,7 +326,7 @@ namespace Siege.Host
                 c.shown.Remove("leaderboard");
             });
 
-            // job 21: profiles (the battle page's own profile; a leaderboard row or a player id)
+            // profiles (the battle page's own profile; a leaderboard row or a player id)
             c.Add("profile", "[rank|player id]", "opens your profile, or a leaderboard row's (by rank) or a player's public profile", a =>
             {
                 BattleScreenUI battle = RequireMenu().battleScreen;
@@ -360,7 +360,7 @@ namespace Siege.Host
                 profile.OnInvitePress();
             });
 
-            // job 23: account linking (the options screen's device link, Facebook and Google Play buttons)
+            // account linking (the options screen's device link, Facebook and Google Play buttons)
             c.Add("linkcode", "", "opens the options' device link and presses this-is-my-old-device (the server gives a code)", a =>
             {
                 OptionsUI options = Options();
@@ -382,7 +382,7 @@ namespace Siege.Host
                 GPGSUI.instance.OnGPGButtonPress();
             });
 
-            // job 24: achievements, rating prompt, attribution, push token
+            // achievements, rating prompt, attribution, push token
             c.Add("achievements", "", "opens the Google Play panel and presses its achievements button", a =>
             {
                 RequireMenu().battleScreen.ShowAchievements();

@@ -13,7 +13,7 @@ namespace Siege.Host
     {
         static void RegisterShop(Commands c)
         {
-            // job 15: the tier screen (the battle page's tier button) and the chest info presses
+            // the tier screen (the battle page's tier button) and the chest info presses
             c.Add("tiers", "", "opens the tier screen (MainMenuUI.ShowTierUI) and shows its rows", a =>
             {
                 if (!RequireMenu().tierUI.disabler.IsDisplayed) RequireMenu().ShowTierUI();
@@ -47,7 +47,7 @@ namespace Siege.Host
                 c.PrintChestInfo();
             });
 
-            // job 16: the shop's bundles
+            // the shop's bundles
             c.Add("buybundle", "", "taps the shop's card bundle (slot 3) and presses its buy button (paid with gems)", a =>
             {
                 ShopUI shop = RequireMenu().Shop;
