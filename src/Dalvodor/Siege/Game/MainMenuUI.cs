@@ -550,7 +550,7 @@ namespace Dalvodor.Siege.Game
 			// Android Back-Button handling
 			if (Input.GetKeyDown(KeyCode.Escape) && !SwrveOfferVisible)
 			{
-				// Bug #27941 - Main Menu: Hitting the Back button on launching Tutorial popup closes the game
+				// Back is ignored during a tutorial, so it cannot close the game from a tutorial popup
 				if (TutorialUI.instance != null && TutorialUI.activeTutorial != Tutorial.None)
 					return;
 
@@ -926,7 +926,6 @@ namespace Dalvodor.Siege.Game
 			scrollToGold = false;
 			scrollToGemsSlow = false;
 
-			// ISSUE #11008
 			if (currentTierPage == 0)
 			{
 				Shop.OnScrollToComplete();
