@@ -402,12 +402,9 @@ namespace DG.Tweening
         public static void Rewind(this Tween t, bool includeDelay = true)
         {
             if (t == null || t.killed) return;
-            t.delayLeft = includeDelay ? t.delay : 0f;
             t.backwards = false;
-            t.renderedLoop = 0;
-            t.completedLoops = 0;
-            t.SetPosition(0f, t.parent != null, true);
-            t.playing = false;
+            t.Goto(0f);
+            t.delayLeft = includeDelay ? t.delay : 0f;
             Tween.Fire(t.onRewind);
         }
         public static bool IsPlaying(this Tween t) { return t != null && t.playing && !t.killed; }
