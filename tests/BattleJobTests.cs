@@ -21,8 +21,9 @@ namespace Siege.Tests
     {
         /// <summary>
         /// Frames of a quarter second: five simulation frames each. A wait that spans a relay battle's
-        /// token request ticks the host's own frames instead: the coordinator asks again on every frame
-        /// once 30 s of game time pass without a token, and a late join would open a new match.
+        /// web request ticks the host's own frames instead: the coordinator asks for a token again
+        /// after 30 s of game time without one and widens its search every 15 s, and such a request,
+        /// late to the server, would open a new match or meet a cancelled one.
         /// </summary>
         const float BattleStep = 0.25f;
 
@@ -114,7 +115,7 @@ namespace Siege.Tests
             Assert.True(Host.TickUntil(() => GameCoordinator.instance is BattleRelayGameCoordinator
                 && ((BattleRelayGameCoordinator)GameCoordinator.instance).state == BattleRelayGameCoordinator.CoordinatorState.WaitingForOpponent, 20f), Tail());
             Assert.True(Commands.Run("cancel"));
-            Assert.True(Host.TickUntil(() => BackAtMenu, 20f, BattleStep), Tail());
+            Assert.True(Host.TickUntil(() => BackAtMenu, 20f), Tail());
             lock (Server.Sync) Assert.Null(Server.ActiveMatch(mine));
 
             using (SecondGame other = new SecondGame(Server.HttpPort, "online two", SecondGameSpeed))
@@ -473,7 +474,7 @@ namespace Siege.Tests
                 && ((BattleRelayGameCoordinator)GameCoordinator.instance).state == BattleRelayGameCoordinator.CoordinatorState.WaitingForOpponent);
             lock (Server.Sync) Assert.Equal(Tutorial.None, stored.currentActiveTutorial);
             Assert.True(Commands.Run("cancel"));
-            Assert.True(Host.TickUntil(() => BackAtMenu, 20f, BattleStep), Tail());
+            Assert.True(Host.TickUntil(() => BackAtMenu, 20f), Tail());
             Assert.DoesNotContain(Log, l => l.Contains("tween callback failed"));
         }
 

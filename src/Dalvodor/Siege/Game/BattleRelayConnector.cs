@@ -252,6 +252,10 @@ namespace Dalvodor.Siege.Game
             if (relayConnection != null)
             {
                 eventHandler.log.Log("RelayConnector:Disconnect Destroying connection");
+                // The coordinator has left, so a close still pending on this connection must not
+                // restart matchmaking.
+                relayConnection.onConnectionFailed -= new SerializedConnection<NetworkMessage>.OnConnectionFailed(OnConnectionFailed);
+                relayConnection.onConnectionError -= new SerializedConnection<NetworkMessage>.OnConnectionError(OnConnectionError);
                 relayConnection.Disconnect();
                 relayConnection.Dispose();
                 relayConnection = null;
