@@ -206,6 +206,12 @@ public class TcpClientSerializedConnection<T> : IDisposable
 					Buffer.BlockCopy(receiveBuffer, (int)messageStartPosition, receiveBuffer, 0, currentReceiveBufferBytes);
 				}
 				receiveStream.SetLength(bufferSize);
+				// A full buffer without one whole message can take no more bytes. Disconnect now.
+				if (currentReceiveBufferBytes == bufferSize)
+				{
+					connectionError = "Message larger than the receive buffer";
+					connectionState = ConnectionState.Error;
+				}
 			}
 		}
 		catch (Exception exception)

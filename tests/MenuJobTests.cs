@@ -338,6 +338,14 @@ namespace Siege.Tests
             Until(() => Pmc.player.NextDonationRequestTime > DateTime.UtcNow);
             Run("requestcard Haste");
             Assert.True(Logged("the request button is hidden"));
+
+            // a clanmate's message longer than the chat buffer drops the connection instead of hanging the game
+            using (TcpClient other = new TcpClient(SiegeServer.Host, Server.ChatPort))
+            {
+                Send(other, new SiegeMessage { messageType = SiegeMessageType.RequestAuthentication, ClanId = clan.id, InitiatingPlayer = mate.PublicProfileID, chatGUID = guid, sessionToken = session });
+                Send(other, new SiegeMessage { messageType = SiegeMessageType.Chat, MessageText = new string('a', 5000) });
+                Until(() => Logged("ClanChat connection error: Message larger than the receive buffer"));
+            }
         }
 
         static void Send(TcpClient client, SiegeMessage message)
