@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Dalvodor.Lockstep.Math;
 using Dalvodor.Siege.Game;
 using Dalvodor.Siege.SharedDataDefinitions;
@@ -93,6 +94,21 @@ namespace Siege.Tests
             Assert.True(battle.context.gameComplete);
             Assert.Equal(BattleCompletedReason.GameComplete, battle.context.gameCompletedReason);
             Assert.Equal(WinningPlayer.Player0, battle.context.winner);
+        }
+
+        [Fact]
+        public void ASpellThatIsNotInTheHandIsNotPlayedAndCostsNoMana()
+        {
+            TestBattle battle = new TestBattle(6);
+            RunFrames(battle, 200);
+            DeckDealer dealer = battle.context.deckDealer;
+            CardId waiting = battle.context.playerProfiles[0].ActiveDeck.SpellCards.Select(c => c.CardId).First(c => !dealer.CardInHand(0, c));
+            long mana = battle.context.manaManager.playerMana[0];
+            Assert.True(mana >= battle.context.cardFactory.GetCardManaCost(waiting, 0));
+
+            battle.context.cardFactory.PlayCard(waiting, 0, new Vector2Fixed(0, -30000));
+
+            Assert.Equal(mana, battle.context.manaManager.playerMana[0]);
         }
 
         [Fact]

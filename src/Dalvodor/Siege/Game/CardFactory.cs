@@ -476,7 +476,7 @@ namespace Dalvodor.Siege.Game
         }
 
         /// <summary>
-        /// The steps run in order: lookup, mana, hand check, hand update with hash, then the
+        /// The steps run in order: lookup, hand check, mana, hand update with hash, then the
         /// effect. This keeps every peer's simulation stepping identically.
         /// </summary>
         public void PlayCard( CardId cardIdentifier, int playerIndex, Vector2Fixed position)
@@ -485,16 +485,16 @@ namespace Dalvodor.Siege.Game
             // deck. It happens before any mana is spent.
             CardStat cardStat = playerCardStats[playerIndex][cardIdentifier];
 
-            // If SpendMana returns false, the method returns here and the hand, the hash and the
-            // field are left untouched.
-            if( !gameSimulationContext.manaManager.SpendMana( playerIndex, GetCardManaCost(cardIdentifier, playerIndex)))
-                return;
-                
             // Check if it's in the hand
             if( !gameSimulationContext.deckDealer.CardInHand( playerIndex, cardIdentifier))
             {
                 return;
             }
+
+            // If SpendMana returns false, the method returns here and the hand, the hash and the
+            // field are left untouched.
+            if( !gameSimulationContext.manaManager.SpendMana( playerIndex, GetCardManaCost(cardIdentifier, playerIndex)))
+                return;
 
             // actually play the card
             // adjust deckDealer
