@@ -300,7 +300,7 @@ namespace Siege.Tests
         [Fact]
         public void ClanChatCarriesMessagesAndACardDonationToAClanmatesRequest()
         {
-            Player p = Seed("donor", x => { x.PlayerProgress.Level = 2; Give(x, CardId.Fireball, 3); });
+            Player p = Seed("donor", x => { x.PlayerProgress.Level = 2; Give(x, CardId.Fireball, 3); Give(x, CardId.Sorcerer, 1); });
             Player mate = Seed("requester", x => x.PlayerProgress.Level = 2);
             string session = Guid.NewGuid().ToString();
             string guid;
@@ -332,12 +332,31 @@ namespace Siege.Tests
                 Run("donate 1");
                 Until(() => mate.GetCardById(CardId.Fireball).Quantity == 1 && Pmc.player.GetCardById(CardId.Fireball).Quantity == 2);
                 Until(() => Pmc.player.PlayerProgress.Gold == Server.Meta.clanRuleset.commonCardDonationGoldReward);
+
+                // a request of one rare card, which the donation fills
+                lock (Server.Sync) mate.NextDonationRequestTime = DateTime.UtcNow;
+                Send(other, new SiegeMessage { messageType = SiegeMessageType.DonationRequest, CardRequest = CardId.Sorcerer });
+                Host.TickFor(1f);
+                Commands.Run("hub");
+                Until(() => Logged("donation request 1: requester asks for Sorcerer, 0/1"));
+                Run("donate 1");
+                Until(() => mate.GetCardById(CardId.Sorcerer) != null && mate.GetCardById(CardId.Sorcerer).Quantity == 1);
             }
 
             Run("requestcard Fireball");
             Until(() => Pmc.player.NextDonationRequestTime > DateTime.UtcNow);
             Run("requestcard Haste");
             Assert.True(Logged("the request button is hidden"));
+
+            // the filled request stays out of the feed when the clan's history brings it back
+            Host.Stop();
+            lock (Log) Log.Clear();
+            LaunchToMenu("donor");
+            Until(() => Pmc.mainMenu.clanScreen.clanHub.gameObject.activeSelf && SiegeHost.Pmc.ClanChatIsAvailable());
+            Host.TickFor(1f);
+            Run("hub");
+            Until(() => Logged("requester asks for Fireball, 1/10 given"));
+            Assert.False(Logged("asks for Sorcerer"));
 
             // a clanmate's message longer than the chat buffer drops the connection instead of hanging the game
             using (TcpClient other = new TcpClient(SiegeServer.Host, Server.ChatPort))

@@ -83,12 +83,11 @@ namespace Dalvodor.Siege.Game
 				donationData.AnimateIncrease = false;
             }
 
-			// If the earlier data was already full, the view removes that request and stops
-			// without binding the new data.
+			// If the earlier data was already full, the view removes that request before binding
+			// the new data.
 			if(donationData != null && donationData.Message.TotalDonated >= donationData.Message.TotalAllowed)
             {
 				Remove();
-				return;
             }
 			
 			donationData = data as DonationRequestEntryData;
@@ -97,6 +96,7 @@ namespace Dalvodor.Siege.Game
 			// OnSlideComplete removes it afterwards.
 			if(donationData != null && donationData.Message.TotalDonated >= donationData.Message.TotalAllowed && !donationData.AnimateIncrease)
             {
+				id = donationData.Message.id;
 				Remove();
 				return;
             }
