@@ -219,7 +219,7 @@ namespace Siege.Host
                 options.canJoinLabel.text, options.sortLabel.text, options.minMembersLabel.text, options.maxMembersLabel.text, options.minScoreLabel.text, options.maxScoreLabel.text, options.locationText.text));
             ClanReplayPopupUI replay = clan.clanHub.replayPopup;
             Watch("hub replay", !replay.gameObject.activeInHierarchy ? null : string.Format("hub replay: {0} vs {1}  {2}  {3}", replay.replayProfiles[0].nameText.text, replay.replayProfiles[1].nameText.text, replay.matchTimeText.text,
-                replay.resultArea.activeSelf ? "score " + replay.scoreText.text + "  victory points " + replay.vpText.text : "(result hidden until watched)"));
+                replay.resultArea.activeSelf ? "score " + replay.scoreText.text + "  " + replay.resultText.text + (replay.vpArea.activeSelf ? "  victory points " + replay.vpText.text : "") : "(result hidden until watched)"));
         }
     }
 }

@@ -303,10 +303,15 @@ namespace Siege.Tests
                 other.Type("battle");
                 Assert.StartsWith(ResultLine(Context), (other.WaitFor("result: ", 30) ?? other.Output).Trim());
 
-                // No victory points move in a friendly battle; the replay goes to the clan.
+                // No victory points move in a friendly battle; the replay goes to the clan, and its
+                // popup shows the result as this player had it.
                 string match = relay.battleRelayConnector.matchGUID;
+                WinningPlayer winner = Context.winner;
+                string result = winner == WinningPlayer.Draw ? "Draw" : winner == (Pmc.gameplayUI.playerId == 0 ? WinningPlayer.Player0 : WinningPlayer.Player1) ? "Victory" : "Defeat";
                 ContinueToTheMenu();
                 Assert.True(Host.TickUntil(() => Pmc.mainMenu.clanScreen.clanHub.HasSharedReplay(match), 20f, BattleStep), Tail());
+                Assert.True(Commands.Run("hubreplay 1 info"));
+                Assert.True(Host.TickUntil(() => Log.Any(l => l.StartsWith("hub replay: ", StringComparison.Ordinal) && l.Contains("  " + result + "  victory points 0")), 20f, BattleStep), Tail());
                 // The taken challenge has left both hubs, and the challenger waits no more.
                 Assert.False(Pmc.mainMenu.clanScreen.clanHub.waitingForFriendlyBattle);
                 Assert.True(Commands.Run("hub"));

@@ -57,10 +57,14 @@ namespace Dalvodor.Siege.Game
                 vpChange = header.player1VictoryPointDelta;
             }
 
-            // Every call resets to the won color, an empty result and a hidden VP area.
-            bgImage.color = wonColor;
-            resultText.text = string.Empty;
-            vpArea.SetActive(false);
+            // A replay the viewer took part in shows their result and VP change. Any other shows
+            // the won color, an empty result and a hidden VP area.
+            bool tookPart = header.players[playerIndex].PlayerProfileID == pmc.player.PublicProfileID;
+            bool draw = header.winningPlayer == WinningPlayer.Draw;
+            bool won = header.winningPlayer == (playerIndex == 0 ? WinningPlayer.Player0 : WinningPlayer.Player1);
+            bgImage.color = !tookPart || won ? wonColor : draw ? drawColor : lostColor;
+            resultText.text = tookPart ? ScriptLocalization.Get(won ? "Victory" : draw ? "Draw" : "Defeat") : string.Empty;
+            vpArea.SetActive(tookPart);
 
             // Check if this is a replay that the player has viewed or if they are in the replay, in which conditions we show results
             if (ReplayUI.viewedBattles.ContainsKey(header.matchGUID) 
