@@ -121,11 +121,10 @@ namespace Dalvodor.Siege.Game{
 		//used to decide if the unit is attacking, play in the center of activity
 		void PlaySounds(){
 			// A band plays its main sound only when its attack count is strictly greater than
-			// every neighbour's; ties fall back. This needs at least two territories, since the
-			// first band reads index 1.
+			// every neighbour's; ties fall back. A single band has no neighbour and always plays it.
 			for(int i = 0; i < soundTerritoryScripts.Count; i++){
 				if(i == 0){
-					if(soundTerritoryScripts[i].unitsAttacking > soundTerritoryScripts[i + 1].unitsAttacking){
+					if(i + 1 == soundTerritoryScripts.Count || soundTerritoryScripts[i].unitsAttacking > soundTerritoryScripts[i + 1].unitsAttacking){
 						soundTerritoryScripts[i].ChooseSound();
 					}else{
 						soundTerritoryScripts[i].ChooseSound(true);
