@@ -39,9 +39,8 @@ public class FloatingObject : MonoBehaviour
 	{
 		if (useHeight)
 		{
-			// heightFrequency scales amplitude here, not speed: the sine period stays 2 pi
-			// seconds.
-			transform.localPosition = startingPosition + Vector3.up * heightMagnitude * Mathf.Sin(Time.time + timeOffset) * heightFrequency;
+			// heightFrequency scales speed: the sine period is 2 pi / heightFrequency seconds.
+			transform.localPosition = startingPosition + Vector3.up * heightMagnitude * Mathf.Sin(Time.time * heightFrequency + timeOffset);
 		}
 		else if (useJitter)
 		{
@@ -50,7 +49,7 @@ public class FloatingObject : MonoBehaviour
 
 		if (useRotate)
 		{
-			transform.localEulerAngles = startingRotation + Vector3.up * rotationAngle * Mathf.Sin(Time.time + timeOffset) * rotationFrequency;
+			transform.localEulerAngles = startingRotation + Vector3.up * rotationAngle * Mathf.Sin(Time.time * rotationFrequency + timeOffset);
 		}
 	}
 }
