@@ -106,6 +106,7 @@ namespace Dalvodor.Siege.Game
 		public enum TierPage { Browse = 3 }
 
 		public bool SwrveOfferVisible { get; private set; }
+		private System.Action<TiltingPointSDK.StateChangeActions, string> appStateChanged;
 
 		// Settings
 		[Header("Settings")]
@@ -377,7 +378,7 @@ namespace Dalvodor.Siege.Game
 
 			// When the SDK pauses the app, for example to show an offer, the blocker covers the
 			// menu and the back key is ignored until it resumes.
-			TiltingPointSDK.OnAppStateChange += (preferredAction, reason) => {
+			TiltingPointSDK.OnAppStateChange += appStateChanged = (preferredAction, reason) => {
 				switch (preferredAction)
 				{
 				case TiltingPointSDK.StateChangeActions.Pause:
@@ -523,6 +524,11 @@ namespace Dalvodor.Siege.Game
 		}
 
 		#endregion IGameUI interface
+
+		void OnDestroy()
+		{
+			TiltingPointSDK.OnAppStateChange -= appStateChanged;
+		}
 
 		void Start()
 		{
