@@ -31,6 +31,7 @@ namespace Dalvodor.Siege.Game
         public bool isReadyForRatingPrompt { get; set; }
         public bool isReadyForPushnotifications { get; set; }
         private int fbFriendImageRequests = 0;
+        private int fbFriendsRetries = 0;
 
         public bool shouldReportAchievements { get { return true; } }
         public bool shouldDisplayFacebook { get { return true; } }
@@ -645,19 +646,21 @@ namespace Dalvodor.Siege.Game
 
         public void GetFBFriends() {
             if (shouldDisplayFacebook) {
+                fbFriendsRetries = 0;
                 FB.API("/me/friends?fields=id,name", HttpMethod.GET, GotFBFriendsList);
             }
         }
 
         private void GotFBFriendsList(IGraphResult result) {
             if (shouldDisplayFacebook) {
-                // On any error the same request is sent again immediately, with no count or delay,
-                // and it keeps going until a call succeeds.
+                // On an error the same request is sent again immediately, at most three times
+                // after the first call.
                 if (result.Error != null)
                 {
                     Debug.Log("Problem with getting user data");
                     // Let's just try again
-                    FB.API("/me/friends?fields=id,name", HttpMethod.GET, GotFBFriendsList);
+                    if (fbFriendsRetries++ < 3)
+                        FB.API("/me/friends?fields=id,name", HttpMethod.GET, GotFBFriendsList);
                     return;
                 }
 
